@@ -130,8 +130,8 @@ public sealed partial class ArenaView : MonoBehaviour {
      // .76..0.936.
      float lean=(identity*17%9-4)*.018f,height=.76f+identity*11%9*.022f;
      // face is the skin builder, and faceBuilder is the hair and detail builder.
-     var cloth=builders[identity%clothing.Length],leg=trouserBuilder,face=builders[4+identity%skin.Length];
-     var shoulder=new Vector3(x+side*lean,y+.38f,z),head=new Vector3(x+side*(lean+.025f),y+.82f*height,z);
+     CrowdMeshBuilder cloth=builders[identity%clothing.Length],leg=trouserBuilder,face=builders[4+identity%skin.Length];
+     Vector3 shoulder=new Vector3(x+side*lean,y+.38f,z),head=new Vector3(x+side*(lean+.025f),y+.82f*height,z);
      cloth.AddEllipsoid(shoulder,Quaternion.identity,new Vector3(.28f,.19f,.31f));cloth.AddBone(shoulder,head,.3f,.32f);
      // turn spans −6..+6 degrees and is mirrored by side, so both stands turn alike toward the
      // field.
@@ -159,7 +159,7 @@ public sealed partial class ArenaView : MonoBehaviour {
        face.AddEllipsoid(elbow,Quaternion.identity,new Vector3(.079f,.079f,.079f));
      }
      for(int foot=0;foot<2;foot++){
-       float sign=foot==0?-1:1;var hip=new Vector3(shoulder.x,y+.31f,z+sign*.16f),knee=new Vector3(shoulder.x-side*.28f,y+.27f,z+sign*.18f),heel=new Vector3(knee.x-side*.015f,y+.055f,z+sign*.19f);
+       float sign=foot==0?-1:1;Vector3 hip=new Vector3(shoulder.x,y+.31f,z+sign*.16f),knee=new Vector3(shoulder.x-side*.28f,y+.27f,z+sign*.18f),heel=new Vector3(knee.x-side*.015f,y+.055f,z+sign*.19f);
        leg.AddBone(hip,knee,.12f,.13f);leg.AddBone(knee,heel,.092f,.095f);
      }
      StadiumSpectatorCount++;meshyIndex++;

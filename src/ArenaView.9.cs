@@ -23,7 +23,7 @@ namespace RalbeLor
                 // A first frame or a jump of more than 2 units (squared distance over 4) resets
                 // motion, so a teleport never reads as one huge stride or speed spike.
                 if (!motionReady || (position - lastPosition).sqrMagnitude > 4f) ResetMotion(position, facing);
-                bool throwing = p.Action == PlayerAction.Throw, moving = p.Action == PlayerAction.Normal || p.Action == PlayerAction.Run;
+                bool throwing = p.Action == PlayerAction.Throw, moving = p.Action == PlayerAction.Run;
                 // When a throw ends while still moving with recovery left, the follow-through
                 // lingers for up to 0.1 s. For example, Recovery 0.06 gives 0.06.
                 if (wasThrow && !throwing) throwFollow = moving && p.Recovery > 0f ? Mathf.Min(0.1f, p.Recovery) : 0f;
@@ -32,7 +32,7 @@ namespace RalbeLor
                 Vector2 displacement = position - lastPosition; lastPosition = position; Position = position;
                 // Only some actions below write the figure transform, so it is reset every frame
                 // to keep an earlier pose from sticking.
-                root.position = At(position); figure.localRotation = Quaternion.identity; figure.localPosition = Vector3.zero;
+                root.position = At(position, FloorY); figure.localRotation = Quaternion.identity; figure.localPosition = Vector3.zero;
                 bool injured = p.Action == PlayerAction.Injured; injuryMarker.localPosition = new Vector3(0f, injured ? 0.9f : 1.72f, 0f); injuryMarker.gameObject.SetActive(injured);
                 // A throw faces the aim direction. Otherwise a long enough supplied facing is
                 // used, with velocity as the fallback.

@@ -3,8 +3,7 @@ using UnityEngine.Rendering.HighDefinition;
 
 namespace RalbeLor { public sealed partial class ArenaView : MonoBehaviour {
 Mesh industrialPanelMesh, goalHousingMesh;
-const int MedicCount = 18; Vector3 medicPreviewCenter;
-Material pickupGreen; Mesh pickupShieldMesh;
+const int MedicCount = 18;
 bool crowdQaStaticFound, crowdQaStaticHidden; int crowdQaHiddenEnabledCount; bool crowdQaFullRate, crowdQaFreezePose;
 const int PlayerCount = 18; const float FloorY = 0f;
 Transform fixedGeometryParent; Athlete[] athletes; Athlete[] rosterPreview; PlayerState[] rosterPreviewStates; Burst[] bursts;

@@ -66,10 +66,10 @@ namespace RalbeLor
             // Character ids index a 48-entry table here, so every id on both sides must be below
             // 48 and appear only once.
             bool[] used = new bool[48];
-            foreach (var player in harness.Players)
+            foreach (var athlete in harness.Players)
             {
-                if (used[player.CharacterId]) errors.Add("Career match reused a character profile.");
-                used[player.CharacterId] = true;
+                if (used[athlete.CharacterId]) errors.Add("Career match reused a character profile.");
+                used[athlete.CharacterId] = true;
             }
 
             var tickHarness = harness;

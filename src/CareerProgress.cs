@@ -4,6 +4,8 @@ using UnityEngine;
 
 namespace RalbeLor
 {
+    public enum TrainingKind { Speed, Throw, Impact }
+
     [Serializable]
     public sealed class SquadMember
     {

@@ -393,7 +393,7 @@ namespace RalbeLor
                 // owner records the ball owner after the whole tick, not at the moment the event
                 // fired.
                 report.events.Add(new KeeperShotEvent { step = keeperShotStep, kind = evt.Kind.ToString(), team = evt.Team, position = evt.Position, owner = simulation.Ball.Owner });
-                if (evt.Kind == MatchEventKind.Release && carried == report.carrierId && simulation.Ball.Owner < 0) { report.throws++; report.highRelease = simulation.Ball.High; release = true; }
+                if (evt.Kind == MatchEventKind.Throw && carried == report.carrierId && simulation.Ball.Owner < 0) { report.throws++; report.highRelease = simulation.Ball.High; release = true; }
                 if (evt.Kind == MatchEventKind.Catch && simulation.Ball.Owner == report.keeperId) { report.keeperCatches++; keeperCatch = true; }
                 if (evt.Kind == MatchEventKind.Goal) report.goals++;
                 arena.HandleEvent(evt);

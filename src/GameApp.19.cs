@@ -190,11 +190,11 @@ public sealed partial class GameApp : MonoBehaviour {
    BeginMatch();
    // Remaining time must be exactly 90 here. Stage 13 allows 89 to 90 because kickoff may not have
    // run the clock yet, while stage 20 requires it to be below 90.
-   PracticeCheck(!simulation.Practice&&simulation.Phase==MatchPhase.KickoffPause&&simulation.RemainingSeconds==90&&!management.activeSelf&&hud.activeSelf,"Home menu starts normal match with 90-second period");
+   PracticeCheck(!simulation.Practice&&simulation.Phase==MatchPhase.Ready&&simulation.RemainingSeconds==90&&!management.activeSelf&&hud.activeSelf,"Home menu starts normal match with 90-second period");
    practiceNextAction=realTime+.65f;practiceStage=13;return;
   }
   if(practiceStage==13&&realTime>=practiceNextAction){
-   PracticeCheck(!simulation.Practice&&arena.ParticipationCount==18&&(simulation.Phase==MatchPhase.Playing||simulation.Phase==MatchPhase.KickoffPause)&&simulation.RemainingSeconds<=90&&simulation.RemainingSeconds>89,"Normal match renders 18 participants and advances regular match timing");
+   PracticeCheck(!simulation.Practice&&arena.ParticipationCount==18&&(simulation.Phase==MatchPhase.Playing||simulation.Phase==MatchPhase.Ready)&&simulation.RemainingSeconds<=90&&simulation.RemainingSeconds>89,"Normal match renders 18 participants and advances regular match timing");
    PracticeCapture("free-match");practiceNextAction=realTime+.65f;practiceStage=14;return;
   }
   if(practiceStage==14&&realTime>=practiceNextAction){
@@ -217,7 +217,7 @@ public sealed partial class GameApp : MonoBehaviour {
   }
   if(practiceStage==19&&realTime>=practiceNextAction){
    leagueStartButton.onClick.Invoke();
-   PracticeCheck(leagueMatch&&activeLeagueFixture>=0&&hud.activeSelf&&!management.activeSelf&&simulation.Phase==MatchPhase.KickoffPause&&simulation.RemainingSeconds==90,"League start enters normal timed match through its real UI callback");
+   PracticeCheck(leagueMatch&&activeLeagueFixture>=0&&hud.activeSelf&&!management.activeSelf&&simulation.Phase==MatchPhase.Ready&&simulation.RemainingSeconds==90,"League start enters normal timed match through its real UI callback");
    practiceNextAction=realTime+.65f;practiceStage=20;return;
   }
   if(practiceStage==20&&realTime>=practiceNextAction){

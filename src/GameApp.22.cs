@@ -374,7 +374,7 @@ namespace RalbeLor
                 // frame.
                 practiceResetText.GetComponentInParent<Button>().onClick.Invoke();
                 CheckTimedEffects("restart-clears",
-                    simulation.Phase == MatchPhase.Countdown &&
+                    simulation.Phase == MatchPhase.Ready &&
                     simulation.EffectKind == TeamEffectKind.None &&
                     simulation.EffectTeam == -1 &&
                     simulation.EffectRemaining == 0f &&

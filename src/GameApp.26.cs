@@ -1090,6 +1090,8 @@ public sealed partial class GameApp : MonoBehaviour
         public short RY;
     }
 
+    private static class PadButtons { public const ushort Start = 0x0010, Primary = 0x1000, Purchase = Primary; }
+
     private struct PadInput
     {
         public ushort Buttons;

@@ -278,7 +278,7 @@ namespace RalbeLor
             }
             else if (audioContextStage == 2 && realTime >= 17f)
             {
-                sound.Play(new MatchEvent(MatchEventKind.Goal));
+                sound.Play(new MatchEvent(MatchEventKind.Goal, UnityN.Vector2.zero));
                 audioContextStage++;
             }
             else if (audioContextStage == 3 && realTime >= 18f)
@@ -299,7 +299,7 @@ namespace RalbeLor
             }
             else if (audioContextStage == 5 && realTime >= 33f)
             {
-                sound.Play(new MatchEvent(MatchEventKind.Goal));
+                sound.Play(new MatchEvent(MatchEventKind.Goal, UnityN.Vector2.zero));
                 audioContextStage++;
             }
             else if (audioContextStage == 6 && realTime >= 34f)

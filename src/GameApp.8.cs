@@ -65,7 +65,7 @@ namespace RalbeLor
                         string holdBefore = CareerNavigationFocus();
                         // Primary is held for 0.3 s without PrimaryPressed. Only a pressed edge
                         // may buy, so coins and Speed must stay as they were after stage 3.
-                        RouteMenuInput(new PadInput { Buttons = PadButton.Primary }, false, false, false, 0.3f);
+                        RouteMenuInput(new PadInput { Buttons = PadButtons.Primary }, false, false, false, 0.3f);
                         careerNavigationReport.steps.Add(new CareerNavigationStep
                         {
                             stage = "Held purchase button",
@@ -210,7 +210,7 @@ namespace RalbeLor
                 return false;
             }
             string pressBefore = CareerNavigationFocus();
-            RouteMenuInput(new PadInput { Buttons = PadButton.Primary, PrimaryPressed = true }, false, false, false, 1f / 60f);
+            RouteMenuInput(new PadInput { Buttons = PadButtons.Primary, PrimaryPressed = true }, false, false, false, 1f / 60f);
             careerNavigationReport.steps.Add(new CareerNavigationStep
             {
                 stage = stage,

@@ -363,7 +363,7 @@ namespace RalbeLor
             attacker.Facing = Vector2.up;
             // From case 2 on, the attacker is already dashing upward at 11 units per second with
             // 0.28 recovery. Earlier cases start idle.
-            attacker.Action = defenderCarries ? PlayerAction.Dash : PlayerAction.Idle;
+            attacker.Action = defenderCarries ? PlayerAction.Slide : PlayerAction.Idle;
             attacker.Recovery = defenderCarries ? 0.28f : 0f;
             attacker.Velocity = defenderCarries ? Vector2.up * 11f : Vector2.zero;
             target.CharacterId = 36;

@@ -2,6 +2,8 @@ using System;
 using UnityEngine;
 
 namespace RalbeLor {
+    public enum KeyboardAction { Up, Down, Left, Right, Action, Pause, ResetPractice }
+
     /// <summary>
     /// Keys holds KeyCode values as ints in the same order as the keys array.
     /// </summary>

@@ -2,6 +2,13 @@ using UnityEngine;
 
 namespace RalbeLor
 {
+    public enum MatchEventKind { Throw, Catch, Bounce, Tackle, Goal, Star, Multiplier, Warp, Charge, Injury, Kickoff, End, Coin, Armor, Heal, Dome, Effect }
+    public enum PlayerAction { Idle, Run, Throw, Jump, Dive, Slide, Strike, Stunned, Injured }
+    public enum MatchPhase { Ready, Playing, GoalPause, HalfTime, Finished }
+    public enum TeamEffectKind { None, Sprint, Slow }
+    public enum PickupKind { Coin, Armor, Health, Sprint, Slow }
+    public struct PlayerCommand { public Vector2 Move; public bool Pressed, Held, Released; }
+
     public sealed class PlayerState
     {
         public int Id;

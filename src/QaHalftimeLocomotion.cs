@@ -163,7 +163,7 @@ namespace RalbeLor
             for (var i = 0; i < 18; ++i)
             {
                 var player = sim.Players[i];
-                player.CharacterId = Squad[i % 9]; player.Action = speed > 0f ? PlayerAction.Walking : PlayerAction.Idle;
+                player.CharacterId = Squad[i % 9]; player.Action = speed > 0f ? PlayerAction.Run : PlayerAction.Idle;
                 player.Facing = i < 9 ? Vector2.up : Vector2.down; player.Velocity = player.Facing * speed;
                 player.Position += player.Velocity * dt; player.Health = 100f;
                 player.HasBall = false; player.Recovery = 0f;

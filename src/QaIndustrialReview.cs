@@ -345,7 +345,7 @@ public sealed class QaIndustrialReview : MonoBehaviour {
         int homeScore = sim.Score[0], awayScore = sim.Score[1];
         yield return Screen("halftime");
         while (sim.Phase == MatchPhase.HalfTime && Time.realtimeSinceStartup < deadline) yield return null;
-        Check(sim.Phase == MatchPhase.Kickoff && sim.Half == 2 && sim.RemainingSeconds == 90 && sim.Ball.Owner == -1 && sim.Ball.Position == Vector2.zero && sim.Ball.Velocity == Vector2.zero,
+        Check(sim.Phase == MatchPhase.Ready && sim.Half == 2 && sim.RemainingSeconds == 90 && sim.Ball.Owner == -1 && sim.Ball.Position == Vector2.zero && sim.Ball.Velocity == Vector2.zero,
             "Second half starts with stationary neutral center ball and stopped clock");
         Vector2[] positions = new Vector2[sim.Players.Length];
         for (int i = 0; i < positions.Length; i++) positions[i] = sim.Players[i].Position;
@@ -355,7 +355,7 @@ public sealed class QaIndustrialReview : MonoBehaviour {
         yield return new WaitForSecondsRealtime(.3f); Call("TogglePause");
         float animation = Read<float>("halftimeAnimationTime");
         yield return Screen("second-half-kickoff-paused");
-        Check(sim.Phase == MatchPhase.Kickoff && sim.RemainingSeconds == 90 && sim.ElapsedSeconds == elapsed && sim.Ball.Position == Vector2.zero && sim.Ball.Owner == -1, "Pause freezes actual second-half kickoff setup and clock");
+        Check(sim.Phase == MatchPhase.Ready && sim.RemainingSeconds == 90 && sim.ElapsedSeconds == elapsed && sim.Ball.Position == Vector2.zero && sim.Ball.Owner == -1, "Pause freezes actual second-half kickoff setup and clock");
         Check(Read<float>("halftimeAnimationTime") == animation, "Pause freezes kickoff announcement animation");
         Submit(Read<GameObject>("pause"), "WEITERSPIELEN");
         yield return new WaitForSecondsRealtime(.1f);
@@ -368,7 +368,7 @@ public sealed class QaIndustrialReview : MonoBehaviour {
         bool still = true;
         // Polled every frame with exact comparisons, so any drift during the ready phase clears
         // the flag.
-        while (sim.Phase == MatchPhase.Kickoff && Time.realtimeSinceStartup < deadline) {
+        while (sim.Phase == MatchPhase.Ready && Time.realtimeSinceStartup < deadline) {
             if (sim.RemainingSeconds != 90 || sim.ElapsedSeconds != elapsed || sim.Ball.Position != Vector2.zero || sim.Ball.Owner != -1) still = false;
             for (int i = 0; i < positions.Length; i++) if (sim.Players[i].Position != positions[i] || sim.Players[i].Velocity != Vector2.zero) still = false;
             yield return null;
