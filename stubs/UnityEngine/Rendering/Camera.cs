@@ -1,0 +1,100 @@
+// Stand-in for the engine (not the engine): rendering, cameras. Only what the game calls.
+using System;
+
+namespace UnityEngine
+{
+    public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
+
+    // Projection is real: camera position and rotation (scale ignored), field of view or orthographic size,
+    // and the pixel size of the target (targetTexture, else the 1920x1080 screen) times the viewport rect.
+    // Render() draws nothing.
+    public class Camera : Behaviour
+    {
+        float? aspect_;
+        public float fieldOfView { get; set; } = 60f;
+        public float nearClipPlane { get; set; } = 0.3f;
+        public float farClipPlane { get; set; } = 1000f;
+        public bool orthographic { get; set; }
+        public float orthographicSize { get; set; } = 5f;
+        public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
+        public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
+        public RenderTexture targetTexture { get; set; }
+        public int cullingMask { get; set; } = -1;
+        public float depth { get; set; }
+        public bool allowHDR { get; set; } = true;
+        public bool allowMSAA { get; set; } = true;
+        public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
+
+        public Rect pixelRect
+        {
+            get
+            {
+                float w = targetTexture != null ? targetTexture.width : Screen.width, h = targetTexture != null ? targetTexture.height : Screen.height;
+                Rect r = rect;
+                float x0 = Math.Clamp(r.xMin, 0f, 1f), y0 = Math.Clamp(r.yMin, 0f, 1f), x1 = Math.Clamp(r.xMax, 0f, 1f), y1 = Math.Clamp(r.yMax, 0f, 1f);
+                return new Rect(x0 * w, y0 * h, (x1 - x0) * w, (y1 - y0) * h);
+            }
+        }
+        public int pixelWidth => (int)Math.Round(pixelRect.width);
+        public int pixelHeight => (int)Math.Round(pixelRect.height);
+        public float aspect { get => aspect_ ?? (pixelRect.height > 0f ? pixelRect.width / pixelRect.height : 1f); set => aspect_ = value; }
+        public void ResetAspect() => aspect_ = null;
+
+        public void Render() { }
+
+        // Camera space here: x right, y up, z forward (distance in front of the camera).
+        Vector3 ToView(Vector3 world) => Quaternion.Inverse(transform.rotation) * (world - transform.position);
+        Vector3 FromView(Vector3 view) => transform.position + transform.rotation * view;
+        Vector2 HalfExtent(float z)
+        {
+            float hy = orthographic ? orthographicSize : (float)Math.Tan(fieldOfView * Math.PI / 360.0) * z;
+            return new Vector2(hy * aspect, hy);
+        }
+        Vector3 ViewToViewport(Vector3 v)
+        {
+            Vector2 e = HalfExtent(orthographic ? 1f : v.z);
+            return new Vector3(0.5f + 0.5f * v.x / e.x, 0.5f + 0.5f * v.y / e.y, v.z);
+        }
+        Vector3 ViewportToView(Vector3 p)
+        {
+            Vector2 e = HalfExtent(orthographic ? 1f : p.z);
+            return new Vector3((p.x * 2f - 1f) * e.x, (p.y * 2f - 1f) * e.y, p.z);
+        }
+        Vector3 ViewportToScreen(Vector3 p) { Rect r = pixelRect; return new Vector3(r.xMin + p.x * r.width, r.yMin + p.y * r.height, p.z); }
+        Vector3 ScreenToViewport(Vector3 p) { Rect r = pixelRect; return new Vector3((p.x - r.xMin) / r.width, (p.y - r.yMin) / r.height, p.z); }
+
+        // Culling test: false only when all 8 corners of the box lie outside one plane of the view volume.
+        internal bool Sees(Bounds b)
+        {
+            var c = new Vector3[8]; Vector3 bc = b.center, e = b.size * 0.5f;
+            for (int i = 0; i < 8; i++) c[i] = ToView(bc + new Vector3((i & 1) == 0 ? -e.x : e.x, (i & 2) == 0 ? -e.y : e.y, (i & 4) == 0 ? -e.z : e.z));
+            float tan = orthographic ? 0f : (float)Math.Tan(fieldOfView * Math.PI / 360.0), a = aspect, o = orthographic ? orthographicSize : 0f;
+            for (int plane = 0; plane < 6; plane++)
+            {
+                bool allOut = true;
+                foreach (var p in c)
+                {
+                    float ey = o + tan * p.z, ex = ey * a;
+                    bool outside = plane == 0 ? p.z < nearClipPlane : plane == 1 ? p.z > farClipPlane : plane == 2 ? p.x > ex : plane == 3 ? p.x < -ex : plane == 4 ? p.y > ey : p.y < -ey;
+                    if (!outside) { allOut = false; break; }
+                }
+                if (allOut) return false;
+            }
+            return true;
+        }
+
+        public Vector3 WorldToViewportPoint(Vector3 position) => ViewToViewport(ToView(position));
+        public Vector3 WorldToScreenPoint(Vector3 position) => ViewportToScreen(WorldToViewportPoint(position));
+        public Vector3 ViewportToWorldPoint(Vector3 position) => FromView(ViewportToView(position));
+        public Vector3 ScreenToWorldPoint(Vector3 position) => ViewportToWorldPoint(ScreenToViewport(position));
+        public Vector3 ScreenToViewportPoint(Vector3 position) => ScreenToViewport(position);
+        public Vector3 ViewportToScreenPoint(Vector3 position) => ViewportToScreen(position);
+        public Ray ViewportPointToRay(Vector3 position)
+        {
+            Vector3 near = ViewportToView(new Vector3(position.x, position.y, nearClipPlane));
+            Vector3 dir = orthographic ? new Vector3(0f, 0f, 1f) : near;
+            return new Ray(FromView(near), transform.rotation * dir.normalized);
+        }
+        public Ray ScreenPointToRay(Vector3 position) => ViewportPointToRay(ScreenToViewport(position));
+    }
+}

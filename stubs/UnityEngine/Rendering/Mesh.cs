@@ -1,0 +1,215 @@
+// Stand-in for the engine (not the engine): rendering, mesh data. Only what the game calls.
+using System;
+using System.Collections.Generic;
+using UnityEngine.Rendering;
+
+namespace UnityEngine
+{
+    // Only as bind poses (row r, column c in mRC); the game itself does no matrix maths.
+    public struct Matrix4x4
+    {
+        public float m00, m01, m02, m03, m10, m11, m12, m13, m20, m21, m22, m23, m30, m31, m32, m33;
+        public static Matrix4x4 identity => new Matrix4x4 { m00 = 1f, m11 = 1f, m22 = 1f, m33 = 1f };
+    }
+
+    public struct BoneWeight
+    {
+        public int boneIndex0, boneIndex1, boneIndex2, boneIndex3;
+        public float weight0, weight1, weight2, weight3;
+    }
+
+    public sealed class Mesh : Object
+    {
+        Vector3[] vertices_ = new Vector3[0], normals_ = new Vector3[0];
+        Vector4[] tangents_ = new Vector4[0];
+        Vector2[] uv_ = new Vector2[0], uv2_ = new Vector2[0];
+        Color[] colors_ = new Color[0];
+        BoneWeight[] boneWeights_ = new BoneWeight[0];
+        Matrix4x4[] bindposes_ = new Matrix4x4[0];
+        List<int[]> subMeshes = new List<int[]> { new int[0] };
+        Bounds bounds_;
+        bool readable = true;
+
+        public Mesh() { }
+
+        static T[] Copy<T>(T[] a) => a == null ? new T[0] : (T[])a.Clone();
+        void Check() { if (!readable) throw new InvalidOperationException("Not allowed to access the data of mesh '" + name + "': it is not readable"); }
+
+        public bool isReadable => readable;
+        public IndexFormat indexFormat { get; set; } = IndexFormat.UInt16;
+        public int vertexCount => vertices_.Length;
+        public Bounds bounds { get => bounds_; set => bounds_ = value; }
+        public Vector3[] vertices { get { Check(); return Copy(vertices_); } set { Check(); vertices_ = Copy(value); } }
+        public Vector3[] normals { get { Check(); return Copy(normals_); } set { Check(); normals_ = Copy(value); } }
+        public Vector4[] tangents { get { Check(); return Copy(tangents_); } set { Check(); tangents_ = Copy(value); } }
+        public Vector2[] uv { get { Check(); return Copy(uv_); } set { Check(); uv_ = Copy(value); } }
+        public Vector2[] uv2 { get { Check(); return Copy(uv2_); } set { Check(); uv2_ = Copy(value); } }
+        public Color[] colors { get { Check(); return Copy(colors_); } set { Check(); colors_ = Copy(value); } }
+        public BoneWeight[] boneWeights { get { Check(); return Copy(boneWeights_); } set { Check(); boneWeights_ = Copy(value); } }
+        public Matrix4x4[] bindposes { get => Copy(bindposes_); set => bindposes_ = Copy(value); }
+
+        public int subMeshCount
+        {
+            get => subMeshes.Count;
+            set
+            {
+                if (value < 0) throw new ArgumentOutOfRangeException(nameof(value));
+                while (subMeshes.Count > value) subMeshes.RemoveAt(subMeshes.Count - 1);
+                while (subMeshes.Count < value) subMeshes.Add(new int[0]);
+            }
+        }
+
+        public int[] triangles
+        {
+            get { Check(); var all = new List<int>(); foreach (var s in subMeshes) all.AddRange(s); return all.ToArray(); }
+            set { Check(); subMeshes.Clear(); subMeshes.Add(CheckIndices(value)); RecalculateBounds(); }
+        }
+
+        int[] CheckIndices(IList<int> t)
+        {
+            if (t == null) throw new ArgumentNullException("triangles");
+            if (t.Count % 3 != 0) throw new ArgumentException("Mesh '" + name + "': the number of supplied triangle indices must be a multiple of 3.");
+            foreach (int i in t) if (i < 0 || i >= vertices_.Length) throw new ArgumentException("Mesh '" + name + "': some indices are referencing out of bounds vertices.");
+            var a = new int[t.Count]; t.CopyTo(a, 0); return a;
+        }
+
+        public int[] GetTriangles(int submesh) { Check(); return Copy(subMeshes[submesh]); }
+        public void SetTriangles(int[] triangles, int submesh, bool calculateBounds = true) => SetTriangles((IList<int>)triangles, submesh, calculateBounds);
+        public void SetTriangles(List<int> triangles, int submesh, bool calculateBounds = true) => SetTriangles((IList<int>)triangles, submesh, calculateBounds);
+        void SetTriangles(IList<int> t, int submesh, bool calculateBounds)
+        {
+            Check();
+            if (submesh < 0 || submesh >= subMeshes.Count) throw new IndexOutOfRangeException("Mesh.SetTriangles: submesh index out of range.");
+            subMeshes[submesh] = CheckIndices(t);
+            if (calculateBounds) RecalculateBounds();
+        }
+
+        public void SetVertices(List<Vector3> inVertices) { Check(); vertices_ = inVertices.ToArray(); }
+        public void GetVertices(List<Vector3> list) { Check(); list.Clear(); list.AddRange(vertices_); }
+        public void SetUVs(int channel, List<Vector2> uvs)
+        {
+            Check();
+            if (channel == 0) uv_ = uvs.ToArray(); else if (channel == 1) uv2_ = uvs.ToArray();
+            else throw new ArgumentOutOfRangeException(nameof(channel));
+        }
+
+        public void Clear(bool keepVertexLayout = true)
+        {
+            vertices_ = new Vector3[0]; normals_ = new Vector3[0]; tangents_ = new Vector4[0]; uv_ = new Vector2[0]; uv2_ = new Vector2[0];
+            colors_ = new Color[0]; boneWeights_ = new BoneWeight[0]; subMeshes = new List<int[]> { new int[0] }; bounds_ = default;
+        }
+
+        public void MarkDynamic() { }
+        public void UploadMeshData(bool markNoLongerReadable) { if (markNoLongerReadable) readable = false; }
+
+        public void RecalculateBounds()
+        {
+            Check();
+            if (vertices_.Length == 0) { bounds_ = default; return; }
+            Vector3 min = vertices_[0], max = vertices_[0];
+            foreach (var v in vertices_) { min = Geo.Min(min, v); max = Geo.Max(max, v); }
+            bounds_ = new Bounds((min + max) * 0.5f, max - min);
+        }
+
+        public void RecalculateNormals()
+        {
+            Check();
+            var n = new Vector3[vertices_.Length];
+            foreach (var t in subMeshes)
+                for (int i = 0; i + 2 < t.Length; i += 3)
+                {
+                    Vector3 a = vertices_[t[i]], b = vertices_[t[i + 1]], c = vertices_[t[i + 2]];
+                    Vector3 f = Vector3.Cross(b - a, c - a);
+                    n[t[i]] += f; n[t[i + 1]] += f; n[t[i + 2]] += f;
+                }
+            for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
+            normals_ = n;
+        }
+
+        public void RecalculateTangents()
+        {
+            Check();
+            int count = vertices_.Length;
+            var tan = new Vector3[count]; var bit = new Vector3[count];
+            if (uv_.Length == count)
+                foreach (var t in subMeshes)
+                    for (int i = 0; i + 2 < t.Length; i += 3)
+                    {
+                        int i0 = t[i], i1 = t[i + 1], i2 = t[i + 2];
+                        Vector3 e1 = vertices_[i1] - vertices_[i0], e2 = vertices_[i2] - vertices_[i0];
+                        Vector2 d1 = uv_[i1] - uv_[i0], d2 = uv_[i2] - uv_[i0];
+                        float det = d1.x * d2.y - d2.x * d1.y;
+                        if (Math.Abs(det) < 1e-12f) continue;
+                        float r = 1f / det;
+                        Vector3 s = (e1 * d2.y - e2 * d1.y) * r, u = (e2 * d1.x - e1 * d2.x) * r;
+                        tan[i0] += s; tan[i1] += s; tan[i2] += s; bit[i0] += u; bit[i1] += u; bit[i2] += u;
+                    }
+            var result = new Vector4[count];
+            for (int i = 0; i < count; i++)
+            {
+                Vector3 nrm = i < normals_.Length ? normals_[i] : Vector3.zero;
+                Vector3 tg = (tan[i] - nrm * Vector3.Dot(nrm, tan[i])).normalized;
+                if (tg.sqrMagnitude < 0.5f) tg = Geo.AnyPerpendicular(nrm);
+                float w = Vector3.Dot(Vector3.Cross(nrm, tg), bit[i]) < 0f ? -1f : 1f;
+                result[i] = new Vector4(tg.x, tg.y, tg.z, w);
+            }
+            tangents_ = result;
+        }
+
+        internal Vector3[] RawVertices => vertices_;
+        internal Vector3[] RawNormals => normals_;
+        internal Vector4[] RawTangents => tangents_;
+        internal Vector2[] RawUV => uv_;
+        internal BoneWeight[] RawBoneWeights => boneWeights_;
+        internal Matrix4x4[] RawBindposes => bindposes_;
+        internal List<int[]> RawSubMeshes => subMeshes;
+
+        internal override Object CloneForInstantiate() { var m = (Mesh)base.CloneForInstantiate(); CopyTo(m); return m; }
+        internal void CopyTo(Mesh m)
+        {
+            m.vertices_ = Copy(vertices_); m.normals_ = Copy(normals_); m.tangents_ = Copy(tangents_); m.uv_ = Copy(uv_); m.uv2_ = Copy(uv2_);
+            m.colors_ = Copy(colors_); m.boneWeights_ = Copy(boneWeights_); m.bindposes_ = Copy(bindposes_);
+            m.subMeshes = subMeshes.ConvertAll(Copy); m.bounds_ = bounds_; m.indexFormat = indexFormat;
+        }
+
+        internal void SetBaked(Vector3[] v, Vector3[] n, Vector4[] t, Mesh source)
+        {
+            vertices_ = v; normals_ = n; tangents_ = t; uv_ = Copy(source.uv_); uv2_ = Copy(source.uv2_); colors_ = Copy(source.colors_);
+            boneWeights_ = new BoneWeight[0]; bindposes_ = new Matrix4x4[0]; readable = true;
+            subMeshes = source.subMeshes.ConvertAll(Copy); indexFormat = source.indexFormat;
+            RecalculateBounds();
+        }
+    }
+
+    // Small geometry helpers the rendering stand-in shares (not engine API).
+    static class Geo
+    {
+        public static Vector3 Min(Vector3 a, Vector3 b) => new Vector3(Math.Min(a.x, b.x), Math.Min(a.y, b.y), Math.Min(a.z, b.z));
+        public static Vector3 Max(Vector3 a, Vector3 b) => new Vector3(Math.Max(a.x, b.x), Math.Max(a.y, b.y), Math.Max(a.z, b.z));
+        public static Vector3 AnyPerpendicular(Vector3 n)
+        {
+            Vector3 p = Vector3.Cross(n, Math.Abs(n.y) < 0.99f ? Vector3.up : Vector3.right);
+            return p.sqrMagnitude > 1e-12f ? p.normalized : Vector3.right;
+        }
+        public static Vector3 Point(Matrix4x4 m, Vector3 p) => new Vector3(
+            m.m00 * p.x + m.m01 * p.y + m.m02 * p.z + m.m03,
+            m.m10 * p.x + m.m11 * p.y + m.m12 * p.z + m.m13,
+            m.m20 * p.x + m.m21 * p.y + m.m22 * p.z + m.m23);
+        public static Vector3 Dir(Matrix4x4 m, Vector3 p) => new Vector3(
+            m.m00 * p.x + m.m01 * p.y + m.m02 * p.z,
+            m.m10 * p.x + m.m11 * p.y + m.m12 * p.z,
+            m.m20 * p.x + m.m21 * p.y + m.m22 * p.z);
+        // World bounds of a local box under a transform (the 8 corners, as the engine's renderer bounds).
+        public static Bounds WorldBox(Transform t, Bounds local)
+        {
+            if (t == null) return local;
+            Vector3 c = local.center, e = local.size * 0.5f, min = default, max = default;
+            for (int i = 0; i < 8; i++)
+            {
+                Vector3 p = t.TransformPoint(c + new Vector3((i & 1) == 0 ? -e.x : e.x, (i & 2) == 0 ? -e.y : e.y, (i & 4) == 0 ? -e.z : e.z));
+                if (i == 0) min = max = p; else { min = Min(min, p); max = Max(max, p); }
+            }
+            return new Bounds((min + max) * 0.5f, max - min);
+        }
+    }
+}
