@@ -1,0 +1,93 @@
+// Stand-in for the engine (not the engine): Core. Only what the game calls.
+using System;
+using System.IO;
+
+namespace UnityEngine
+{
+    public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
+
+    public static class Application
+    {
+        public delegate void LogCallback(string condition, string stackTrace, LogType type);
+        public static event LogCallback logMessageReceived;
+
+        // $XDG_CONFIG_HOME (else ~/.config)/<company>/<product>, read on each call so a run can be isolated.
+        public static string persistentDataPath
+        {
+            get
+            {
+                var root = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+                if (string.IsNullOrEmpty(root)) root = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".config");
+                var p = Path.Combine(root, "RalbeLor", "RalbeLor");
+                Directory.CreateDirectory(p);
+                return p;
+            }
+        }
+        public static string dataPath => Path.Combine(Resources.GameDirectory, "RalbeLor_Data");
+        public static bool isEditor => false;
+        public static bool isFocused => true;
+        public static bool runInBackground { get; set; }
+        public static int targetFrameRate { get; set; } = -1;
+        public static void Quit() => Quit(0);
+        public static void Quit(int exitCode) => EngineHost.RequestQuit(exitCode);
+
+        internal static void Raise(string condition, string stackTrace, LogType type)
+        {
+            var h = logMessageReceived;
+            if (h == null) return;
+            foreach (LogCallback d in h.GetInvocationList())
+                try { d(condition, stackTrace, type); }
+                catch (Exception e) { Console.Error.WriteLine("Exception in logMessageReceived handler: " + e); }
+        }
+        internal static void Reset() { logMessageReceived = null; runInBackground = false; targetFrameRate = -1; QualitySettings.vSyncCount = 1; }
+    }
+
+    public static class Debug
+    {
+        public static void Log(object message) => Write(message, LogType.Log);
+        public static void LogWarning(object message) => Write(message, LogType.Warning);
+        public static void LogError(object message) => Write(message, LogType.Error);
+        public static void LogException(Exception exception)
+        {
+            var text = exception.GetType().FullName + ": " + exception.Message;
+            Console.Error.WriteLine(text + Environment.NewLine + exception.StackTrace);
+            Application.Raise(text, exception.StackTrace ?? "", LogType.Exception);
+        }
+        static void Write(object message, LogType type)
+        {
+            var text = message == null ? "Null" : message is Object o && !o ? "null" : message.ToString();
+            if (type == LogType.Log) Console.Out.WriteLine(text); else Console.Error.WriteLine(text);
+            Application.Raise(text, "", type);
+        }
+    }
+
+    public enum FullScreenMode { ExclusiveFullScreen = 0, FullScreenWindow = 1, MaximizedWindow = 2, Windowed = 3 }
+    public struct RefreshRate { public uint numerator, denominator; public double value => denominator == 0 ? 0 : (double)numerator / denominator; }
+    public struct Resolution { public int width, height; public RefreshRate refreshRateRatio; }
+
+    public static class Screen
+    {
+        public static int width => 1920;
+        public static int height => 1080;
+        public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.FullScreenWindow;
+        public static Resolution currentResolution => new Resolution { width = 1920, height = 1080, refreshRateRatio = new RefreshRate { numerator = 60, denominator = 1 } };
+        internal static void Reset() => fullScreenMode = FullScreenMode.FullScreenWindow;
+    }
+
+    // No GPU on these machines: the engine reports its null device.
+    public static class SystemInfo
+    {
+        public static string graphicsDeviceName => "Null Device";
+        public static Rendering.GraphicsDeviceType graphicsDeviceType => Rendering.GraphicsDeviceType.Null;
+    }
+
+    public static class QualitySettings
+    {
+        public static int vSyncCount { get; set; } = 1;
+    }
+}
+
+namespace UnityEngine.Rendering
+{
+    public enum GraphicsDeviceType { Null = 4 }
+}
