@@ -10,6 +10,7 @@ namespace UnityEngine
         internal Transform tr;
         bool selfActive = true;
         public int layer { get; set; }
+        public bool isStatic { get; set; }
 
         public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, null) { }

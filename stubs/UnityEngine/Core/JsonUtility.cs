@@ -78,8 +78,8 @@ namespace UnityEngine
                 case "Vector3": case "Vector3Int": return new[] { "x", "y", "z" };
                 case "Vector4": case "Quaternion": return new[] { "x", "y", "z", "w" };
                 case "Color": case "Color32": return new[] { "r", "g", "b", "a" };
-                case "Rect": return new[] { "x", "y", "width", "height" };
-                case "Bounds": return new[] { "m_Center:center", "m_Extent:extents" };
+                case "Rect": return new[] { "x:m_X", "y:m_Y", "width:m_Width", "height:m_Height" };
+                case "Bounds": return new[] { "m_Center", "m_Extent:m_Extents" };
                 default: return null;
             }
         }
@@ -87,7 +87,7 @@ namespace UnityEngine
         {
             int c = spec.IndexOf(':');
             string json = c < 0 ? spec : spec.Substring(0, c), name = c < 0 ? spec : spec.Substring(c + 1);
-            return (json, (MemberInfo)t.GetField(name) ?? t.GetProperty(name));
+            return (json, (MemberInfo)t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) ?? t.GetProperty(name));
         }
 
         // ---- writing ----
@@ -102,6 +102,7 @@ namespace UnityEngine
                 foreach (var spec in names)
                 {
                     var (json, m) = EngineMember(t, spec);
+                    if (m == null) continue;
                     var v = m is FieldInfo fi ? fi.GetValue(obj) : ((PropertyInfo)m).GetValue(obj);
                     WriteMember(sb, json, v, v.GetType(), pretty, depth, ref first);
                 }
@@ -181,10 +182,10 @@ namespace UnityEngine
                 foreach (var spec in names)
                 {
                     var (json, m) = EngineMember(t, spec);
-                    if (!el.TryGetProperty(json, out var p)) continue;
+                    if (m == null || !el.TryGetProperty(json, out var p)) continue;
                     var mt = m is FieldInfo fi ? fi.FieldType : ((PropertyInfo)m).PropertyType;
                     if (!TryRead(p, mt, depth, out var v)) continue;
-                    if (m is FieldInfo f2) f2.SetValue(obj, v); else ((PropertyInfo)m).SetValue(obj, v);
+                    if (m is FieldInfo f2) f2.SetValue(obj, v); else if (((PropertyInfo)m).CanWrite) ((PropertyInfo)m).SetValue(obj, v);
                 }
                 return obj;
             }
