@@ -10,7 +10,7 @@ namespace Unity.Profiling
 {
     public enum ProfilerMarkerDataUnit : byte { TimeNanoseconds = 1 }
 
-    public enum ProfilerRecorderOptions { Default = 24 }
+    public enum ProfilerRecorderOptions { Default }
 
     public readonly struct ProfilerCategory
     {
