@@ -6,7 +6,7 @@ namespace UnityEngine
     [Serializable]
     public struct Keyframe
     {
-        public float time, value;
+        readonly float time, value;
         public Keyframe(float time, float value) { this.time = time; this.value = value; }
     }
 
