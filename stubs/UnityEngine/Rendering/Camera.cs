@@ -21,8 +21,6 @@ namespace UnityEngine
         public RenderTexture targetTexture { get; set; }
         public int cullingMask { get; set; } = -1;
         public float depth { get; set; }
-        public bool allowHDR { get; set; } = true;
-        public bool allowMSAA { get; set; } = true;
         public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
 
         public Rect pixelRect
@@ -35,10 +33,7 @@ namespace UnityEngine
                 return new Rect(x0 * w, y0 * h, (x1 - x0) * w, (y1 - y0) * h);
             }
         }
-        public int pixelWidth => (int)Math.Round(pixelRect.width);
-        public int pixelHeight => (int)Math.Round(pixelRect.height);
         public float aspect { get => aspect_ ?? (pixelRect.height > 0f ? pixelRect.width / pixelRect.height : 1f); set => aspect_ = value; }
-        public void ResetAspect() => aspect_ = null;
 
         public void Render() { }
 
@@ -87,9 +82,7 @@ namespace UnityEngine
         public Vector3 WorldToScreenPoint(Vector3 position) => ViewportToScreen(WorldToViewportPoint(position));
         public Vector3 ViewportToWorldPoint(Vector3 position) => FromView(ViewportToView(position));
         public Vector3 ScreenToWorldPoint(Vector3 position) => ViewportToWorldPoint(ScreenToViewport(position));
-        public Vector3 ScreenToViewportPoint(Vector3 position) => ScreenToViewport(position);
-        public Vector3 ViewportToScreenPoint(Vector3 position) => ViewportToScreen(position);
-        public Ray ViewportPointToRay(Vector3 position)
+        Ray ViewportPointToRay(Vector3 position)
         {
             Vector3 near = ViewportToView(new Vector3(position.x, position.y, nearClipPlane));
             Vector3 dir = orthographic ? new Vector3(0f, 0f, 1f) : near;

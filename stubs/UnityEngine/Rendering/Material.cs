@@ -62,7 +62,7 @@ namespace UnityEngine
         public Material(Material source)
         {
             if (source is null) throw new ArgumentNullException(nameof(source));
-            name = source.name; renderQueue = source.renderQueue; enableInstancing = source.enableInstancing; CopyFrom(source);
+            name = source.name; enableInstancing = source.enableInstancing; CopyFrom(source);
         }
         void CopyFrom(Material s)
         {
@@ -73,10 +73,8 @@ namespace UnityEngine
         internal override Object CloneForInstantiate() { var m = (Material)base.CloneForInstantiate(); m.CopyFrom(this); return m; }
 
         public Shader shader { get => shader_; set => shader_ = value; }
-        public int renderQueue { get; set; } = -1;
         public bool enableInstancing { get; set; }
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
-        public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
 
         object Default(string name) => shader_ != null && shader_.declared.TryGetValue(name, out var d) ? d : null;
         public bool HasProperty(string name) => (shader_ != null && shader_.declared.ContainsKey(name))

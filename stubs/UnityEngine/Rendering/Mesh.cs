@@ -1,7 +1,6 @@
 // Stand-in for the engine (not the engine): rendering, mesh data. Only what the game calls.
 using System;
 using System.Collections.Generic;
-using UnityEngine.Rendering;
 
 namespace UnityEngine
 {
@@ -22,47 +21,31 @@ namespace UnityEngine
     {
         Vector3[] vertices_ = new Vector3[0], normals_ = new Vector3[0];
         Vector4[] tangents_ = new Vector4[0];
-        Vector2[] uv_ = new Vector2[0], uv2_ = new Vector2[0];
-        Color[] colors_ = new Color[0];
+        Vector2[] uv_ = new Vector2[0];
         BoneWeight[] boneWeights_ = new BoneWeight[0];
         Matrix4x4[] bindposes_ = new Matrix4x4[0];
         List<int[]> subMeshes = new List<int[]> { new int[0] };
         Bounds bounds_;
-        bool readable = true;
 
         public Mesh() { }
 
         static T[] Copy<T>(T[] a) => a == null ? new T[0] : (T[])a.Clone();
-        void Check() { if (!readable) throw new InvalidOperationException("Not allowed to access the data of mesh '" + name + "': it is not readable"); }
 
-        public bool isReadable => readable;
-        public IndexFormat indexFormat { get; set; } = IndexFormat.UInt16;
+        public bool isReadable => true;   // meshes made or loaded here always keep their data
         public int vertexCount => vertices_.Length;
-        public Bounds bounds { get => bounds_; set => bounds_ = value; }
-        public Vector3[] vertices { get { Check(); return Copy(vertices_); } set { Check(); vertices_ = Copy(value); } }
-        public Vector3[] normals { get { Check(); return Copy(normals_); } set { Check(); normals_ = Copy(value); } }
-        public Vector4[] tangents { get { Check(); return Copy(tangents_); } set { Check(); tangents_ = Copy(value); } }
-        public Vector2[] uv { get { Check(); return Copy(uv_); } set { Check(); uv_ = Copy(value); } }
-        public Vector2[] uv2 { get { Check(); return Copy(uv2_); } set { Check(); uv2_ = Copy(value); } }
-        public Color[] colors { get { Check(); return Copy(colors_); } set { Check(); colors_ = Copy(value); } }
-        public BoneWeight[] boneWeights { get { Check(); return Copy(boneWeights_); } set { Check(); boneWeights_ = Copy(value); } }
+        public Bounds bounds => bounds_;
+        public Vector3[] vertices { get => Copy(vertices_); set => vertices_ = Copy(value); }
+        public Vector3[] normals { get => Copy(normals_); set => normals_ = Copy(value); }
+        public Vector2[] uv { get => Copy(uv_); set => uv_ = Copy(value); }
+        public BoneWeight[] boneWeights { get => Copy(boneWeights_); set => boneWeights_ = Copy(value); }
         public Matrix4x4[] bindposes { get => Copy(bindposes_); set => bindposes_ = Copy(value); }
 
-        public int subMeshCount
-        {
-            get => subMeshes.Count;
-            set
-            {
-                if (value < 0) throw new ArgumentOutOfRangeException(nameof(value));
-                while (subMeshes.Count > value) subMeshes.RemoveAt(subMeshes.Count - 1);
-                while (subMeshes.Count < value) subMeshes.Add(new int[0]);
-            }
-        }
+        public int subMeshCount => subMeshes.Count;
 
         public int[] triangles
         {
-            get { Check(); var all = new List<int>(); foreach (var s in subMeshes) all.AddRange(s); return all.ToArray(); }
-            set { Check(); subMeshes.Clear(); subMeshes.Add(CheckIndices(value)); RecalculateBounds(); }
+            get { var all = new List<int>(); foreach (var s in subMeshes) all.AddRange(s); return all.ToArray(); }
+            set { subMeshes.Clear(); subMeshes.Add(CheckIndices(value)); RecalculateBounds(); }
         }
 
         int[] CheckIndices(IList<int> t)
@@ -73,38 +56,30 @@ namespace UnityEngine
             var a = new int[t.Count]; t.CopyTo(a, 0); return a;
         }
 
-        public int[] GetTriangles(int submesh) { Check(); return Copy(subMeshes[submesh]); }
-        public void SetTriangles(int[] triangles, int submesh, bool calculateBounds = true) => SetTriangles((IList<int>)triangles, submesh, calculateBounds);
         public void SetTriangles(List<int> triangles, int submesh, bool calculateBounds = true) => SetTriangles((IList<int>)triangles, submesh, calculateBounds);
         void SetTriangles(IList<int> t, int submesh, bool calculateBounds)
         {
-            Check();
             if (submesh < 0 || submesh >= subMeshes.Count) throw new IndexOutOfRangeException("Mesh.SetTriangles: submesh index out of range.");
             subMeshes[submesh] = CheckIndices(t);
             if (calculateBounds) RecalculateBounds();
         }
 
-        public void SetVertices(List<Vector3> inVertices) { Check(); vertices_ = inVertices.ToArray(); }
-        public void GetVertices(List<Vector3> list) { Check(); list.Clear(); list.AddRange(vertices_); }
+        public void SetVertices(List<Vector3> inVertices) => vertices_ = inVertices.ToArray();
+        public void GetVertices(List<Vector3> list) { list.Clear(); list.AddRange(vertices_); }
         public void SetUVs(int channel, List<Vector2> uvs)
         {
-            Check();
-            if (channel == 0) uv_ = uvs.ToArray(); else if (channel == 1) uv2_ = uvs.ToArray();
-            else throw new ArgumentOutOfRangeException(nameof(channel));
+            if (channel != 0) throw new ArgumentOutOfRangeException(nameof(channel));
+            uv_ = uvs.ToArray();
         }
 
-        public void Clear(bool keepVertexLayout = true)
+        internal void Clear()
         {
-            vertices_ = new Vector3[0]; normals_ = new Vector3[0]; tangents_ = new Vector4[0]; uv_ = new Vector2[0]; uv2_ = new Vector2[0];
-            colors_ = new Color[0]; boneWeights_ = new BoneWeight[0]; subMeshes = new List<int[]> { new int[0] }; bounds_ = default;
+            vertices_ = new Vector3[0]; normals_ = new Vector3[0]; tangents_ = new Vector4[0]; uv_ = new Vector2[0];
+            boneWeights_ = new BoneWeight[0]; subMeshes = new List<int[]> { new int[0] }; bounds_ = default;
         }
-
-        public void MarkDynamic() { }
-        public void UploadMeshData(bool markNoLongerReadable) { if (markNoLongerReadable) readable = false; }
 
         public void RecalculateBounds()
         {
-            Check();
             if (vertices_.Length == 0) { bounds_ = default; return; }
             Vector3 min = vertices_[0], max = vertices_[0];
             foreach (var v in vertices_) { min = Geo.Min(min, v); max = Geo.Max(max, v); }
@@ -113,7 +88,6 @@ namespace UnityEngine
 
         public void RecalculateNormals()
         {
-            Check();
             var n = new Vector3[vertices_.Length];
             foreach (var t in subMeshes)
                 for (int i = 0; i + 2 < t.Length; i += 3)
@@ -128,8 +102,7 @@ namespace UnityEngine
 
         public void RecalculateTangents()
         {
-            Check();
-            int count = vertices_.Length;
+                        int count = vertices_.Length;
             var tan = new Vector3[count]; var bit = new Vector3[count];
             if (uv_.Length == count)
                 foreach (var t in subMeshes)
@@ -139,7 +112,7 @@ namespace UnityEngine
                         Vector3 e1 = vertices_[i1] - vertices_[i0], e2 = vertices_[i2] - vertices_[i0];
                         Vector2 d1 = uv_[i1] - uv_[i0], d2 = uv_[i2] - uv_[i0];
                         float det = d1.x * d2.y - d2.x * d1.y;
-                        if (Math.Abs(det) < 1e-12f) continue;
+            if (Math.Abs(det) < 1e-12f) continue;
                         float r = 1f / det;
                         Vector3 s = (e1 * d2.y - e2 * d1.y) * r, u = (e2 * d1.x - e1 * d2.x) * r;
                         tan[i0] += s; tan[i1] += s; tan[i2] += s; bit[i0] += u; bit[i1] += u; bit[i2] += u;
@@ -167,16 +140,16 @@ namespace UnityEngine
         internal override Object CloneForInstantiate() { var m = (Mesh)base.CloneForInstantiate(); CopyTo(m); return m; }
         internal void CopyTo(Mesh m)
         {
-            m.vertices_ = Copy(vertices_); m.normals_ = Copy(normals_); m.tangents_ = Copy(tangents_); m.uv_ = Copy(uv_); m.uv2_ = Copy(uv2_);
-            m.colors_ = Copy(colors_); m.boneWeights_ = Copy(boneWeights_); m.bindposes_ = Copy(bindposes_);
-            m.subMeshes = subMeshes.ConvertAll(Copy); m.bounds_ = bounds_; m.indexFormat = indexFormat;
+            m.vertices_ = Copy(vertices_); m.normals_ = Copy(normals_); m.tangents_ = Copy(tangents_); m.uv_ = Copy(uv_);
+            m.boneWeights_ = Copy(boneWeights_); m.bindposes_ = Copy(bindposes_);
+            m.subMeshes = subMeshes.ConvertAll(Copy); m.bounds_ = bounds_;
         }
 
         internal void SetBaked(Vector3[] v, Vector3[] n, Vector4[] t, Mesh source)
         {
-            vertices_ = v; normals_ = n; tangents_ = t; uv_ = Copy(source.uv_); uv2_ = Copy(source.uv2_); colors_ = Copy(source.colors_);
-            boneWeights_ = new BoneWeight[0]; bindposes_ = new Matrix4x4[0]; readable = true;
-            subMeshes = source.subMeshes.ConvertAll(Copy); indexFormat = source.indexFormat;
+            vertices_ = v; normals_ = n; tangents_ = t; uv_ = Copy(source.uv_);
+            boneWeights_ = new BoneWeight[0]; bindposes_ = new Matrix4x4[0];
+            subMeshes = source.subMeshes.ConvertAll(Copy);
             RecalculateBounds();
         }
     }

@@ -5,7 +5,6 @@ using System;
 namespace UnityEngine.Rendering
 {
     public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
-    public enum IndexFormat { UInt16, UInt32 }
     public enum LightUnit { Lumen, Candela, Lux, Nits, Ev100 }
 }
 

@@ -5,7 +5,6 @@ using UnityEngine.Rendering;
 
 namespace UnityEngine
 {
-    public enum SkinQuality { Auto = 0, Bone1 = 1, Bone2 = 2, Bone4 = 4 }
     public enum LineAlignment { View, TransformZ }
     public enum LineTextureMode { Stretch, Tile, DistributePerSegment, RepeatPerSegment }
 
@@ -90,7 +89,6 @@ namespace UnityEngine
         Transform[] bones_ = new Transform[0];
         public Transform rootBone { get; set; }
         public bool updateWhenOffscreen { get; set; }
-        public SkinQuality quality { get; set; }
         public Mesh sharedMesh { get => mesh_; set { mesh_ = value; localBounds_ = null; } }
         public Transform[] bones { get => (Transform[])bones_.Clone(); set => bones_ = value == null ? new Transform[0] : (Transform[])value.Clone(); }
         public Bounds localBounds { get => localBounds_ ?? (mesh_ != null ? mesh_.bounds : default); set => localBounds_ = value; }

@@ -10,16 +10,14 @@ namespace UnityEngine
     public enum FilterMode { Point, Bilinear, Trilinear }
     public enum CubemapFace { Unknown = -1, PositiveX, NegativeX, PositiveY, NegativeY, PositiveZ, NegativeZ }
     public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Default = 7, DefaultHDR = 9, ARGBFloat = 11 }
-    public enum RenderTextureReadWrite { Default, Linear, sRGB }
 
     public class Texture : Object
     {
         internal int w, h;
-        public virtual int width { get => w; set => throw new NotSupportedException("Cannot set the width of this texture"); }
-        public virtual int height { get => h; set => throw new NotSupportedException("Cannot set the height of this texture"); }
+        public int width => w;
+        public int height => h;
         public TextureWrapMode wrapMode { get; set; }
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-        public int anisoLevel { get; set; } = 1;
         public virtual bool isReadable => false;
         public int mipmapCount { get; private protected set; } = 1;
 
@@ -86,7 +84,6 @@ namespace UnityEngine
         public void SetPixel(int x, int y, Color color) { Check(); px[Wrap(y, h) * w + Wrap(x, w)] = Store(format, color); }
         public Color GetPixel(int x, int y) { Check(); return px[Wrap(y, h) * w + Wrap(x, w)]; }
         public Color GetPixelBilinear(float u, float v) { Check(); return Sample(px, w, h, u, v); }
-        public Color[] GetPixels() { Check(); return (Color[])px.Clone(); }
         public void SetPixels(Color[] colors) { Check(); SetPixels(0, 0, w, h, colors); }
         public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
         {
@@ -95,13 +92,6 @@ namespace UnityEngine
             if (x < 0 || y < 0 || x + blockWidth > w || y + blockHeight > h) throw new ArgumentException("Texture2D.SetPixels: rectangle out of bounds");
             if (colors.Length < blockWidth * blockHeight) throw new ArgumentException("Texture2D.SetPixels: array size is too small");
             for (int j = 0; j < blockHeight; j++) for (int i = 0; i < blockWidth; i++) px[(y + j) * w + x + i] = Store(format, colors[j * blockWidth + i]);
-        }
-        public Color32[] GetPixels32() { Check(); var a = new Color32[px.Length]; for (int i = 0; i < a.Length; i++) a[i] = px[i]; return a; }
-        public void SetPixels32(Color32[] colors)
-        {
-            Check();
-            if (colors == null || colors.Length < px.Length) throw new ArgumentException("Texture2D.SetPixels32: array size is too small");
-            for (int i = 0; i < px.Length; i++) px[i] = Store(format, colors[i]);
         }
         public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { Check(); if (makeNoLongerReadable) readable = false; }
 
@@ -160,23 +150,19 @@ namespace UnityEngine
         public static RenderTexture active { get; set; }
         public int depth { get; set; }
         public RenderTextureFormat format { get; set; }
-        public int antiAliasing { get; set; } = 1;
 
-        public RenderTexture(int width, int height, int depth, RenderTextureFormat format = RenderTextureFormat.Default, RenderTextureReadWrite readWrite = RenderTextureReadWrite.Default)
+        public RenderTexture(int width, int height, int depth, RenderTextureFormat format = RenderTextureFormat.Default)
         { w = width; h = height; this.depth = depth; this.format = format; }
 
-        public override int width { get => w; set { w = value; buffer = null; } }
-        public override int height { get => h; set { h = value; buffer = null; } }
         // What a reader gets back: blank (opaque black) until something readable is blitted in.
         internal Color[] Buffer { get { if (buffer == null || buffer.Length != w * h) { buffer = new Color[w * h]; Array.Fill(buffer, Color.black); } return buffer; } }
         internal override Color[] Pixels => Buffer;
 
         public bool Create() { created = true; return true; }
-        public bool IsCreated() => created;
         public void Release() { created = false; buffer = null; }
 
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0, RenderTextureFormat format = RenderTextureFormat.Default, RenderTextureReadWrite readWrite = RenderTextureReadWrite.Default)
-        { var rt = new RenderTexture(width, height, depthBuffer, format, readWrite); rt.Create(); return rt; }
+        public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0, RenderTextureFormat format = RenderTextureFormat.Default)
+        { var rt = new RenderTexture(width, height, depthBuffer, format); rt.Create(); return rt; }
         public static void ReleaseTemporary(RenderTexture temp) { if (temp != null) { if (active == temp) active = null; temp.Release(); Destroy(temp); } }
     }
 
