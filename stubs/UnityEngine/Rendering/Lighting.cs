@@ -3,7 +3,7 @@ using UnityEngine.Rendering;
 
 namespace UnityEngine
 {
-    public enum LightType { Spot = 0, Directional = 1, Point = 2, Rectangle = 3, Disc = 4 }
+    public enum LightType { Directional = 1, Point = 2, Rectangle = 3 }
     public enum LightShadows { None, Hard, Soft }
     public enum ReflectionProbeMode { Baked, Realtime, Custom }
 

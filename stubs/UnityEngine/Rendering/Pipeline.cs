@@ -4,15 +4,15 @@ using System;
 
 namespace UnityEngine.Rendering
 {
-    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
-    public enum LightUnit { Lumen, Candela, Lux, Nits, Ev100 }
+    public enum ShadowCastingMode { Off, On }
+    public enum LightUnit { Lumen, Nits = 3 }
 }
 
 namespace UnityEngine.Rendering.HighDefinition
 {
     public enum FrameSettingsField { SSR = 23 }
     public enum InfluenceShape { Box, Sphere }
-    public enum PlanarReflectionAtlasResolution { Resolution64 = 64, Resolution128 = 128, Resolution256 = 256, Resolution512 = 512, Resolution1024 = 1024, Resolution2048 = 2048, Resolution4096 = 4096 }
+    public enum PlanarReflectionAtlasResolution { Resolution512 = 512, Resolution2048 = 2048 }
 
     public struct BitArray128
     {
@@ -40,8 +40,8 @@ namespace UnityEngine.Rendering.HighDefinition
 
     public sealed class HDAdditionalCameraData : MonoBehaviour
     {
-        public enum AntialiasingMode { None, FastApproximateAntialiasing, SubpixelMorphologicalAntiAliasing, TemporalAntialiasing }
-        public enum ClearColorMode { Sky, Color, None }
+        public enum AntialiasingMode { None = 0, TemporalAntialiasing = 3 }
+        public enum ClearColorMode { Sky, Color }
 
         FrameSettings frameSettings;
         public AntialiasingMode antialiasing = AntialiasingMode.None;
@@ -60,7 +60,7 @@ namespace UnityEngine.Rendering.HighDefinition
     public struct ProbeSettings
     {
         public enum Mode { Baked, Realtime, Custom }
-        public enum RealtimeMode { EveryFrame, OnEnable, OnDemand }
+        public enum RealtimeMode { EveryFrame, OnEnable }
         public struct Culling { public LayerMask cullingMask; }
         public struct CameraSettings { public Culling culling; }
         public struct ProxySettings { public Quaternion mirrorRotationProxySpace; }

@@ -5,13 +5,13 @@ using UnityEngine.Rendering;
 
 namespace UnityEngine
 {
-    public enum LineAlignment { View, TransformZ }
-    public enum LineTextureMode { Stretch, Tile, DistributePerSegment, RepeatPerSegment }
+    public enum LineAlignment { View }
+    public enum LineTextureMode { Stretch }
 
     public class Renderer : Component
     {
         Material[] mats = new Material[0];
-        Material[] instances = new Material[0];   // the copies .material/.materials made for this renderer
+        Material[] instances = new Material[0];   // the copies .material made for this renderer
         public bool enabled { get; set; } = true;
         public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
         public bool receiveShadows { get; set; } = true;
@@ -20,11 +20,6 @@ namespace UnityEngine
         public Material sharedMaterial { get => mats.Length > 0 ? mats[0] : null; set { if (mats.Length == 0) SetShared(new[] { value }); else { mats[0] = value; instances[0] = null; } } }
         public Material[] sharedMaterials { get => (Material[])mats.Clone(); set => SetShared(value); }
         public Material material { get => Instance(0); set => sharedMaterial = value; }
-        public Material[] materials
-        {
-            get { var a = new Material[mats.Length]; for (int i = 0; i < a.Length; i++) a[i] = Instance(i); return a; }
-            set => SetShared(value);
-        }
         void SetShared(Material[] value) { mats = value == null ? new Material[0] : (Material[])value.Clone(); instances = new Material[mats.Length]; }
         Material Instance(int i)
         {
@@ -67,19 +62,7 @@ namespace UnityEngine
 
     public sealed class MeshFilter : Component
     {
-        Mesh shared, instance;
-        public Mesh sharedMesh { get => shared; set { shared = value; instance = null; } }
-        public Mesh mesh
-        {
-            get
-            {
-                if (shared == null || ReferenceEquals(shared, instance)) return shared;
-                var m = new Mesh { name = shared.name + " Instance" }; shared.CopyTo(m);
-                return shared = instance = m;
-            }
-            set => sharedMesh = value;
-        }
-        internal override Object CloneForInstantiate() { var c = (MeshFilter)base.CloneForInstantiate(); c.instance = null; return c; }
+        public Mesh sharedMesh { get; set; }
     }
 
     public class SkinnedMeshRenderer : Renderer

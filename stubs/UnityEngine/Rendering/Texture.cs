@@ -5,11 +5,11 @@ using System.IO.Compression;
 
 namespace UnityEngine
 {
-    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGBAHalf = 17, RGBAFloat = 20 }
-    public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
+    public enum TextureFormat { RGBA32 = 4, RGBAHalf = 17 }
+    public enum TextureWrapMode { Repeat, Clamp }
     public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum CubemapFace { Unknown = -1, PositiveX, NegativeX, PositiveY, NegativeY, PositiveZ, NegativeZ }
-    public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Default = 7, DefaultHDR = 9, ARGBFloat = 11 }
+    public enum CubemapFace { PositiveX, NegativeX, PositiveY, NegativeY, PositiveZ, NegativeZ }
+    public enum RenderTextureFormat { ARGB32 = 0, Default = 7 }
 
     public class Texture : Object
     {
@@ -38,13 +38,8 @@ namespace UnityEngine
 
         internal int Wrap(int i, int n)
         {
-            switch (wrapMode)
-            {
-                case TextureWrapMode.Repeat: i %= n; return i < 0 ? i + n : i;
-                case TextureWrapMode.Mirror: { int p = i % (2 * n); if (p < 0) p += 2 * n; return p < n ? p : 2 * n - 1 - p; }
-                case TextureWrapMode.MirrorOnce: { int a = i < 0 ? -i - 1 : i; return a < n ? a : n - 1; }
-                default: return i < 0 ? 0 : i >= n ? n - 1 : i;
-            }
+            if (wrapMode == TextureWrapMode.Repeat) { i %= n; return i < 0 ? i + n : i; }
+            return i < 0 ? 0 : i >= n ? n - 1 : i;
         }
     }
 
@@ -70,14 +65,8 @@ namespace UnityEngine
 
         internal static Color Store(TextureFormat f, Color c)
         {
-            switch (f)
-            {
-                case TextureFormat.RGBAHalf: return new Color((float)(Half)c.r, (float)(Half)c.g, (float)(Half)c.b, (float)(Half)c.a);
-                case TextureFormat.RGBAFloat: return c;
-                case TextureFormat.Alpha8: return new Color(1f, 1f, 1f, Q(c.a));
-                case TextureFormat.RGB24: return new Color(Q(c.r), Q(c.g), Q(c.b), 1f);
-                default: return new Color(Q(c.r), Q(c.g), Q(c.b), Q(c.a));
-            }
+            return f == TextureFormat.RGBAHalf ? new Color((float)(Half)c.r, (float)(Half)c.g, (float)(Half)c.b, (float)(Half)c.a)
+                : new Color(Q(c.r), Q(c.g), Q(c.b), Q(c.a));
         }
         static float Q(float v) => (float)Math.Round(Math.Clamp(v, 0f, 1f) * 255f) / 255f;
 
@@ -139,14 +128,12 @@ namespace UnityEngine
             if (colors == null || colors.Length < w * w) throw new ArgumentException("Cubemap.SetPixels: array size is too small");
             for (int i = 0; i < w * w; i++) faces[f][i] = Texture2D.Store(format, colors[i]);
         }
-        public Color[] GetPixels(CubemapFace face, int miplevel = 0) => (Color[])faces[Face(face)].Clone();
         public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { Face(CubemapFace.PositiveX); if (makeNoLongerReadable) readable = false; }
     }
 
     public class RenderTexture : Texture
     {
         Color[] buffer;
-        bool created;
         public static RenderTexture active { get; set; }
         public int depth { get; set; }
         public RenderTextureFormat format { get; set; }
@@ -158,8 +145,8 @@ namespace UnityEngine
         internal Color[] Buffer { get { if (buffer == null || buffer.Length != w * h) { buffer = new Color[w * h]; Array.Fill(buffer, Color.black); } return buffer; } }
         internal override Color[] Pixels => Buffer;
 
-        public bool Create() { created = true; return true; }
-        public void Release() { created = false; buffer = null; }
+        public bool Create() => true;
+        public void Release() => buffer = null;
 
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0, RenderTextureFormat format = RenderTextureFormat.Default)
         { var rt = new RenderTexture(width, height, depthBuffer, format); rt.Create(); return rt; }
