@@ -8,7 +8,7 @@ namespace UnityEngine
     // Projection is real: camera position and rotation (scale ignored), field of view or orthographic size,
     // and the pixel size of the target (targetTexture, else the 1920x1080 screen) times the viewport rect.
     // Render() draws nothing.
-    public class Camera : Behaviour
+    public sealed class Camera : Behaviour
     {
         float? aspect_;
         public float fieldOfView { get; set; } = 60f;

@@ -74,7 +74,6 @@ namespace UnityEngine
 
         public Shader shader { get => shader_; set => shader_ = value; }
         public bool enableInstancing { get; set; }
-        public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
 
         object Default(string name) => shader_ != null && shader_.declared.TryGetValue(name, out var d) ? d : null;
         public bool HasProperty(string name) => (shader_ != null && shader_.declared.ContainsKey(name))

@@ -173,11 +173,10 @@ namespace UnityEngine
         // Nothing is drawn here, so a screenshot is a blank (opaque black) image the size of the screen.
         public static void CaptureScreenshot(string filename, int superSize = 1)
         {
-            int s = Math.Max(1, superSize), w = Screen.width * s, h = Screen.height * s;
-            var px = new Color[w * h]; Array.Fill(px, Color.black);
+            int s = Math.Max(1, superSize);
             string dir = Path.GetDirectoryName(Path.GetFullPath(filename));
             if (!string.IsNullOrEmpty(dir)) Directory.CreateDirectory(dir);
-            File.WriteAllBytes(filename, Png.Encode(px, w, h));
+            File.WriteAllBytes(filename, Png.Encode(null, Screen.width * s, Screen.height * s));
         }
 
         public static Texture2D CaptureScreenshotAsTexture(int superSize = 1)
@@ -189,7 +188,7 @@ namespace UnityEngine
         }
     }
 
-    // PNG writer (8-bit RGBA, zlib stream, CRC-32); rows go top first, the texture's row 0 is the bottom.
+    // PNG writer (8-bit RGBA, zlib stream, CRC-32); rows go top first, the texture's row 0 is the bottom. No pixels: opaque black.
     static class Png
     {
         static readonly uint[] crcTable = MakeTable();
@@ -222,7 +221,11 @@ namespace UnityEngine
             {
                 raw[o++] = 0;
                 int row = (h - 1 - y) * w;
-                for (int x = 0; x < w; x++) { Color c = px[row + x]; raw[o++] = B(c.r); raw[o++] = B(c.g); raw[o++] = B(c.b); raw[o++] = B(c.a); }
+                for (int x = 0; x < w; x++)
+                {
+                    if (px == null) { o += 3; raw[o++] = 255; continue; }
+                    Color c = px[row + x]; raw[o++] = B(c.r); raw[o++] = B(c.g); raw[o++] = B(c.b); raw[o++] = B(c.a);
+                }
             }
             var z = new MemoryStream();
             using (var zs = new ZLibStream(z, CompressionLevel.Fastest, true)) zs.Write(raw, 0, raw.Length);
