@@ -5,9 +5,8 @@ namespace UnityEngine
 {
     public enum CameraClearFlags { Skybox = 1, SolidColor = 2 }
 
-    // Projection is real: camera position and rotation (scale ignored), field of view or orthographic size,
-    // and the pixel size of the target (targetTexture, else the 1920x1080 screen) times the viewport rect.
-    // Render() draws nothing.
+    // Projection is real: camera position and rotation (scale ignored), field of view or orthographic size, and the
+    // 1920x1080 screen. Nothing is drawn.
     public sealed class Camera : Behaviour
     {
         float? aspect_;
@@ -18,23 +17,8 @@ namespace UnityEngine
         public float orthographicSize { get; set; } = 5f;
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
-        public RenderTexture targetTexture { get; set; }
         public int cullingMask { get; set; } = -1;
-        public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
-
-        public Rect pixelRect
-        {
-            get
-            {
-                float w = targetTexture != null ? targetTexture.width : Screen.width, h = targetTexture != null ? targetTexture.height : Screen.height;
-                Rect r = rect;
-                float x0 = Math.Clamp(r.xMin, 0f, 1f), y0 = Math.Clamp(r.yMin, 0f, 1f), x1 = Math.Clamp(r.xMax, 0f, 1f), y1 = Math.Clamp(r.yMax, 0f, 1f);
-                return new Rect(x0 * w, y0 * h, (x1 - x0) * w, (y1 - y0) * h);
-            }
-        }
-        public float aspect { get => aspect_ ?? (pixelRect.height > 0f ? pixelRect.width / pixelRect.height : 1f); set => aspect_ = value; }
-
-        public void Render() { }
+        public float aspect { get => aspect_ ?? (float)Screen.width / Screen.height; set => aspect_ = value; }
 
         // Camera space here: x right, y up, z forward (distance in front of the camera).
         Vector3 ToView(Vector3 world) => Quaternion.Inverse(transform.rotation) * (world - transform.position);
@@ -54,8 +38,8 @@ namespace UnityEngine
             Vector2 e = HalfExtent(orthographic ? 1f : p.z);
             return new Vector3((p.x * 2f - 1f) * e.x, (p.y * 2f - 1f) * e.y, p.z);
         }
-        Vector3 ViewportToScreen(Vector3 p) { Rect r = pixelRect; return new Vector3(r.xMin + p.x * r.width, r.yMin + p.y * r.height, p.z); }
-        Vector3 ScreenToViewport(Vector3 p) { Rect r = pixelRect; return new Vector3((p.x - r.xMin) / r.width, (p.y - r.yMin) / r.height, p.z); }
+        static Vector3 ViewportToScreen(Vector3 p) => new Vector3(p.x * Screen.width, p.y * Screen.height, p.z);
+        static Vector3 ScreenToViewport(Vector3 p) => new Vector3(p.x / Screen.width, p.y / Screen.height, p.z);
 
         // Culling test: false only when all 8 corners of the box lie outside one plane of the view volume.
         internal bool Sees(Bounds b)

@@ -72,32 +72,23 @@ namespace UnityEngine
         }
         internal override Object CloneForInstantiate() { var m = (Material)base.CloneForInstantiate(); m.CopyFrom(this); return m; }
 
-        public Shader shader { get => shader_; set => shader_ = value; }
+        public Shader shader => shader_;
         public bool enableInstancing { get; set; }
 
         object Default(string name) => shader_ != null && shader_.declared.TryGetValue(name, out var d) ? d : null;
         public bool HasProperty(string name) => (shader_ != null && shader_.declared.ContainsKey(name))
             || floats.ContainsKey(name) || colors.ContainsKey(name) || vectors.ContainsKey(name) || textures.ContainsKey(name);
-        public bool HasProperty(int id) => HasProperty(Shader.IDToName(id));
 
         public void SetFloat(string name, float value) => floats[name] = value;
         public void SetFloat(int id, float value) => SetFloat(Shader.IDToName(id), value);
         public float GetFloat(string name) => floats.TryGetValue(name, out var v) ? v : Default(name) is float f ? f : 0f;
-        public float GetFloat(int id) => GetFloat(Shader.IDToName(id));
-        public void SetInt(string name, int value) => floats[name] = value;
         public int GetInt(string name) => (int)GetFloat(name);
         public void SetColor(string name, Color value) => colors[name] = value;
-        public void SetColor(int id, Color value) => SetColor(Shader.IDToName(id), value);
         public Color GetColor(string name) => colors.TryGetValue(name, out var c) ? c : vectors.TryGetValue(name, out var v) ? new Color(v.x, v.y, v.z, v.w) : Default(name) is Color d ? d : default;
-        public Color GetColor(int id) => GetColor(Shader.IDToName(id));
         public void SetVector(string name, Vector4 value) => vectors[name] = value;
-        public void SetVector(int id, Vector4 value) => SetVector(Shader.IDToName(id), value);
         public Vector4 GetVector(string name) => vectors.TryGetValue(name, out var v) ? v : colors.TryGetValue(name, out var c) ? new Vector4(c.r, c.g, c.b, c.a) : default;
-        public Vector4 GetVector(int id) => GetVector(Shader.IDToName(id));
         public void SetTexture(string name, Texture value) => textures[name] = value;
-        public void SetTexture(int id, Texture value) => SetTexture(Shader.IDToName(id), value);
         public Texture GetTexture(string name) => textures.TryGetValue(name, out var t) ? t : null;
-        public Texture GetTexture(int id) => GetTexture(Shader.IDToName(id));
         public void SetTextureScale(string name, Vector2 value) => scales[name] = value;
         public Vector2 GetTextureScale(string name) => scales.TryGetValue(name, out var v) ? v : new Vector2(1f, 1f);
         public void SetTextureOffset(string name, Vector2 value) => offsets[name] = value;

@@ -101,7 +101,7 @@ namespace UnityEngine.Rendering.HighDefinition
         public ProbeSettings.Mode mode { get; set; }
         public ProbeSettings.RealtimeMode realtimeMode { get; set; }
         public Texture customTexture { get; set; }
-        public RenderTexture realtimeTexture { get; set; }   // nothing renders here, so it stays unset
+        public RenderTexture realtimeTexture => null;   // nothing renders here
         public InfluenceVolume influenceVolume { get; set; } = new InfluenceVolume();
         public ReflectionProxyVolumeComponent proxyVolume { get; set; }
         public float multiplier { get; set; } = 1f;

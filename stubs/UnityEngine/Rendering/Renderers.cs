@@ -1,6 +1,5 @@
 // Stand-in for the engine (not the engine): rendering, renderers and mesh filters. Only what the game calls.
 using System;
-using System.Collections.Generic;
 using UnityEngine.Rendering;
 
 namespace UnityEngine
@@ -148,8 +147,7 @@ namespace UnityEngine
                 if (points.Length == 0) return null;
                 Vector3 min = points[0], max = points[0];
                 foreach (var p in points) { min = Geo.Min(min, p); max = Geo.Max(max, p); }
-                var b = new Bounds((min + max) * 0.5f, max - min);
-                return b;
+                return new Bounds((min + max) * 0.5f, max - min);
             }
         }
         internal override Transform BoundsSpace => useWorldSpace ? null : transform;

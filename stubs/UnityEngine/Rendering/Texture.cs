@@ -47,7 +47,7 @@ namespace UnityEngine
     {
         Color[] px;
         bool readable = true;
-        public TextureFormat format { get; private set; }
+        readonly TextureFormat format;
 
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true, false) { }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height, textureFormat, mipChain, false) { }
@@ -109,7 +109,7 @@ namespace UnityEngine
     {
         Color[][] faces = new Color[6][];
         bool readable = true;
-        public TextureFormat format { get; }
+        readonly TextureFormat format;
 
         public Cubemap(int width, TextureFormat textureFormat, bool mipChain)
         {
@@ -135,11 +135,9 @@ namespace UnityEngine
     {
         Color[] buffer;
         public static RenderTexture active { get; set; }
-        public int depth { get; set; }
-        public RenderTextureFormat format { get; set; }
 
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format = RenderTextureFormat.Default)
-        { w = width; h = height; this.depth = depth; this.format = format; }
+        { w = width; h = height; }
 
         // What a reader gets back: blank (opaque black) until something readable is blitted in.
         internal Color[] Buffer { get { if (buffer == null || buffer.Length != w * h) { buffer = new Color[w * h]; Array.Fill(buffer, Color.black); } return buffer; } }
