@@ -84,19 +84,20 @@ namespace UnityEngine
         internal void Drive(Vector2 screen, float scale)
         {
             Vector2 s = screen / scale; Vector3 at = new Vector3(screen.x / 2f, screen.y / 2f, 0f), sc = new Vector3(scale, scale, scale);
-            if (aMin == Vector2.zero && aMax == Vector2.zero && piv == new Vector2(.5f, .5f) && size == s && localScl == sc && localRot == Quaternion.identity && position == at) return;
+            if (aMin == Vector2.zero && aMax == Vector2.zero && piv == new Vector2(.5f, .5f) && size == s && Same(localScl, sc) && localRot.x == 0f && localRot.y == 0f && localRot.z == 0f && Same(position, at)) return;
             PlaceTree();
             aMin = aMax = Vector2.zero; piv = new Vector2(.5f, .5f); size = s;
             localRot = Quaternion.identity; localScl = sc; position = at;
             refPt = Reference(); placedAt = localPos;
             Changed();
         }
+        static bool Same(Vector3 a, Vector3 b) => (a - b).sqrMagnitude < 1e-10f;
         // worldPositionStays leaves a moved localPosition (anchoredPosition follows); false keeps anchoredPosition.
         internal override void ParentChanged()
         {
             if (!placed) { placed = true; refPt = Vector2.zero; placedAt = localPos; }
             foreach (var c in children) if (c is RectTransform rc) rc.PlaceTree();
-            if (localPos == placedAt) Replace(); else { refPt = Reference(); placedAt = localPos; }
+            if (Same(localPos, placedAt)) Replace(); else { refPt = Reference(); placedAt = localPos; }
             Changed();
         }
     }

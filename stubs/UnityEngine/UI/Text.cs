@@ -17,6 +17,16 @@ namespace UnityEngine
         public static Font CreateDynamicFontFromOSFont(string[] fontnames, int size) => new Font(fontnames != null && fontnames.Length > 0 ? fontnames[0] : "");
     }
 
+    // 3D text in the world: keeps its settings, draws nothing.
+    public sealed class TextMesh : Component
+    {
+        public string text { get; set; } = "";
+        public int fontSize { get; set; }
+        public float characterSize { get; set; } = 1f;
+        public TextAnchor anchor { get; set; }
+        public Color color { get; set; } = Color.white;
+    }
+
     public struct TextGenerationSettings
     {
         public Font font;
