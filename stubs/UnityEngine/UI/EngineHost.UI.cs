@@ -32,7 +32,7 @@ namespace UnityEngine
                 if (button != null)
                 {
                     sb.Append(" [button]");
-                    if (!button.enabled || !button.IsInteractable()) sb.Append(" [disabled]");
+                    if (!Usable(button)) sb.Append(" [disabled]");
                     var system = EventSystem.current;
                     if (system != null && system.currentSelectedGameObject == button.gameObject) sb.Append(" [selected]");
                 }
@@ -41,9 +41,9 @@ namespace UnityEngine
             return sb.ToString();
         }
 
-        // A pointer click (enter, down, up, click, exit) on the first active button, in `show` order, whose
-        // object name or label text (any active Text on or below it; whitespace and line breaks, also a
-        // written "\n", count as one space) is label, preferring an interactable one. A button that is not
+        // A pointer click (enter, down, up, click, exit) on the first button in `show` order whose object name
+        // or label text (any active Text on or below it; whitespace and line breaks, also a written "\n",
+        // count as one space) is label, preferring a usable one. A button that is switched off or not
         // interactable gets nothing, as on screen. Returns whether such a button was found.
         public static bool Click(string label)
         {
@@ -52,12 +52,12 @@ namespace UnityEngine
             foreach (var t in ScreenOrder())
             {
                 var b = t.GetComponent<Button>();
-                if (b == null || !b.enabled || !Matches(b, want)) continue;
+                if (b == null || !Matches(b, want)) continue;
                 if (found == null) found = b;
-                if (b.IsInteractable()) { found = b; break; }
+                if (Usable(b)) { found = b; break; }
             }
             if (found == null) return false;
-            if (!found.IsInteractable()) return true;
+            if (!Usable(found)) return true;
             var pointer = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
             var go = found.gameObject;
             ExecuteEvents.Execute(go, pointer, ExecuteEvents.pointerEnterHandler);
@@ -82,6 +82,7 @@ namespace UnityEngine
             foreach (var g in gameObjects.ToArray()) if (!g.destroyed && g.tr.parentTr == null) Walk(g.tr, false);
             return list;
         }
+        static bool Usable(Button b) => b.enabled && b.IsInteractable();
         static string PathOf(Transform t) => t.parentTr == null ? t.name : PathOf(t.parentTr) + "/" + t.name;
         static string Label(Text text) => TextGenerator.Visible(text.text, text.supportRichText).Replace("\r\n", "\n");
         static Button ButtonOf(Transform t)
