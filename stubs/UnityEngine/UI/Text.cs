@@ -40,13 +40,14 @@ namespace UnityEngine
         public Vector2 generationExtents;
     }
 
-    // Measures with a fixed proportional metric (advance per character class in ems, line height 1.15 em),
-    // the same for every font. Results are in pixels (units x scaleFactor), as the game expects.
+    // Measures with a fixed proportional metric (advance per character class in ems, bold 5% wider, line
+    // height 1.15 em of the line's largest size), the same for every font; rich text <b> and <size=n> count.
+    // Results are in pixels (units x scaleFactor), as the game expects.
     public class TextGenerator
     {
         internal UI.Text owner;
         static readonly Regex Tags = new Regex("</?(b|i|color|size|material|quad)(=[^>]*)?>");
-        internal const float LineHeight = 1.15f;
+        const float LineHeight = 1.15f;
 
         public int characterCountVisible => owner == null ? 0 : owner.VisibleCharacters();
         public float GetPreferredWidth(string str, TextGenerationSettings settings)
@@ -55,11 +56,19 @@ namespace UnityEngine
             foreach (var line in Lines(str, settings, settings.fontSize)) w = Mathf.Max(w, line.width);
             return w * Scale(settings);
         }
-        public float GetPreferredHeight(string str, TextGenerationSettings settings) => Height(Lines(str, settings, settings.fontSize).Count, settings.fontSize, settings.lineSpacing) * Scale(settings);
+        public float GetPreferredHeight(string str, TextGenerationSettings settings) => Height(Lines(str, settings, settings.fontSize), -1, settings.lineSpacing) * Scale(settings);
 
         static float Scale(TextGenerationSettings s) => s.scaleFactor > 0f ? s.scaleFactor : 1f;
         internal static string Visible(string str, bool richText) => richText ? Tags.Replace(str ?? "", "") : str ?? "";
-        internal static float Height(int lines, int size, float spacing) => lines == 0 ? 0f : size * LineHeight * (1f + (lines - 1) * spacing);
+        // Height of the first n lines (all when n < 0): the first line's height, then each next line's times spacing.
+        internal static float Height(List<Line> lines, int n, float spacing)
+        {
+            float h = 0f;
+            for (int i = 0; i < lines.Count && (n < 0 || i < n); i++) h += lines[i].height * LineHeight * (i == 0 ? 1f : spacing);
+            return h;
+        }
+        // The part of a line below its baseline: a line still shows when only that is cut off.
+        internal static float Descent(Line line) => .2f * line.height * LineHeight;
         static float Advance(char c)
         {
             if (c == ' ' || "il.,:;'|!jI".IndexOf(c) >= 0) return .26f;
@@ -71,37 +80,68 @@ namespace UnityEngine
             if (char.IsLower(c)) return .5f;
             return .55f;
         }
+        // Visible characters with their advance and size, tags applied.
+        static List<(char c, float adv, int size)> Glyphs(string str, bool rich, int size, FontStyle style)
+        {
+            var list = new List<(char, float, int)>();
+            var sizes = new Stack<int>(); int bold = style == FontStyle.Bold || style == FontStyle.BoldAndItalic ? 1 : 0;
+            str ??= "";
+            for (int i = 0; i < str.Length; i++)
+            {
+                if (rich && str[i] == '<')
+                {
+                    var m = Tags.Match(str, i);
+                    if (m.Success && m.Index == i)
+                    {
+                        string tag = m.Groups[1].Value; bool close = str[i + 1] == '/';
+                        if (tag == "b") bold += close ? -1 : 1;
+                        else if (tag == "size") { if (close) { if (sizes.Count > 0) sizes.Pop(); } else sizes.Push(int.TryParse(m.Groups[2].Value.TrimStart('='), out int n) ? n : size); }
+                        i += m.Length - 1; continue;
+                    }
+                }
+                int sz = sizes.Count > 0 ? sizes.Peek() : size;
+                list.Add((str[i], Advance(str[i]) * sz * (bold > 0 ? 1.05f : 1f), sz));
+            }
+            return list;
+        }
 
-        internal struct Line { public float width; public int end; }
+        internal struct Line { public float width, height; public int end; }
         // Lines as laid out: explicit breaks, plus word wrap at the extents' width when wrapping (a word longer
-        // than the width is cut). end is the index just past the line (its break included) in the visible text.
+        // than the width is cut). end is the index just past the line (its break included) in the visible text;
+        // height is the line's largest size.
         internal static List<Line> Lines(string str, TextGenerationSettings s, int size)
         {
-            string text = Visible(str, s.richText);
+            var g = Glyphs(str, s.richText, size, s.fontStyle);
             var lines = new List<Line>();
-            if (text.Length == 0) return lines;
+            if (g.Count == 0) return lines;
             float limit = s.horizontalOverflow == HorizontalWrapMode.Wrap && s.generationExtents.x > 0f ? s.generationExtents.x : float.MaxValue;
-            float em = size * (s.fontStyle == FontStyle.Bold || s.fontStyle == FontStyle.BoldAndItalic ? 1.05f : 1f);
+            void Add(int from, int last, int end)
+            {
+                float w = 0f; int h = 0;
+                for (int i = from; i < end && i < g.Count && g[i].c != '\n'; i++) h = System.Math.Max(h, g[i].size);
+                for (int i = from; i < last; i++) w += g[i].adv;
+                lines.Add(new Line { width = w, height = h > 0 ? h : size, end = end });
+            }
             for (int start = 0; ; )
             {
-                int nl = text.IndexOf('\n', start), stop = nl < 0 ? text.Length : nl, from = start;
+                int stop = start; while (stop < g.Count && g[stop].c != '\n') stop++;
+                int next = stop < g.Count ? stop + 1 : stop, from = start;
                 while (true)
                 {
                     int fit = from; float w = 0f;
-                    while (fit < stop && w + Advance(text[fit]) * em <= limit) w += Advance(text[fit++]) * em;
-                    if (fit >= stop) { lines.Add(new Line { width = w, end = nl < 0 ? stop : nl + 1 }); break; }
+                    while (fit < stop && w + g[fit].adv <= limit) w += g[fit++].adv;
+                    if (fit >= stop) { Add(from, stop, next); break; }
                     int cut = fit;
-                    for (int i = fit; i > from; i--) if (text[i] == ' ') { cut = i; break; }
+                    for (int i = fit; i > from; i--) if (g[i].c == ' ') { cut = i; break; }
                     if (cut == from) cut = System.Math.Max(fit, from + 1);
-                    float lw = 0f; int last = cut; while (last > from && text[last - 1] == ' ') last--;
-                    for (int i = from; i < last; i++) lw += Advance(text[i]) * em;
-                    while (cut < stop && text[cut] == ' ') cut++;
-                    if (cut >= stop) { lines.Add(new Line { width = lw, end = nl < 0 ? stop : nl + 1 }); break; }
-                    lines.Add(new Line { width = lw, end = cut });
+                    int last = cut; while (last > from && g[last - 1].c == ' ') last--;
+                    while (cut < stop && g[cut].c == ' ') cut++;
+                    if (cut >= stop) { Add(from, last, next); break; }
+                    Add(from, last, cut);
                     from = cut;
                 }
-                if (nl < 0) return lines;
-                start = nl + 1;
+                if (stop >= g.Count) return lines;
+                start = next;
             }
         }
     }
@@ -141,7 +181,7 @@ namespace UnityEngine.UI
             scaleFactor = pixelsPerUnit, horizontalOverflow = horizontalOverflow, verticalOverflow = verticalOverflow, generationExtents = extents
         };
 
-        // Characters shown in the rect: all of them, unless lines are cut off at the bottom (Truncate). Best fit
+        // Characters shown in the rect: all of them, unless lines are cut off above their baseline (Truncate). Best fit
         // picks the largest size in range whose lines fit.
         internal int VisibleCharacters()
         {
@@ -153,13 +193,13 @@ namespace UnityEngine.UI
                 {
                     var fit = TextGenerator.Lines(value, s, size);
                     float w = 0f; foreach (var l in fit) w = Mathf.Max(w, l.width);
-                    if (TextGenerator.Height(fit.Count, size, lineSpacing) <= box.y && (horizontalOverflow == HorizontalWrapMode.Overflow || w <= box.x)) break;
+                    if (TextGenerator.Height(fit, -1, lineSpacing) <= box.y && (horizontalOverflow == HorizontalWrapMode.Overflow || w <= box.x)) break;
                 }
             var lines = TextGenerator.Lines(value, s, size);
             int shown = 0;
             for (int i = 0; i < lines.Count; i++)
             {
-                if (verticalOverflow == VerticalWrapMode.Truncate && TextGenerator.Height(i + 1, size, lineSpacing) > box.y + .01f) break;
+                if (verticalOverflow == VerticalWrapMode.Truncate && TextGenerator.Height(lines, i + 1, lineSpacing) - TextGenerator.Descent(lines[i]) > box.y + .01f) break;
                 shown = lines[i].end;
             }
             return shown;
