@@ -84,7 +84,7 @@ namespace UnityEngine
         }
         static bool Usable(Button b) => b.enabled && b.IsInteractable();
         static string PathOf(Transform t) => t.parentTr == null ? t.name : PathOf(t.parentTr) + "/" + t.name;
-        static string Label(Text text) => TextGenerator.Visible(text.text, text.supportRichText).Replace("\r\n", "\n");
+        static string Label(Text text) => TextGenerator.Visible(text.text).Replace("\r\n", "\n");
         static Button ButtonOf(Transform t)
         {
             for (; t != null; t = t.parentTr)

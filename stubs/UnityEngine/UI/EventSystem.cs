@@ -86,11 +86,10 @@ namespace UnityEngine.EventSystems
             set { systems.Remove(value); if (value != null) systems.Insert(0, value); }
         }
         public GameObject currentSelectedGameObject => selected;
-        public GameObject firstSelectedGameObject { get; set; }
         public bool sendNavigationEvents { get; set; } = true;
 
         public void SetSelectedGameObject(GameObject selected) => SetSelectedGameObject(selected, new BaseEventData(this));
-        public void SetSelectedGameObject(GameObject selected, BaseEventData pointer)
+        internal void SetSelectedGameObject(GameObject selected, BaseEventData pointer)
         {
             if (selecting) { Debug.LogError("Attempting to select " + selected + " while already selecting an object."); return; }
             selecting = true;
@@ -106,11 +105,9 @@ namespace UnityEngine.EventSystems
 
         protected override void OnEnable() { if (!systems.Contains(this)) systems.Add(this); }
         protected override void OnDisable() => systems.Remove(this);
-        void Start() { if (firstSelectedGameObject != null && selected == null) SetSelectedGameObject(firstSelectedGameObject); }
         internal static void ResetAll() => systems.Clear();
     }
 
-    public abstract class BaseInputModule : UIBehaviour { }
     // Kept for the game's enable/disable switches; it reads no device (see EventSystem).
-    public class StandaloneInputModule : BaseInputModule { }
+    public class StandaloneInputModule : UIBehaviour { }
 }

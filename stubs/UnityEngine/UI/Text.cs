@@ -7,13 +7,12 @@ namespace UnityEngine
     public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
     public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
     public enum HorizontalWrapMode { Wrap, Overflow }
-    public enum VerticalWrapMode { Truncate, Overflow }
 
     // No glyphs here: a font is a named blank object; text is measured by TextGenerator's own metrics.
     public sealed class Font : Object
     {
-        public Font() { }
-        public Font(string name) { this.name = name; }
+        Font() { }
+        Font(string name) { this.name = name; }
         public static Font CreateDynamicFontFromOSFont(string[] fontnames, int size) => new Font(fontnames != null && fontnames.Length > 0 ? fontnames[0] : "");
     }
 
@@ -29,14 +28,11 @@ namespace UnityEngine
 
     public struct TextGenerationSettings
     {
-        public Font font;
         public int fontSize;
         public FontStyle fontStyle;
         public float lineSpacing;
-        public bool richText;
         public float scaleFactor;
         public HorizontalWrapMode horizontalOverflow;
-        public VerticalWrapMode verticalOverflow;
         public Vector2 generationExtents;
     }
 
@@ -59,7 +55,7 @@ namespace UnityEngine
         public float GetPreferredHeight(string str, TextGenerationSettings settings) => Height(Lines(str, settings, settings.fontSize), -1, settings.lineSpacing) * Scale(settings);
 
         static float Scale(TextGenerationSettings s) => s.scaleFactor > 0f ? s.scaleFactor : 1f;
-        internal static string Visible(string str, bool richText) => richText ? Tags.Replace(str ?? "", "") : str ?? "";
+        internal static string Visible(string str) => Tags.Replace(str ?? "", "");
         // Height of the first n lines (all when n < 0): the first line's height, then each next line's times spacing.
         internal static float Height(List<Line> lines, int n, float spacing)
         {
@@ -81,14 +77,14 @@ namespace UnityEngine
             return .55f;
         }
         // Visible characters with their advance and size, tags applied.
-        static List<(char c, float adv, int size)> Glyphs(string str, bool rich, int size, FontStyle style)
+        static List<(char c, float adv, int size)> Glyphs(string str, int size, FontStyle style)
         {
             var list = new List<(char, float, int)>();
             var sizes = new Stack<int>(); int bold = style == FontStyle.Bold || style == FontStyle.BoldAndItalic ? 1 : 0;
             str ??= "";
             for (int i = 0; i < str.Length; i++)
             {
-                if (rich && str[i] == '<')
+                if (str[i] == '<')
                 {
                     var m = Tags.Match(str, i);
                     if (m.Success && m.Index == i)
@@ -111,7 +107,7 @@ namespace UnityEngine
         // height is the line's largest size.
         internal static List<Line> Lines(string str, TextGenerationSettings s, int size)
         {
-            var g = Glyphs(str, s.richText, size, s.fontStyle);
+            var g = Glyphs(str, size, s.fontStyle);
             var lines = new List<Line>();
             if (g.Count == 0) return lines;
             float limit = s.horizontalOverflow == HorizontalWrapMode.Wrap && s.generationExtents.x > 0f ? s.generationExtents.x : float.MaxValue;
@@ -162,12 +158,7 @@ namespace UnityEngine.UI
         public FontStyle fontStyle { get; set; }
         public TextAnchor alignment { get; set; }
         public float lineSpacing { get; set; } = 1f;
-        public bool supportRichText { get; set; } = true;
-        public bool resizeTextForBestFit { get; set; }
-        public int resizeTextMinSize { get; set; } = 10;
-        public int resizeTextMaxSize { get; set; } = 40;
         public HorizontalWrapMode horizontalOverflow { get; set; }
-        public VerticalWrapMode verticalOverflow { get; set; }
 
         public TextGenerator cachedTextGenerator => generator != null && generator.owner == this ? generator : generator = new TextGenerator { owner = this };
         public TextGenerator cachedTextGeneratorForLayout => layoutGenerator ??= new TextGenerator();
@@ -177,29 +168,19 @@ namespace UnityEngine.UI
 
         public TextGenerationSettings GetGenerationSettings(Vector2 extents) => new TextGenerationSettings
         {
-            font = font, fontSize = fontSize, fontStyle = fontStyle, lineSpacing = lineSpacing, richText = supportRichText,
-            scaleFactor = pixelsPerUnit, horizontalOverflow = horizontalOverflow, verticalOverflow = verticalOverflow, generationExtents = extents
+            fontSize = fontSize, fontStyle = fontStyle, lineSpacing = lineSpacing, scaleFactor = pixelsPerUnit,
+            horizontalOverflow = horizontalOverflow, generationExtents = extents
         };
 
-        // Characters shown in the rect: all of them, unless lines are cut off above their baseline (Truncate). Best fit
-        // picks the largest size in range whose lines fit.
+        // Characters shown in the rect: all of them, unless lines are cut off above their baseline at its bottom.
         internal int VisibleCharacters()
         {
             Vector2 box = rectTransform.rect.size;
-            var s = GetGenerationSettings(box);
-            int size = fontSize;
-            if (resizeTextForBestFit)
-                for (size = resizeTextMaxSize; size > resizeTextMinSize; size--)
-                {
-                    var fit = TextGenerator.Lines(value, s, size);
-                    float w = 0f; foreach (var l in fit) w = Mathf.Max(w, l.width);
-                    if (TextGenerator.Height(fit, -1, lineSpacing) <= box.y && (horizontalOverflow == HorizontalWrapMode.Overflow || w <= box.x)) break;
-                }
-            var lines = TextGenerator.Lines(value, s, size);
+            var lines = TextGenerator.Lines(value, GetGenerationSettings(box), fontSize);
             int shown = 0;
             for (int i = 0; i < lines.Count; i++)
             {
-                if (verticalOverflow == VerticalWrapMode.Truncate && TextGenerator.Height(lines, i + 1, lineSpacing) - TextGenerator.Descent(lines[i]) > box.y + .01f) break;
+                if (TextGenerator.Height(lines, i + 1, lineSpacing) - TextGenerator.Descent(lines[i]) > box.y + .01f) break;
                 shown = lines[i].end;
             }
             return shown;
