@@ -73,18 +73,16 @@ namespace UnityEngine.EventSystems
     }
 
     // The game routes keys itself (RouteMenuInput sends move/submit through ExecuteEvents), so the event
-    // system and its input module turn no keys into navigation or submit; selection changes only on request.
+    // system and its input module turn no keys into navigation or submit (sendNavigationEvents is only kept for
+    // the game to read); selection changes only on request.
     public class EventSystem : UIBehaviour
     {
         static readonly List<EventSystem> systems = new List<EventSystem>();
         GameObject selected;
         bool selecting;
 
-        public static EventSystem current
-        {
-            get { systems.RemoveAll(s => s == null); return systems.Count > 0 ? systems[0] : null; }
-            set { systems.Remove(value); if (value != null) systems.Insert(0, value); }
-        }
+        // The first one enabled (and still enabled) is current.
+        public static EventSystem current { get { systems.RemoveAll(s => s == null); return systems.Count > 0 ? systems[0] : null; } }
         public GameObject currentSelectedGameObject => selected;
         public bool sendNavigationEvents { get; set; } = true;
 
