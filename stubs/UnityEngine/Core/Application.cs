@@ -49,7 +49,7 @@ namespace UnityEngine
         public static void LogError(object message) => Write(message, LogType.Error);
         public static void LogException(Exception exception)
         {
-            var text = exception.GetType().FullName + ": " + exception.Message;
+            var text = exception.GetType().Name + ": " + exception.Message;
             Console.Error.WriteLine(text + Environment.NewLine + exception.StackTrace);
             Application.Raise(text, exception.StackTrace ?? "", LogType.Exception);
         }

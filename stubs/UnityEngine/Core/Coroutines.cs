@@ -8,7 +8,7 @@ namespace UnityEngine
 
     public sealed class Coroutine : YieldInstruction
     {
-        internal enum Wait { Frame, Scaled, Realtime, EndOfFrame, Routine }
+        internal enum Wait { Frame, Seconds, EndOfFrame, Routine }
         internal readonly MonoBehaviour owner;
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal bool done;
@@ -23,8 +23,7 @@ namespace UnityEngine
             switch (kind)
             {
                 case Wait.Frame: return true;
-                case Wait.Scaled: return Time.timeAsDouble >= until - 1e-6;
-                case Wait.Realtime: return Time.realtimeSinceStartupAsDouble >= until - 1e-6;
+                case Wait.Seconds: return Time.now >= until - 1e-6;
                 default: return false;
             }
         }
@@ -38,7 +37,7 @@ namespace UnityEngine
 
     public class WaitForSecondsRealtime : YieldInstruction
     {
-        public float waitTime { get; set; }
+        internal readonly float waitTime;
         public WaitForSecondsRealtime(float time) { waitTime = time; }
     }
 

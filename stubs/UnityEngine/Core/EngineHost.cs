@@ -12,7 +12,7 @@ namespace UnityEngine
         internal static readonly List<GameObject> gameObjects = new List<GameObject>();
         static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         static readonly List<Coroutine> routines = new List<Coroutine>();
-        static readonly List<(Object obj, double at)> pendingDestroy = new List<(Object, double)>();
+        static readonly List<Object> pendingDestroy = new List<Object>();
         static readonly Dictionary<Type, Messages> messageCache = new Dictionary<Type, Messages>();
         static bool inFrame, endOfFramePhase, shutDown;
 
@@ -170,19 +170,18 @@ namespace UnityEngine
         }
 
         // ---- destroy ----
-        internal static void ScheduleDestroy(Object obj, float t)
+        internal static void ScheduleDestroy(Object obj)
         {
             if (obj is Transform) { Debug.LogError("Destroying the transform component is not allowed."); return; }
-            pendingDestroy.Add((obj, t > 0f ? Time.timeAsDouble + t : double.NegativeInfinity));
+            pendingDestroy.Add(obj);
         }
+        // Destroys requested during teardown (OnDestroy calling Destroy) are run in the same pass.
         static void RunDestroys()
         {
-            for (int guard = 0; guard < 64; guard++)
+            while (pendingDestroy.Count > 0)
             {
-                var due = new List<Object>();
-                for (int i = 0; i < pendingDestroy.Count; i++)
-                    if (pendingDestroy[i].at <= Time.timeAsDouble + 1e-6 || pendingDestroy[i].obj.destroyed) { due.Add(pendingDestroy[i].obj); pendingDestroy.RemoveAt(i--); }
-                if (due.Count == 0) return;
+                var due = pendingDestroy.ToArray();
+                pendingDestroy.Clear();
                 foreach (var o in due) if (!o.destroyed) DestroyNow(o);
             }
         }
@@ -277,8 +276,8 @@ namespace UnityEngine
                     case IEnumerator nested: co.stack.Push(nested); continue;
                     case Coroutine other when other.done: continue;
                     case Coroutine other: co.kind = Coroutine.Wait.Routine; co.waitFor = other; return;
-                    case WaitForSeconds w: co.kind = Coroutine.Wait.Scaled; co.until = Time.timeAsDouble + w.seconds; return;
-                    case WaitForSecondsRealtime w: co.kind = Coroutine.Wait.Realtime; co.until = Time.realtimeSinceStartupAsDouble + w.waitTime; return;
+                    case WaitForSeconds w: co.kind = Coroutine.Wait.Seconds; co.until = Time.now + w.seconds; return;
+                    case WaitForSecondsRealtime w: co.kind = Coroutine.Wait.Seconds; co.until = Time.now + w.waitTime; return;
                     case WaitForEndOfFrame _: co.kind = Coroutine.Wait.EndOfFrame; co.frame = inFrame && !endOfFramePhase ? Time.frameCount : Time.frameCount + 1; return;
                     default: co.kind = Coroutine.Wait.Frame; return;
                 }

@@ -12,7 +12,6 @@ namespace UnityEngine
         public int layer { get; set; }
         public bool isStatic { get; set; }
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, null) { }
         public GameObject(string name, params Type[] components)
         {
@@ -27,7 +26,6 @@ namespace UnityEngine
         }
 
         public Transform transform => tr;
-        public GameObject gameObject => this;
         public bool activeSelf => selfActive;
         public bool activeInHierarchy { get { for (var t = tr; t != null; t = t.parentTr) if (!t.go.selfActive) return false; return !destroyed; } }
         public void SetActive(bool value)
@@ -44,6 +42,8 @@ namespace UnityEngine
             if (destroyed) throw new MissingReferenceException("The object of type 'GameObject' has been destroyed but you are still trying to access it.");
             if (type == null || !typeof(Component).IsAssignableFrom(type) || type.IsAbstract) { Debug.LogError("AddComponent asking for invalid type"); return null; }
             if (typeof(Transform).IsAssignableFrom(type)) return ReplaceTransform(type);
+            foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
+                foreach (var need in r.types) if (need != null && GetComponent(need) == null) AddComponent(need);
             var c = (Component)Activator.CreateInstance(type, true);
             c.go = this;
             components.Add(c);
@@ -61,18 +61,19 @@ namespace UnityEngine
             tr = n;
             components[0] = n;
             old.destroyed = true;
+            if (n.parentTr != null) n.ParentChanged();
             return n;
         }
 
         internal Component GetComponentAt(int i) => i >= 0 && i < components.Count ? components[i] : null;
 
         public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
-        public Component GetComponent(Type type)
+        internal Component GetComponent(Type type)
         {
             foreach (var c in components) if (!c.destroyed && type.IsInstanceOfType(c)) return c;
             return null;
         }
-        public T[] GetComponents<T>()
+        internal T[] GetComponents<T>()
         {
             var list = new List<T>();
             foreach (var c in components) if (!c.destroyed && c is T t) list.Add(t);
@@ -92,8 +93,7 @@ namespace UnityEngine
             Walk(tr, includeInactive, c => { if (c is T t) list.Add(t); return false; });
             return list.ToArray();
         }
-        public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
-        public T GetComponentInParent<T>(bool includeInactive)
+        internal T GetComponentInParent<T>(bool includeInactive)
         {
             for (var t = tr; t != null; t = t.parentTr)
                 if (includeInactive || t.go.activeInHierarchy)

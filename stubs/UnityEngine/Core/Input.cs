@@ -7,11 +7,10 @@ namespace UnityEngine
     // Keys are fed by the host (EngineHost.SetKey); transitions are latched at the start of each frame.
     public static class Input
     {
-        static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), frameHeld = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
+        static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), frameHeld = new HashSet<KeyCode>(), down = new HashSet<KeyCode>();
 
         public static bool GetKey(KeyCode key) => frameHeld.Contains(key);
         public static bool GetKeyDown(KeyCode key) => down.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => up.Contains(key);
         // The engine's default axes: arrows and WASD give -1, 0 or 1 (no gamepad here).
         public static float GetAxisRaw(string axisName)
         {
@@ -27,12 +26,11 @@ namespace UnityEngine
         internal static void SetKey(KeyCode key, bool isDown) { if (isDown) held.Add(key); else held.Remove(key); }
         internal static void Latch()
         {
-            down.Clear(); up.Clear();
+            down.Clear();
             foreach (var k in held) if (!frameHeld.Contains(k)) down.Add(k);
-            foreach (var k in frameHeld) if (!held.Contains(k)) up.Add(k);
             frameHeld.Clear(); frameHeld.UnionWith(held);
         }
-        internal static void Reset() { held.Clear(); frameHeld.Clear(); down.Clear(); up.Clear(); }
+        internal static void Reset() { held.Clear(); frameHeld.Clear(); down.Clear(); }
     }
 
     public enum KeyCode

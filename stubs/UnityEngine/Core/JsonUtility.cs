@@ -26,10 +26,10 @@ namespace UnityEngine
             return sb.ToString();
         }
 
-        public static T FromJson<T>(string json) => (T)FromJson(json, typeof(T));
-        public static object FromJson(string json, Type type)
+        public static T FromJson<T>(string json)
         {
-            if (string.IsNullOrEmpty(json)) return null;
+            var type = typeof(T);
+            if (string.IsNullOrEmpty(json)) return default;
             if (typeof(Object).IsAssignableFrom(type)) throw new ArgumentException("Cannot deserialize JSON to new instances of type '" + type.Name + ".'");
             JsonDocument doc;
             try { doc = JsonDocument.Parse(json, new JsonDocumentOptions { AllowTrailingCommas = true, CommentHandling = JsonCommentHandling.Skip }); }
@@ -38,7 +38,7 @@ namespace UnityEngine
             {
                 if (doc.RootElement.ValueKind != JsonValueKind.Object) throw new ArgumentException("JSON must represent an object type.");
                 var obj = Activator.CreateInstance(type, true);
-                return ReadInto(obj, doc.RootElement, 0);
+                return (T)ReadInto(obj, doc.RootElement, 0);
             }
         }
 

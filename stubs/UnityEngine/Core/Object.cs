@@ -48,12 +48,7 @@ namespace UnityEngine
             registry.Clear();
         }
 
-        public static void Destroy(Object obj) => Destroy(obj, 0f);
-        public static void Destroy(Object obj, float t)
-        {
-            if (!IsAlive(obj)) return;
-            EngineHost.ScheduleDestroy(obj, t);
-        }
+        public static void Destroy(Object obj) { if (IsAlive(obj)) EngineHost.ScheduleDestroy(obj); }
         public static void DestroyImmediate(Object obj)
         {
             if (!IsAlive(obj)) return;
@@ -66,7 +61,6 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original) where T : Object => (T)InstantiateCore(original, null, false);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)InstantiateCore(original, parent, false);
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)InstantiateCore(original, parent, worldPositionStays);
         static Object InstantiateCore(Object original, Transform parent, bool worldStays)
         {
             if (!IsAlive(original)) throw new ArgumentException("The Object you want to instantiate is null.");

@@ -37,7 +37,6 @@ namespace UnityEngine
         public static void DeleteKey(string key) => Prefs.Remove(key);
         public static void SetInt(string key, int value) => Prefs[key] = value;
         public static void SetString(string key, string value) => Prefs[key] = value ?? "";
-        public static int GetInt(string key) => GetInt(key, 0);
         public static int GetInt(string key, int defaultValue) => Prefs.TryGetValue(key, out var v) && v is int i ? i : defaultValue;
         public static string GetString(string key) => GetString(key, "");
         public static string GetString(string key, string defaultValue) => Prefs.TryGetValue(key, out var v) && v is string s ? s : defaultValue;

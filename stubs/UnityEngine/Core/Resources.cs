@@ -9,7 +9,7 @@ namespace UnityEngine
 {
     public class TextAsset : Object
     {
-        public TextAsset(string text) { this.text = text ?? ""; }
+        internal TextAsset(string text) { this.text = text ?? ""; }
         public string text { get; }
     }
 
@@ -25,15 +25,15 @@ namespace UnityEngine
         internal static string GameDirectory => gameDirectory ?? AppContext.BaseDirectory;
         static readonly Dictionary<(string, Type), Object> loaded = new Dictionary<(string, Type), Object>();
 
-        public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
-        public static Object Load(string path, Type type)
+        public static T Load<T>(string path) where T : Object
         {
-            if (loaded.TryGetValue((path, type), out var cached) && cached) return cached;
+            var type = typeof(T);
+            if (loaded.TryGetValue((path, type), out var cached) && cached) return (T)cached;
             var file = Find(path);
             if (file == null) return null;
             var asset = Build(file, type);
             if (asset != null) { asset.name = Path.GetFileNameWithoutExtension(file); loaded[(path, type)] = asset; }
-            return asset;
+            return (T)asset;
         }
 
         public static T[] FindObjectsOfTypeAll<T>() where T : Object

@@ -13,8 +13,7 @@ namespace UnityEngine
 
         protected Transform() { }
 
-        public Transform parent { get => parentTr; set => SetParent(value, true); }
-        public void SetParent(Transform p) => SetParent(p, true);
+        public Transform parent => parentTr;
         public void SetParent(Transform p, bool worldPositionStays)
         {
             if (p == this) return;
@@ -48,7 +47,8 @@ namespace UnityEngine
             foreach (var c in children) c.parentTr = this;
             old.children.Clear(); old.parentTr = null;
         }
-        internal void CopyLocalFrom(Transform src) { localPos = src.localPos; localRot = src.localRot; localScl = src.localScl; }
+        // Areas with more per-transform state (RectTransform) override to copy it too; src may be a plain Transform.
+        internal virtual void CopyLocalFrom(Transform src) { localPos = src.localPos; localRot = src.localRot; localScl = src.localScl; }
         // Hook for areas whose transforms react to a new parent (RectTransform).
         internal virtual void ParentChanged() { }
         static float Div(float a, float b) => b == 0f ? 0f : a / b;
@@ -67,8 +67,8 @@ namespace UnityEngine
             set => localRot = parentTr == null ? value : Quaternion.Inverse(parentTr.rotation) * value;
         }
         public void SetPositionAndRotation(Vector3 p, Quaternion r) { position = p; rotation = r; }
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
-        public Vector3 localEulerAngles { get => localRot.eulerAngles; set => localRot = Quaternion.Euler(value); }
+        public Vector3 eulerAngles => rotation.eulerAngles;
+        public Vector3 localEulerAngles => localRot.eulerAngles;
         public Vector3 lossyScale
         {
             get
@@ -77,8 +77,8 @@ namespace UnityEngine
                 return new Vector3((inv * TransformVector(Vector3.right)).x, (inv * TransformVector(Vector3.up)).y, (inv * TransformVector(Vector3.forward)).z);
             }
         }
-        public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value, Vector3.up); }
-        public Vector3 right { get => rotation * Vector3.right; }
+        public Vector3 forward => rotation * Vector3.forward;
+        public Vector3 right => rotation * Vector3.right;
         public Vector3 up { get => rotation * Vector3.up; set => rotation = Quaternion.FromToRotation(Vector3.up, value); }
 
         public Vector3 TransformPoint(Vector3 p)
@@ -86,28 +86,22 @@ namespace UnityEngine
             var v = localPos + localRot * Vector3.Scale(localScl, p);
             return parentTr == null ? v : parentTr.TransformPoint(v);
         }
-        public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(new Vector3(x, y, z));
         public Vector3 InverseTransformPoint(Vector3 p)
         {
             var v = Quaternion.Inverse(localRot) * ((parentTr == null ? p : parentTr.InverseTransformPoint(p)) - localPos);
             return new Vector3(Div(v.x, localScl.x), Div(v.y, localScl.y), Div(v.z, localScl.z));
         }
-        public Vector3 InverseTransformPoint(float x, float y, float z) => InverseTransformPoint(new Vector3(x, y, z));
         public Vector3 TransformDirection(Vector3 d) => rotation * d;
-        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
         public Vector3 TransformVector(Vector3 v)
         {
             var r = localRot * Vector3.Scale(localScl, v);
             return parentTr == null ? r : parentTr.TransformVector(r);
         }
 
-        public void LookAt(Transform target) { if (target != null) LookAt(target.position, Vector3.up); }
-        public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
-        public void LookAt(Vector3 worldPosition, Vector3 worldUp)
+        public void LookAt(Vector3 worldPosition)
         {
             var d = worldPosition - position;
-            if (d.sqrMagnitude < 1e-12f) return;
-            rotation = Quaternion.LookRotation(d, worldUp);
+            if (d.sqrMagnitude >= 1e-12f) rotation = Quaternion.LookRotation(d, Vector3.up);
         }
 
         public int childCount => children.Count;
