@@ -574,9 +574,11 @@ namespace RalbeLor
         }
 
         /// <summary>
-        /// Samples actor 1's soles after each render. Lift is the higher sole's height. While the
-        /// actor runs, a sole planted at this and the previous sample must not slide (slip is its
-        /// ground move), and a sole planted now but not before is a contact of the window's profile.
+        /// Samples actor 1's soles after each render. Heights, lift and slip are taken only while
+        /// the actor runs: standing or throwing keeps the rest pose, whose soles sit 3 cm under the
+        /// ground line, and a slide plants both soles but carries them along. A sole planted at
+        /// this and the previous sample must not slide (slip is its ground move); one planted now
+        /// but not before is a contact of the window's profile.
         /// </summary>
         void SampleMotionFeet(int recoveryIndex)
         {
@@ -589,28 +591,29 @@ namespace RalbeLor
                 Debug.LogError("STEEL_MOTION_FAIL non-finite foot");
                 return;
             }
+            if (simulation.Players[1].Action != PlayerAction.Run)
+            {
+                motionFeetSampled = false;
+                return;
+            }
             motionReport.minimumSoleHeight = Mathf.Min(motionReport.minimumSoleHeight,
                 Mathf.Min(left.soleWorld.y, right.soleWorld.y));
             motionReport.maximumFootLift = Mathf.Max(motionReport.maximumFootLift,
                 Mathf.Max(left.soleWorld.y, right.soleWorld.y));
-            // A slide also plants both soles but carries them along, so only running counts.
-            if (motionFeetSampled && simulation.Players[1].Action == PlayerAction.Run)
+            for (int side = 0; side < 2 && motionFeetSampled; side++)
             {
-                for (int side = 0; side < 2; side++)
+                ArenaView.FootSample foot = side == 0 ? left : right;
+                ArenaView.FootSample previous = side == 0 ? motionLeftFoot : motionRightFoot;
+                if (foot.planted && previous.planted)
                 {
-                    ArenaView.FootSample foot = side == 0 ? left : right;
-                    ArenaView.FootSample previous = side == 0 ? motionLeftFoot : motionRightFoot;
-                    if (foot.planted && previous.planted)
-                    {
-                        motionReport.plantedSamples++;
-                        Vector3 slip = foot.soleWorld - previous.soleWorld;
-                        motionReport.maximumPlantedSlip = Mathf.Max(motionReport.maximumPlantedSlip,
-                            new Vector2(slip.x, slip.z).magnitude);
-                    }
-                    else if (foot.planted && recoveryIndex >= 0 && recoveryIndex < motionReport.profileContacts.Length)
-                    {
-                        motionReport.profileContacts[recoveryIndex]++;
-                    }
+                    motionReport.plantedSamples++;
+                    Vector3 slip = foot.soleWorld - previous.soleWorld;
+                    motionReport.maximumPlantedSlip = Mathf.Max(motionReport.maximumPlantedSlip,
+                        new Vector2(slip.x, slip.z).magnitude);
+                }
+                else if (foot.planted && recoveryIndex >= 0 && recoveryIndex < motionReport.profileContacts.Length)
+                {
+                    motionReport.profileContacts[recoveryIndex]++;
                 }
             }
             motionLeftFoot = left;
