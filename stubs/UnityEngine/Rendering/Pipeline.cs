@@ -10,7 +10,7 @@ namespace UnityEngine.Rendering
 
 namespace UnityEngine.Rendering.HighDefinition
 {
-    public enum FrameSettingsField { SSR = 23 }
+    public enum FrameSettingsField { Postprocess = 15, SSR = 23 }
     public enum InfluenceShape { Box, Sphere }
     public enum PlanarReflectionAtlasResolution { Resolution512 = 512, Resolution2048 = 2048 }
 
