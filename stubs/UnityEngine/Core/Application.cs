@@ -50,8 +50,11 @@ namespace UnityEngine
         public static void LogException(Exception exception)
         {
             var text = exception.GetType().Name + ": " + exception.Message;
-            Console.Error.WriteLine(text + Environment.NewLine + exception.StackTrace);
-            Application.Raise(text, exception.StackTrace ?? "", LogType.Exception);
+            // The host's reflection frames are left out, as the engine's own frames are.
+            var lines = (exception.StackTrace ?? "").Split('\n');
+            var trace = string.Join("\n", Array.FindAll(lines, l => !l.Contains(" System.Reflection.") && !l.Contains(" InvokeStub_")));
+            Console.Error.WriteLine(text + Environment.NewLine + trace);
+            Application.Raise(text, trace, LogType.Exception);
         }
         static void Write(object message, LogType type)
         {
