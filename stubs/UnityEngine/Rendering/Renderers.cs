@@ -1,18 +1,16 @@
 // Stand-in for the engine (not the engine): rendering, renderers and mesh filters. Only what the game calls.
 using System;
-using System.Collections.Generic;
 using UnityEngine.Rendering;
 
 namespace UnityEngine
 {
-    public enum SkinQuality { Auto = 0, Bone1 = 1, Bone2 = 2, Bone4 = 4 }
-    public enum LineAlignment { View, TransformZ }
-    public enum LineTextureMode { Stretch, Tile, DistributePerSegment, RepeatPerSegment }
+    public enum LineAlignment { View }
+    public enum LineTextureMode { Stretch }
 
     public class Renderer : Component
     {
         Material[] mats = new Material[0];
-        Material[] instances = new Material[0];   // the copies .material/.materials made for this renderer
+        Material[] instances = new Material[0];   // the copies .material made for this renderer
         public bool enabled { get; set; } = true;
         public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
         public bool receiveShadows { get; set; } = true;
@@ -21,11 +19,6 @@ namespace UnityEngine
         public Material sharedMaterial { get => mats.Length > 0 ? mats[0] : null; set { if (mats.Length == 0) SetShared(new[] { value }); else { mats[0] = value; instances[0] = null; } } }
         public Material[] sharedMaterials { get => (Material[])mats.Clone(); set => SetShared(value); }
         public Material material { get => Instance(0); set => sharedMaterial = value; }
-        public Material[] materials
-        {
-            get { var a = new Material[mats.Length]; for (int i = 0; i < a.Length; i++) a[i] = Instance(i); return a; }
-            set => SetShared(value);
-        }
         void SetShared(Material[] value) { mats = value == null ? new Material[0] : (Material[])value.Clone(); instances = new Material[mats.Length]; }
         Material Instance(int i)
         {
@@ -68,19 +61,7 @@ namespace UnityEngine
 
     public sealed class MeshFilter : Component
     {
-        Mesh shared, instance;
-        public Mesh sharedMesh { get => shared; set { shared = value; instance = null; } }
-        public Mesh mesh
-        {
-            get
-            {
-                if (shared == null || ReferenceEquals(shared, instance)) return shared;
-                var m = new Mesh { name = shared.name + " Instance" }; shared.CopyTo(m);
-                return shared = instance = m;
-            }
-            set => sharedMesh = value;
-        }
-        internal override Object CloneForInstantiate() { var c = (MeshFilter)base.CloneForInstantiate(); c.instance = null; return c; }
+        public Mesh sharedMesh { get; set; }
     }
 
     public class SkinnedMeshRenderer : Renderer
@@ -90,7 +71,6 @@ namespace UnityEngine
         Transform[] bones_ = new Transform[0];
         public Transform rootBone { get; set; }
         public bool updateWhenOffscreen { get; set; }
-        public SkinQuality quality { get; set; }
         public Mesh sharedMesh { get => mesh_; set { mesh_ = value; localBounds_ = null; } }
         public Transform[] bones { get => (Transform[])bones_.Clone(); set => bones_ = value == null ? new Transform[0] : (Transform[])value.Clone(); }
         public Bounds localBounds { get => localBounds_ ?? (mesh_ != null ? mesh_.bounds : default); set => localBounds_ = value; }
@@ -167,8 +147,7 @@ namespace UnityEngine
                 if (points.Length == 0) return null;
                 Vector3 min = points[0], max = points[0];
                 foreach (var p in points) { min = Geo.Min(min, p); max = Geo.Max(max, p); }
-                var b = new Bounds((min + max) * 0.5f, max - min);
-                return b;
+                return new Bounds((min + max) * 0.5f, max - min);
             }
         }
         internal override Transform BoundsSpace => useWorldSpace ? null : transform;

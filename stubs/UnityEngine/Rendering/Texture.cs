@@ -5,21 +5,19 @@ using System.IO.Compression;
 
 namespace UnityEngine
 {
-    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGBAHalf = 17, RGBAFloat = 20 }
-    public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
+    public enum TextureFormat { RGBA32 = 4, RGBAHalf = 17 }
+    public enum TextureWrapMode { Repeat, Clamp }
     public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum CubemapFace { Unknown = -1, PositiveX, NegativeX, PositiveY, NegativeY, PositiveZ, NegativeZ }
-    public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Default = 7, DefaultHDR = 9, ARGBFloat = 11 }
-    public enum RenderTextureReadWrite { Default, Linear, sRGB }
+    public enum CubemapFace { PositiveX, NegativeX, PositiveY, NegativeY, PositiveZ, NegativeZ }
+    public enum RenderTextureFormat { ARGB32 = 0, Default = 7 }
 
     public class Texture : Object
     {
         internal int w, h;
-        public virtual int width { get => w; set => throw new NotSupportedException("Cannot set the width of this texture"); }
-        public virtual int height { get => h; set => throw new NotSupportedException("Cannot set the height of this texture"); }
+        public int width => w;
+        public int height => h;
         public TextureWrapMode wrapMode { get; set; }
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-        public int anisoLevel { get; set; } = 1;
         public virtual bool isReadable => false;
         public int mipmapCount { get; private protected set; } = 1;
 
@@ -40,13 +38,8 @@ namespace UnityEngine
 
         internal int Wrap(int i, int n)
         {
-            switch (wrapMode)
-            {
-                case TextureWrapMode.Repeat: i %= n; return i < 0 ? i + n : i;
-                case TextureWrapMode.Mirror: { int p = i % (2 * n); if (p < 0) p += 2 * n; return p < n ? p : 2 * n - 1 - p; }
-                case TextureWrapMode.MirrorOnce: { int a = i < 0 ? -i - 1 : i; return a < n ? a : n - 1; }
-                default: return i < 0 ? 0 : i >= n ? n - 1 : i;
-            }
+            if (wrapMode == TextureWrapMode.Repeat) { i %= n; return i < 0 ? i + n : i; }
+            return i < 0 ? 0 : i >= n ? n - 1 : i;
         }
     }
 
@@ -54,7 +47,7 @@ namespace UnityEngine
     {
         Color[] px;
         bool readable = true;
-        public TextureFormat format { get; private set; }
+        readonly TextureFormat format;
 
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true, false) { }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height, textureFormat, mipChain, false) { }
@@ -72,21 +65,14 @@ namespace UnityEngine
 
         internal static Color Store(TextureFormat f, Color c)
         {
-            switch (f)
-            {
-                case TextureFormat.RGBAHalf: return new Color((float)(Half)c.r, (float)(Half)c.g, (float)(Half)c.b, (float)(Half)c.a);
-                case TextureFormat.RGBAFloat: return c;
-                case TextureFormat.Alpha8: return new Color(1f, 1f, 1f, Q(c.a));
-                case TextureFormat.RGB24: return new Color(Q(c.r), Q(c.g), Q(c.b), 1f);
-                default: return new Color(Q(c.r), Q(c.g), Q(c.b), Q(c.a));
-            }
+            return f == TextureFormat.RGBAHalf ? new Color((float)(Half)c.r, (float)(Half)c.g, (float)(Half)c.b, (float)(Half)c.a)
+                : new Color(Q(c.r), Q(c.g), Q(c.b), Q(c.a));
         }
         static float Q(float v) => (float)Math.Round(Math.Clamp(v, 0f, 1f) * 255f) / 255f;
 
         public void SetPixel(int x, int y, Color color) { Check(); px[Wrap(y, h) * w + Wrap(x, w)] = Store(format, color); }
         public Color GetPixel(int x, int y) { Check(); return px[Wrap(y, h) * w + Wrap(x, w)]; }
         public Color GetPixelBilinear(float u, float v) { Check(); return Sample(px, w, h, u, v); }
-        public Color[] GetPixels() { Check(); return (Color[])px.Clone(); }
         public void SetPixels(Color[] colors) { Check(); SetPixels(0, 0, w, h, colors); }
         public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
         {
@@ -95,13 +81,6 @@ namespace UnityEngine
             if (x < 0 || y < 0 || x + blockWidth > w || y + blockHeight > h) throw new ArgumentException("Texture2D.SetPixels: rectangle out of bounds");
             if (colors.Length < blockWidth * blockHeight) throw new ArgumentException("Texture2D.SetPixels: array size is too small");
             for (int j = 0; j < blockHeight; j++) for (int i = 0; i < blockWidth; i++) px[(y + j) * w + x + i] = Store(format, colors[j * blockWidth + i]);
-        }
-        public Color32[] GetPixels32() { Check(); var a = new Color32[px.Length]; for (int i = 0; i < a.Length; i++) a[i] = px[i]; return a; }
-        public void SetPixels32(Color32[] colors)
-        {
-            Check();
-            if (colors == null || colors.Length < px.Length) throw new ArgumentException("Texture2D.SetPixels32: array size is too small");
-            for (int i = 0; i < px.Length; i++) px[i] = Store(format, colors[i]);
         }
         public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { Check(); if (makeNoLongerReadable) readable = false; }
 
@@ -130,7 +109,7 @@ namespace UnityEngine
     {
         Color[][] faces = new Color[6][];
         bool readable = true;
-        public TextureFormat format { get; }
+        readonly TextureFormat format;
 
         public Cubemap(int width, TextureFormat textureFormat, bool mipChain)
         {
@@ -149,34 +128,26 @@ namespace UnityEngine
             if (colors == null || colors.Length < w * w) throw new ArgumentException("Cubemap.SetPixels: array size is too small");
             for (int i = 0; i < w * w; i++) faces[f][i] = Texture2D.Store(format, colors[i]);
         }
-        public Color[] GetPixels(CubemapFace face, int miplevel = 0) => (Color[])faces[Face(face)].Clone();
         public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { Face(CubemapFace.PositiveX); if (makeNoLongerReadable) readable = false; }
     }
 
     public class RenderTexture : Texture
     {
         Color[] buffer;
-        bool created;
         public static RenderTexture active { get; set; }
-        public int depth { get; set; }
-        public RenderTextureFormat format { get; set; }
-        public int antiAliasing { get; set; } = 1;
 
-        public RenderTexture(int width, int height, int depth, RenderTextureFormat format = RenderTextureFormat.Default, RenderTextureReadWrite readWrite = RenderTextureReadWrite.Default)
-        { w = width; h = height; this.depth = depth; this.format = format; }
+        public RenderTexture(int width, int height, int depth, RenderTextureFormat format = RenderTextureFormat.Default)
+        { w = width; h = height; }
 
-        public override int width { get => w; set { w = value; buffer = null; } }
-        public override int height { get => h; set { h = value; buffer = null; } }
         // What a reader gets back: blank (opaque black) until something readable is blitted in.
         internal Color[] Buffer { get { if (buffer == null || buffer.Length != w * h) { buffer = new Color[w * h]; Array.Fill(buffer, Color.black); } return buffer; } }
         internal override Color[] Pixels => Buffer;
 
-        public bool Create() { created = true; return true; }
-        public bool IsCreated() => created;
-        public void Release() { created = false; buffer = null; }
+        public bool Create() => true;
+        public void Release() => buffer = null;
 
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0, RenderTextureFormat format = RenderTextureFormat.Default, RenderTextureReadWrite readWrite = RenderTextureReadWrite.Default)
-        { var rt = new RenderTexture(width, height, depthBuffer, format, readWrite); rt.Create(); return rt; }
+        public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0, RenderTextureFormat format = RenderTextureFormat.Default)
+        { var rt = new RenderTexture(width, height, depthBuffer, format); rt.Create(); return rt; }
         public static void ReleaseTemporary(RenderTexture temp) { if (temp != null) { if (active == temp) active = null; temp.Release(); Destroy(temp); } }
     }
 
@@ -200,11 +171,10 @@ namespace UnityEngine
         // Nothing is drawn here, so a screenshot is a blank (opaque black) image the size of the screen.
         public static void CaptureScreenshot(string filename, int superSize = 1)
         {
-            int s = Math.Max(1, superSize), w = Screen.width * s, h = Screen.height * s;
-            var px = new Color[w * h]; Array.Fill(px, Color.black);
+            int s = Math.Max(1, superSize);
             string dir = Path.GetDirectoryName(Path.GetFullPath(filename));
             if (!string.IsNullOrEmpty(dir)) Directory.CreateDirectory(dir);
-            File.WriteAllBytes(filename, Png.Encode(px, w, h));
+            File.WriteAllBytes(filename, Png.Encode(null, Screen.width * s, Screen.height * s));
         }
 
         public static Texture2D CaptureScreenshotAsTexture(int superSize = 1)
@@ -216,7 +186,7 @@ namespace UnityEngine
         }
     }
 
-    // PNG writer (8-bit RGBA, zlib stream, CRC-32); rows go top first, the texture's row 0 is the bottom.
+    // PNG writer (8-bit RGBA, zlib stream, CRC-32); rows go top first, the texture's row 0 is the bottom. No pixels: opaque black.
     static class Png
     {
         static readonly uint[] crcTable = MakeTable();
@@ -249,7 +219,11 @@ namespace UnityEngine
             {
                 raw[o++] = 0;
                 int row = (h - 1 - y) * w;
-                for (int x = 0; x < w; x++) { Color c = px[row + x]; raw[o++] = B(c.r); raw[o++] = B(c.g); raw[o++] = B(c.b); raw[o++] = B(c.a); }
+                for (int x = 0; x < w; x++)
+                {
+                    if (px == null) { o += 3; raw[o++] = 255; continue; }
+                    Color c = px[row + x]; raw[o++] = B(c.r); raw[o++] = B(c.g); raw[o++] = B(c.b); raw[o++] = B(c.a);
+                }
             }
             var z = new MemoryStream();
             using (var zs = new ZLibStream(z, CompressionLevel.Fastest, true)) zs.Write(raw, 0, raw.Length);
