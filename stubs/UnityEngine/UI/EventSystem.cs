@@ -73,24 +73,21 @@ namespace UnityEngine.EventSystems
     }
 
     // The game routes keys itself (RouteMenuInput sends move/submit through ExecuteEvents), so the event
-    // system and its input module turn no keys into navigation or submit; selection changes only on request.
+    // system and its input module turn no keys into navigation or submit (sendNavigationEvents is only kept for
+    // the game to read); selection changes only on request.
     public class EventSystem : UIBehaviour
     {
         static readonly List<EventSystem> systems = new List<EventSystem>();
         GameObject selected;
         bool selecting;
 
-        public static EventSystem current
-        {
-            get { systems.RemoveAll(s => s == null); return systems.Count > 0 ? systems[0] : null; }
-            set { systems.Remove(value); if (value != null) systems.Insert(0, value); }
-        }
+        // The first one enabled (and still enabled) is current.
+        public static EventSystem current { get { systems.RemoveAll(s => s == null); return systems.Count > 0 ? systems[0] : null; } }
         public GameObject currentSelectedGameObject => selected;
-        public GameObject firstSelectedGameObject { get; set; }
         public bool sendNavigationEvents { get; set; } = true;
 
         public void SetSelectedGameObject(GameObject selected) => SetSelectedGameObject(selected, new BaseEventData(this));
-        public void SetSelectedGameObject(GameObject selected, BaseEventData pointer)
+        internal void SetSelectedGameObject(GameObject selected, BaseEventData pointer)
         {
             if (selecting) { Debug.LogError("Attempting to select " + selected + " while already selecting an object."); return; }
             selecting = true;
@@ -106,11 +103,9 @@ namespace UnityEngine.EventSystems
 
         protected override void OnEnable() { if (!systems.Contains(this)) systems.Add(this); }
         protected override void OnDisable() => systems.Remove(this);
-        void Start() { if (firstSelectedGameObject != null && selected == null) SetSelectedGameObject(firstSelectedGameObject); }
         internal static void ResetAll() => systems.Clear();
     }
 
-    public abstract class BaseInputModule : UIBehaviour { }
     // Kept for the game's enable/disable switches; it reads no device (see EventSystem).
-    public class StandaloneInputModule : BaseInputModule { }
+    public class StandaloneInputModule : UIBehaviour { }
 }
