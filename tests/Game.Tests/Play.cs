@@ -1,0 +1,38 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using RalbeLor;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// Starts the game as the player program does (player/Program.cs), in a fresh config folder, and drives
+// it through the stand-in's host: frames, keys, clicks and the `show` text.
+static class Play
+{
+    public static string DataFolder => Application.persistentDataPath;
+    public static readonly List<string> Errors = new List<string>();
+
+    public static void Start()
+    {
+        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "ralbelor-tests", Guid.NewGuid().ToString("N")));
+        EngineHost.Reset();
+        Errors.Clear();
+        Application.logMessageReceived += (text, trace, type) => { if (type == LogType.Error || type == LogType.Exception) Errors.Add(text); };
+        new GameObject("GameApp").AddComponent<GameApp>();
+        EngineHost.RunAfterSceneLoad(typeof(GameApp).Assembly);
+        Frames(10);
+    }
+
+    public static void Frames(int count) { for (int i = 0; i < count; i++) EngineHost.Frame(); }
+    public static void Press(KeyCode key) { EngineHost.SetKey(key, true); EngineHost.Frame(); EngineHost.SetKey(key, false); Frames(1); }
+    public static void Hold(KeyCode key, int frames) { EngineHost.SetKey(key, true); Frames(frames); EngineHost.SetKey(key, false); }
+    public static void Click(string label) { Assert.True(EngineHost.Click(label), "no button " + label); Frames(1); }
+    public static string Show() => EngineHost.Show();
+
+    // The match the game runs, read from GameApp's private field as the game's own QA scripts do.
+    public static MatchSimulation Simulation =>
+        (MatchSimulation)typeof(GameApp).GetField("simulation", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(UnityEngine.Object.FindFirstObjectByType<GameApp>());
+}
