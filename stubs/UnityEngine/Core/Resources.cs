@@ -32,7 +32,7 @@ namespace UnityEngine
             var file = Find(path);
             if (file == null) return null;
             var asset = Build(file, type);
-            if (asset != null) { asset.name = Path.GetFileNameWithoutExtension(file); loaded[(path, type)] = asset; }
+            if (asset != null) { if (asset.name == "") asset.name = Path.GetFileNameWithoutExtension(file); loaded[(path, type)] = asset; }
             return (T)asset;
         }
 

@@ -4,12 +4,14 @@ namespace UnityEngine
     // The rect follows from the parent's rect and the anchors. localPosition stays the stored truth (core's
     // world maths reads it); anchoredPosition is localPosition minus the anchor reference point it was placed
     // against (refPt), so a rect change in the parent re-places the children and keeps their anchoredPosition.
+    // anchoredPosition is kept as set (ap), as the engine stores it; it is derived anew only when other code
+    // has moved localPosition.
     public sealed class RectTransform : Transform
     {
         public enum Axis { Horizontal, Vertical }
 
         Vector2 aMin = new Vector2(.5f, .5f), aMax = new Vector2(.5f, .5f), size = new Vector2(100f, 100f), piv = new Vector2(.5f, .5f);
-        Vector2 refPt; Vector3 placedAt; bool placed;
+        Vector2 refPt, ap; Vector3 placedAt; bool placed;
 
         RectTransform() { }
 
@@ -19,8 +21,8 @@ namespace UnityEngine
         public Vector2 sizeDelta { get => size; set { if (size == value) return; Keep(() => size = value); } }
         public Vector2 anchoredPosition
         {
-            get { Place(); return new Vector2(localPos.x - refPt.x, localPos.y - refPt.y); }
-            set { Place(); localPos = new Vector3(refPt.x + value.x, refPt.y + value.y, localPos.z); placedAt = localPos; }
+            get { Sync(); return ap; }
+            set { Sync(); ap = value; localPos = new Vector3(refPt.x + value.x, refPt.y + value.y, localPos.z); placedAt = localPos; }
         }
         public Vector2 offsetMin
         {
@@ -63,14 +65,15 @@ namespace UnityEngine
             Vector2 ps = p.Size(), a = aMin + Vector2.Scale(aMax - aMin, piv);
             return new Vector2(-p.piv.x * ps.x + a.x * ps.x, -p.piv.y * ps.y + a.y * ps.y);
         }
-        void Place() { if (!placed) { placed = true; refPt = Reference(); placedAt = localPos; } }
+        void Place() { if (!placed) { placed = true; Anchor(Reference()); } }
+        void Anchor(Vector2 r) { refPt = r; placedAt = localPos; ap = new Vector2(localPos.x - r.x, localPos.y - r.y); }
+        void Sync() { Place(); if (localPos.x != placedAt.x || localPos.y != placedAt.y) Anchor(refPt); }
         // Moves the pivot so anchoredPosition stays what it was against the new reference point.
         void Replace()
         {
-            Place();
-            Vector2 r = Reference();
-            localPos = new Vector3(localPos.x + r.x - refPt.x, localPos.y + r.y - refPt.y, localPos.z);
-            refPt = r; placedAt = localPos;
+            Sync();
+            refPt = Reference();
+            localPos = new Vector3(refPt.x + ap.x, refPt.y + ap.y, localPos.z); placedAt = localPos;
         }
         void Keep(System.Action change) { PlaceTree(); change(); Replace(); Changed(); }
         void PlaceTree() { Place(); foreach (var c in children) if (c is RectTransform rc) rc.PlaceTree(); }
@@ -88,16 +91,16 @@ namespace UnityEngine
             PlaceTree();
             aMin = aMax = Vector2.zero; piv = new Vector2(.5f, .5f); size = s;
             localRot = Quaternion.identity; localScl = sc; position = at;
-            refPt = Reference(); placedAt = localPos;
+            Anchor(Reference());
             Changed();
         }
         static bool Same(Vector3 a, Vector3 b) => (a - b).sqrMagnitude < 1e-10f;
         // worldPositionStays leaves a moved localPosition (anchoredPosition follows); false keeps anchoredPosition.
         internal override void ParentChanged()
         {
-            if (!placed) { placed = true; refPt = Vector2.zero; placedAt = localPos; }
+            if (!placed) { placed = true; Anchor(Vector2.zero); }
             foreach (var c in children) if (c is RectTransform rc) rc.PlaceTree();
-            if (Same(localPos, placedAt)) Replace(); else { refPt = Reference(); placedAt = localPos; }
+            if (Same(localPos, placedAt)) Replace(); else Anchor(Reference());
             Changed();
         }
     }
