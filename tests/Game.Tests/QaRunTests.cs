@@ -1,0 +1,94 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text.Json;
+using Xunit;
+
+// The game's own QA runs, started as the README says: the player with empty input and the -qa
+// switches, in a fresh config folder; each quits by itself with its exit code.
+public class QaRunTests
+{
+    sealed class Run { public int Exit; public string Out, Err, Dir, Config; }
+
+    static Run Player(params string[] switches)
+    {
+        var run = new Run { Dir = Temp(), Config = Temp() };
+        var start = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
+        { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
+        start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "player.dll"));
+        foreach (var s in switches) start.ArgumentList.Add(s.Replace("{D}", run.Dir));
+        start.ArgumentList.Add("-captureDir"); start.ArgumentList.Add(run.Dir);
+        start.Environment["XDG_CONFIG_HOME"] = run.Config;
+        using var p = Process.Start(start);
+        p.StandardInput.Close();
+        var err = p.StandardError.ReadToEndAsync();
+        run.Out = p.StandardOutput.ReadToEnd();
+        Assert.True(p.WaitForExit(120000), "player did not quit");
+        run.Err = err.Result; run.Exit = p.ExitCode;
+        return run;
+    }
+
+    static string Temp() => Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "ralbelor-qa", Guid.NewGuid().ToString("N"))).FullName;
+    static JsonElement Report(Run run, string name) => JsonDocument.Parse(File.ReadAllText(Path.Combine(run.Dir, name))).RootElement;
+
+    [Fact]
+    public void SoakRunPlaysMatchesAndWritesReportAndScreenshots()
+    {
+        var run = Player("-qa", "-qaDuration", "6", "-reportPath", "{D}/qa-report.json");
+        Assert.Equal(0, run.Exit);
+        var report = Report(run, "qa-report.json");
+        Assert.Equal(0, report.GetProperty("errors").GetInt32());
+        Assert.True(report.GetProperty("seconds").GetSingle() >= 6 && report.GetProperty("simulationSteps").GetInt32() > 300);
+        byte[] png = File.ReadAllBytes(Path.Combine(run.Dir, "gameplay-00.png"));
+        Assert.Equal(1920, png[16] << 24 | png[17] << 16 | png[18] << 8 | png[19]);
+    }
+
+    [Fact]
+    public void MenuInputRunPassesEveryScenario()
+    {
+        var run = Player("-qa", "-qaMenuInput", "-qaDuration", "25");
+        Assert.Equal(0, run.Exit);
+        var report = Report(run, "menu-input-report.json");
+        Assert.Equal(0, report.GetProperty("failed").GetInt32());
+        Assert.Equal(23, report.GetProperty("passed").GetInt32());
+        Assert.True(report.GetProperty("trainingDebit").GetInt32() == 3 && report.GetProperty("trainingLevels").GetInt32() == 1 && report.GetProperty("written").GetBoolean());
+    }
+
+    // Without the portrait atlas (art, not shipped) the HUD portrait is null and the review stops
+    // at its first HUD screen; the rebinding checks before it must all pass and the layout persist.
+    [Fact]
+    public void IndustrialControlsRebindKeepsCustomLayout()
+    {
+        var run = Player("-qa", "-qaCareer", "-careerPath", "{D}/c.json", "-qaIndustrialReview", "-qaControlsRebind", "-qaDuration", "30");
+        Assert.DoesNotContain("INDUSTRIAL_QA", run.Err);
+        if (File.Exists(Path.Combine(run.Dir, "industrial-report.json"))) Assert.Equal(0, run.Exit);
+        else { Assert.Equal(2, run.Exit); Assert.Contains("CheckButtonLayout", run.Err); }
+        var prefs = JsonDocument.Parse(File.ReadAllText(Path.Combine(run.Config, "RalbeLor/RalbeLor/PlayerPrefs.json"))).RootElement;
+        var keys = JsonDocument.Parse(prefs.GetProperty("ralbeLorQaKeyboardBindingsV1").GetString()).RootElement.GetProperty("Keys");
+        Assert.Equal(new[] { 105, 273, 107, 274, 106, 276, 108, 275, 102, 103, 112, 0, 98, 0 }, keys.EnumerateArray().Select(k => k.GetInt32()));
+    }
+
+    // The one failing check expects Playing 0.3 s into half 2; QaIndustrialReview.cs:348 expects the
+    // 1.5 s Ready kickoff setup at that moment (the two QA scripts contradict each other).
+    [Fact]
+    public void HalftimeCardReviewFailsOnlyTheContradictedKickoffCheck()
+    {
+        var run = Player("-qa", "-qaHalftimeLocomotion", "-qaGaitSkip");
+        Assert.Equal(2, run.Exit);
+        var checks = Report(run, "polish-report.json").GetProperty("checks").EnumerateArray().Select(c => c.GetString()).ToList();
+        Assert.Equal(11, checks.Count);
+        Assert.Equal(new[] { "FAIL Second-half kickoff setup keeps the clock and center ball stationary" }, checks.Where(c => !c.StartsWith("PASS ")));
+    }
+
+    [Fact]
+    public void PredictionFixturePassesAllCases()
+    {
+        var run = Player("-qa", "-qaMeshyMatch", "-qaPrediction");
+        Assert.Equal(0, run.Exit);
+        var report = Report(run, "prediction-report.json");
+        Assert.True(report.GetProperty("complete").GetBoolean() && report.GetProperty("passed").GetBoolean());
+        Assert.Equal(8, report.GetProperty("cases").GetArrayLength());
+        Assert.Equal(0, Report(run, "meshy-match.json").GetProperty("failures").GetInt32());
+    }
+}
