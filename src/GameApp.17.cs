@@ -219,6 +219,27 @@ namespace RalbeLor
             // Unlit stages exist only in full mode, and only as repeats of actors whose lit stage
             // already ran.
             bool unlit = !surfacePilotMode && next >= 18;
+            StageSurfaceActor(target);
+            if (next != surfaceStage)
+            {
+                // The previous stage's material changes are undone before this stage may switch
+                // its target to unlit.
+                RestoreSurfaceMaterials();
+                surfaceStage = next;
+                if (surfacePilotMode)
+                    surfacePilotAppliedAt = realTime;
+                if (unlit)
+                    SetSurfaceUnlit(target);
+                if (!surfaceCapturePending)
+                {
+                    surfaceCapturePending = true;
+                    StartCoroutine(CaptureSurfaceStage(next, target, unlit));
+                }
+            }
+        }
+
+        void StageSurfaceActor(int target)
+        {
             // Every player stands on the same spot facing the same way. The camera framing is then
             // identical for each actor, which the lit/unlit pairing check depends on.
             for (int i = 0; i < simulation.Players.Length; i++)
@@ -253,22 +274,6 @@ namespace RalbeLor
                     "Athlete " + i.ToString("00") + "/Team floor cue");
                 if (cue != null)
                     cue.gameObject.SetActive(i == target);
-            }
-            if (next != surfaceStage)
-            {
-                // The previous stage's material changes are undone before this stage may switch
-                // its target to unlit.
-                RestoreSurfaceMaterials();
-                surfaceStage = next;
-                if (surfacePilotMode)
-                    surfacePilotAppliedAt = realTime;
-                if (unlit)
-                    SetSurfaceUnlit(target);
-                if (!surfaceCapturePending)
-                {
-                    surfaceCapturePending = true;
-                    StartCoroutine(CaptureSurfaceStage(next, target, unlit));
-                }
             }
         }
 

@@ -90,35 +90,8 @@ namespace RalbeLor
             int next = surfaceStage + 1;
             int target = next < states ? 0 : 9;
             int state = next % states;
-            // Staged as in the ordinary mode: everyone on one spot facing up, the ball at (8, -3),
-            // and only the target's skins and floor cue drawn.
-            foreach (PlayerState player in simulation.Players)
-            {
-                player.Position = new Vector2(0f, -3f);
-                player.Velocity = Vector2.zero;
-                player.Facing = Vector2.up;
-                player.Action = PlayerAction.Idle;
-                player.ActionTime = 0f;
-                player.HasBall = false;
-            }
-            simulation.Ball.Owner = -1;
-            simulation.Ball.Position = new Vector2(8f, -3f);
-            simulation.Ball.Velocity = Vector2.zero;
-            simulation.Ball.Height = 0.16f;
-            arena.ResetInterpolation(simulation);
-            arena.Render(simulation, 0f, 1f);
-            for (int i = 0; i < 18; i++)
-            {
-                MeshyMatchAthlete actor;
-                if (!arena.TryGetMeshyActor(i, out actor))
-                    continue;
-                foreach (SkinnedMeshRenderer item in
-                    actor.VisualRoot.GetComponentsInChildren<SkinnedMeshRenderer>(true))
-                    item.enabled = i == target;
-                Transform cue = arena.transform.Find("Athlete " + i.ToString("00") + "/Team floor cue");
-                if (cue != null)
-                    cue.gameObject.SetActive(i == target);
-            }
+            // Staged as in the ordinary mode.
+            StageSurfaceActor(target);
             // Each state starts from the saved camera and the actor's own materials, so it differs
             // from state 0 only by the changes listed above.
             RestoreSurfaceMaterials();
