@@ -41,9 +41,9 @@ namespace UnityEngine
             return sb.ToString();
         }
 
-        // A pointer click (enter, down, up, click, exit) on the first button in `show` order whose object name
-        // or label text (any active Text on or below it; whitespace and line breaks, also a written "\n",
-        // count as one space) is label, preferring a usable one. A button that is switched off or not
+        // A pointer click (enter, down, up, click, exit) on the last button in `show` order (the topmost, as later
+        // siblings draw above and take the pointer) whose object name or label text (any active Text on or below
+        // it; whitespace and line breaks, also a written "\n", count as one space) is label, preferring a usable one. A button that is switched off or not
         // interactable gets nothing, as on screen. Returns whether such a button was found.
         public static bool Click(string label)
         {
@@ -53,8 +53,7 @@ namespace UnityEngine
             {
                 var b = t.GetComponent<Button>();
                 if (b == null || !Matches(b, want)) continue;
-                if (found == null) found = b;
-                if (Usable(b)) { found = b; break; }
+                if (found == null || Usable(b) || !Usable(found)) found = b;
             }
             if (found == null) return false;
             if (!Usable(found)) return true;
