@@ -139,6 +139,7 @@ public class CareerTests
         Assert.Contains("◆ Riva Dorn\\nSTART 2 · FELD [button]", page);
         Assert.Contains("Mira Voss\\nBANK 2 · FELD [button]", page);
         Assert.Contains("Text: 55 MÜNZEN", page);
+        Assert.Contains("WURF TRAINIEREN · 72 MÜNZEN [button] [disabled]", page);
 
         Play.Click("NÄCHSTES ANGEBOT");
         page = Play.Show();
