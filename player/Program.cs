@@ -26,7 +26,7 @@ static class Program
                 case "release": EngineHost.SetKey(Key(argument), false); break;
                 case "click": if (!EngineHost.Click(argument)) Console.WriteLine("no button: " + argument); break;
                 case "show": Console.Write(EngineHost.Show()); break;
-                case "quit": return 0;
+                case "quit": Application.Quit(0); EngineHost.Frame(); return 0;
                 default: Console.WriteLine("unknown command: " + line); break;
             }
         }
