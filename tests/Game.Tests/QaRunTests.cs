@@ -9,7 +9,11 @@ using Xunit;
 // switches, in a fresh config folder; each quits by itself with its exit code.
 public class QaRunTests
 {
-    sealed class Run { public int Exit; public string Out, Err, Dir, Config; }
+    sealed class Run : IDisposable
+    {
+        public int Exit; public string Out, Err, Dir, Config;
+        public void Dispose() { Directory.Delete(Dir, true); Directory.Delete(Config, true); }
+    }
 
     static Run Player(params string[] switches)
     {
@@ -35,7 +39,7 @@ public class QaRunTests
     [Fact]
     public void SoakRunPlaysMatchesAndWritesReportAndScreenshots()
     {
-        var run = Player("-qa", "-qaDuration", "6", "-reportPath", "{D}/qa-report.json");
+        using var run = Player("-qa", "-qaDuration", "6", "-reportPath", "{D}/qa-report.json");
         Assert.Equal(0, run.Exit);
         var report = Report(run, "qa-report.json");
         Assert.Equal(0, report.GetProperty("errors").GetInt32());
@@ -47,7 +51,7 @@ public class QaRunTests
     [Fact]
     public void MenuInputRunPassesEveryScenario()
     {
-        var run = Player("-qa", "-qaMenuInput", "-qaDuration", "25");
+        using var run = Player("-qa", "-qaMenuInput", "-qaDuration", "25");
         Assert.Equal(0, run.Exit);
         var report = Report(run, "menu-input-report.json");
         Assert.Equal(0, report.GetProperty("failed").GetInt32());
@@ -60,7 +64,7 @@ public class QaRunTests
     [Fact]
     public void IndustrialControlsRebindKeepsCustomLayout()
     {
-        var run = Player("-qa", "-qaCareer", "-careerPath", "{D}/c.json", "-qaIndustrialReview", "-qaControlsRebind", "-qaDuration", "30");
+        using var run = Player("-qa", "-qaCareer", "-careerPath", "{D}/c.json", "-qaIndustrialReview", "-qaControlsRebind", "-qaDuration", "30");
         Assert.DoesNotContain("INDUSTRIAL_QA", run.Err);
         if (File.Exists(Path.Combine(run.Dir, "industrial-report.json"))) Assert.Equal(0, run.Exit);
         else { Assert.Equal(2, run.Exit); Assert.Contains("CheckButtonLayout", run.Err); }
@@ -74,7 +78,7 @@ public class QaRunTests
     [Fact]
     public void HalftimeCardReviewFailsOnlyTheContradictedKickoffCheck()
     {
-        var run = Player("-qa", "-qaHalftimeLocomotion", "-qaGaitSkip");
+        using var run = Player("-qa", "-qaHalftimeLocomotion", "-qaGaitSkip");
         Assert.Equal(2, run.Exit);
         var checks = Report(run, "polish-report.json").GetProperty("checks").EnumerateArray().Select(c => c.GetString()).ToList();
         Assert.Equal(11, checks.Count);
@@ -84,7 +88,7 @@ public class QaRunTests
     [Fact]
     public void PredictionFixturePassesAllCases()
     {
-        var run = Player("-qa", "-qaMeshyMatch", "-qaPrediction");
+        using var run = Player("-qa", "-qaMeshyMatch", "-qaPrediction");
         Assert.Equal(0, run.Exit);
         var report = Report(run, "prediction-report.json");
         Assert.True(report.GetProperty("complete").GetBoolean() && report.GetProperty("passed").GetBoolean());
