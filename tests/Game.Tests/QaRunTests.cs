@@ -59,15 +59,13 @@ public class QaRunTests
         Assert.True(report.GetProperty("trainingDebit").GetInt32() == 3 && report.GetProperty("trainingLevels").GetInt32() == 1 && report.GetProperty("written").GetBoolean());
     }
 
-    // Without the portrait atlas (art, not shipped) the HUD portrait is null and the review stops
-    // at its first HUD screen; the rebinding checks before it must all pass and the layout persist.
     [Fact]
     public void IndustrialControlsRebindKeepsCustomLayout()
     {
         using var run = Player("-qa", "-qaCareer", "-careerPath", "{D}/c.json", "-qaIndustrialReview", "-qaControlsRebind", "-qaDuration", "30");
-        Assert.DoesNotContain("INDUSTRIAL_QA", run.Err);
-        if (File.Exists(Path.Combine(run.Dir, "industrial-report.json"))) Assert.Equal(0, run.Exit);
-        else { Assert.Equal(2, run.Exit); Assert.Contains("CheckButtonLayout", run.Err); }
+        Assert.Equal(0, run.Exit);
+        var report = Report(run, "industrial-report.json");
+        Assert.True(report.GetProperty("completed").GetBoolean() && report.GetProperty("errors").GetInt32() == 0);
         var prefs = JsonDocument.Parse(File.ReadAllText(Path.Combine(run.Config, "RalbeLor/RalbeLor/PlayerPrefs.json"))).RootElement;
         var keys = JsonDocument.Parse(prefs.GetProperty("ralbeLorQaKeyboardBindingsV1").GetString()).RootElement.GetProperty("Keys");
         Assert.Equal(new[] { 105, 273, 107, 274, 106, 276, 108, 275, 102, 103, 112, 0, 98, 0 }, keys.EnumerateArray().Select(k => k.GetInt32()));
@@ -83,6 +81,17 @@ public class QaRunTests
         var checks = Report(run, "polish-report.json").GetProperty("checks").EnumerateArray().Select(c => c.GetString()).ToList();
         Assert.Equal(11, checks.Count);
         Assert.Equal(new[] { "FAIL Second-half kickoff setup keeps the clock and center ball stationary" }, checks.Where(c => !c.StartsWith("PASS ")));
+    }
+
+    [Fact]
+    public void ControlConsistencyRunPassesEveryCaseWithItsAudioVoices()
+    {
+        using var run = Player("-qa", "-qaControlConsistency");
+        Assert.Equal(0, run.Exit);
+        var report = Report(run, "consistency-report.json");
+        Assert.True(report.GetProperty("completed").GetBoolean() && report.GetProperty("written").GetBoolean());
+        Assert.Equal(0, report.GetProperty("failed").GetInt32());
+        Assert.Equal(35, report.GetProperty("passed").GetInt32());
     }
 
     [Fact]
