@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Reflection;
+using System.Text.Json;
 using RalbeLor;
 using UnityEngine;
 using Xunit;
@@ -35,4 +37,32 @@ static class Play
     // The match the game runs, read from GameApp's private field as the game's own QA scripts do.
     public static MatchSimulation Simulation =>
         (MatchSimulation)typeof(GameApp).GetField("simulation", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(UnityEngine.Object.FindFirstObjectByType<GameApp>());
+}
+
+// The QA, capture and trace jobs read their switches from the command line, so these run the player
+// program as its own process, with a fresh capture folder ({D} in a switch, also -captureDir) and config
+// folder, and read what it writes.
+sealed class PlayerRun : IDisposable
+{
+    public int Exit; public string Out, Err, Dir = Temp(), Config = Temp();
+
+    public PlayerRun(string input, params string[] switches)
+    {
+        var start = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
+        { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
+        start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "player.dll"));
+        foreach (var s in switches) start.ArgumentList.Add(s.Replace("{D}", Dir));
+        start.ArgumentList.Add("-captureDir"); start.ArgumentList.Add(Dir);
+        start.Environment["XDG_CONFIG_HOME"] = Config;
+        using var p = Process.Start(start);
+        p.StandardInput.Write(input); p.StandardInput.Close();
+        var err = p.StandardError.ReadToEndAsync();
+        Out = p.StandardOutput.ReadToEnd();
+        Assert.True(p.WaitForExit(120000), "player did not quit");
+        Err = err.Result; Exit = p.ExitCode;
+    }
+
+    static string Temp() => Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "ralbelor-tests", Guid.NewGuid().ToString("N"))).FullName;
+    public JsonElement Report(string name) => JsonDocument.Parse(File.ReadAllText(Path.Combine(Dir, name))).RootElement;
+    public void Dispose() { Directory.Delete(Dir, true); Directory.Delete(Config, true); }
 }

@@ -9,39 +9,12 @@ using Xunit;
 // switches, in a fresh config folder; each quits by itself with its exit code.
 public class QaRunTests
 {
-    sealed class Run : IDisposable
-    {
-        public int Exit; public string Out, Err, Dir, Config;
-        public void Dispose() { Directory.Delete(Dir, true); Directory.Delete(Config, true); }
-    }
-
-    static Run Player(params string[] switches)
-    {
-        var run = new Run { Dir = Temp(), Config = Temp() };
-        var start = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
-        { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
-        start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "player.dll"));
-        foreach (var s in switches) start.ArgumentList.Add(s.Replace("{D}", run.Dir));
-        start.ArgumentList.Add("-captureDir"); start.ArgumentList.Add(run.Dir);
-        start.Environment["XDG_CONFIG_HOME"] = run.Config;
-        using var p = Process.Start(start);
-        p.StandardInput.Close();
-        var err = p.StandardError.ReadToEndAsync();
-        run.Out = p.StandardOutput.ReadToEnd();
-        Assert.True(p.WaitForExit(120000), "player did not quit");
-        run.Err = err.Result; run.Exit = p.ExitCode;
-        return run;
-    }
-
-    static string Temp() => Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "ralbelor-qa", Guid.NewGuid().ToString("N"))).FullName;
-    static JsonElement Report(Run run, string name) => JsonDocument.Parse(File.ReadAllText(Path.Combine(run.Dir, name))).RootElement;
-
     [Fact]
     public void SoakRunPlaysMatchesAndWritesReportAndScreenshots()
     {
-        using var run = Player("-qa", "-qaDuration", "6", "-reportPath", "{D}/qa-report.json");
+        using var run = new PlayerRun("", "-qa", "-qaDuration", "6", "-reportPath", "{D}/qa-report.json");
         Assert.Equal(0, run.Exit);
-        var report = Report(run, "qa-report.json");
+        var report = run.Report("qa-report.json");
         Assert.Equal(0, report.GetProperty("errors").GetInt32());
         Assert.True(report.GetProperty("seconds").GetSingle() >= 6 && report.GetProperty("simulationSteps").GetInt32() > 300);
         byte[] png = File.ReadAllBytes(Path.Combine(run.Dir, "gameplay-00.png"));
@@ -51,9 +24,9 @@ public class QaRunTests
     [Fact]
     public void MenuInputRunPassesEveryScenario()
     {
-        using var run = Player("-qa", "-qaMenuInput", "-qaDuration", "25");
+        using var run = new PlayerRun("", "-qa", "-qaMenuInput", "-qaDuration", "25");
         Assert.Equal(0, run.Exit);
-        var report = Report(run, "menu-input-report.json");
+        var report = run.Report("menu-input-report.json");
         Assert.Equal(0, report.GetProperty("failed").GetInt32());
         Assert.Equal(23, report.GetProperty("passed").GetInt32());
         Assert.True(report.GetProperty("trainingDebit").GetInt32() == 3 && report.GetProperty("trainingLevels").GetInt32() == 1 && report.GetProperty("written").GetBoolean());
@@ -62,9 +35,9 @@ public class QaRunTests
     [Fact]
     public void IndustrialControlsRebindKeepsCustomLayout()
     {
-        using var run = Player("-qa", "-qaCareer", "-careerPath", "{D}/c.json", "-qaIndustrialReview", "-qaControlsRebind", "-qaDuration", "30");
+        using var run = new PlayerRun("", "-qa", "-qaCareer", "-careerPath", "{D}/c.json", "-qaIndustrialReview", "-qaControlsRebind", "-qaDuration", "30");
         Assert.Equal(0, run.Exit);
-        var report = Report(run, "industrial-report.json");
+        var report = run.Report("industrial-report.json");
         Assert.True(report.GetProperty("completed").GetBoolean() && report.GetProperty("errors").GetInt32() == 0);
         var prefs = JsonDocument.Parse(File.ReadAllText(Path.Combine(run.Config, "RalbeLor/RalbeLor/PlayerPrefs.json"))).RootElement;
         var keys = JsonDocument.Parse(prefs.GetProperty("ralbeLorQaKeyboardBindingsV1").GetString()).RootElement.GetProperty("Keys");
@@ -76,9 +49,9 @@ public class QaRunTests
     [Fact]
     public void HalftimeCardReviewFailsOnlyTheContradictedKickoffCheck()
     {
-        using var run = Player("-qa", "-qaHalftimeLocomotion", "-qaGaitSkip");
+        using var run = new PlayerRun("", "-qa", "-qaHalftimeLocomotion", "-qaGaitSkip");
         Assert.Equal(2, run.Exit);
-        var checks = Report(run, "polish-report.json").GetProperty("checks").EnumerateArray().Select(c => c.GetString()).ToList();
+        var checks = run.Report("polish-report.json").GetProperty("checks").EnumerateArray().Select(c => c.GetString()).ToList();
         Assert.Equal(11, checks.Count);
         Assert.Equal(new[] { "FAIL Second-half kickoff setup keeps the clock and center ball stationary" }, checks.Where(c => !c.StartsWith("PASS ")));
     }
@@ -86,9 +59,9 @@ public class QaRunTests
     [Fact]
     public void ControlConsistencyRunPassesEveryCaseWithItsAudioVoices()
     {
-        using var run = Player("-qa", "-qaControlConsistency");
+        using var run = new PlayerRun("", "-qa", "-qaControlConsistency");
         Assert.Equal(0, run.Exit);
-        var report = Report(run, "consistency-report.json");
+        var report = run.Report("consistency-report.json");
         Assert.True(report.GetProperty("completed").GetBoolean() && report.GetProperty("written").GetBoolean());
         Assert.Equal(0, report.GetProperty("failed").GetInt32());
         Assert.Equal(35, report.GetProperty("passed").GetInt32());
@@ -97,11 +70,11 @@ public class QaRunTests
     [Fact]
     public void PredictionFixturePassesAllCases()
     {
-        using var run = Player("-qa", "-qaMeshyMatch", "-qaPrediction");
+        using var run = new PlayerRun("", "-qa", "-qaMeshyMatch", "-qaPrediction");
         Assert.Equal(0, run.Exit);
-        var report = Report(run, "prediction-report.json");
+        var report = run.Report("prediction-report.json");
         Assert.True(report.GetProperty("complete").GetBoolean() && report.GetProperty("passed").GetBoolean());
         Assert.Equal(8, report.GetProperty("cases").GetArrayLength());
-        Assert.Equal(0, Report(run, "meshy-match.json").GetProperty("failures").GetInt32());
+        Assert.Equal(0, run.Report("meshy-match.json").GetProperty("failures").GetInt32());
     }
 }
