@@ -14,23 +14,7 @@ public class CareerTests
     static CareerData Saved => JsonUtility.FromJson<CareerData>(File.ReadAllText(SaveFile));
 
     // Play.Start, with the career file prepared first in the fresh config folder.
-    static void Start(Action<CareerProgress> prepare)
-    {
-        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "ralbelor-tests", Guid.NewGuid().ToString("N")));
-        prepare(new CareerProgress(SaveFile));
-        Restart();
-    }
-
-    // A new run of the game in the same config folder, as the player program starts it.
-    static void Restart()
-    {
-        EngineHost.Reset();
-        Play.Errors.Clear();
-        Application.logMessageReceived += (text, trace, type) => { if (type == LogType.Error || type == LogType.Exception) Play.Errors.Add(text); };
-        new GameObject("GameApp").AddComponent<GameApp>();
-        EngineHost.RunAfterSceneLoad(typeof(GameApp).Assembly);
-        Play.Frames(10);
-    }
+    static void Start(Action<CareerProgress> prepare) => Play.Start(() => prepare(new CareerProgress(SaveFile)));
 
     static void Check(bool ok, string what) => Assert.True(ok, what);
 
@@ -168,7 +152,7 @@ public class CareerTests
 
         File.WriteAllText(SaveFile, "{\"Schema\":2,");
         byte[] backup = File.ReadAllBytes(SaveFile + ".bak");
-        Restart();
+        Play.Restart();
         Play.Click("LIGA & TRAINING");
         string league = Play.Show();
         Assert.Contains("Club Content/Text: Speichern gesperrt: Karrierestand ist schreibgeschützt: ", league);

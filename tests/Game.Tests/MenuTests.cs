@@ -10,16 +10,6 @@ public class MenuTests
 {
     static string Prefs => File.ReadAllText(Path.Combine(Play.DataFolder, "PlayerPrefs.json"));
 
-    // A new player process on the same config folder: the saves of the last one are read again.
-    static void Restart()
-    {
-        EngineHost.Reset();
-        Application.logMessageReceived += (text, trace, type) => { if (type == LogType.Error || type == LogType.Exception) Play.Errors.Add(text); };
-        new GameObject("GameApp").AddComponent<GameApp>();
-        EngineHost.RunAfterSceneLoad(typeof(GameApp).Assembly);
-        Play.Frames(10);
-    }
-
     static bool MusicMuted =>
         ((AudioSource)typeof(CircuitAudio).GetField("music", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Object.FindFirstObjectByType<CircuitAudio>())).mute;
 
@@ -85,7 +75,7 @@ public class MenuTests
         Play.Press(KeyCode.B);
         Assert.Contains("\"keyboardBindingsV1\":\"{\\u0022Schema\\u0022:1,\\u0022Keys\\u0022:[105,273,115,", Prefs);
 
-        Restart();
+        Play.Restart();
         Play.Click("ÜBEN");
         Assert.Contains("ÜBEN  ·  B / GAMEPAD Y: NEUER BALL", Play.Show());
         PlayerState athlete = Play.Simulation.Players[1];
@@ -114,7 +104,7 @@ public class MenuTests
         Play.Start();
         PlayerPrefs.SetString("keyboardBindingsV1", "{\"Schema\":1,\"Keys\":[119,119,115,274,97,276,100,275,32,0,27,0,114,0]}");
         PlayerPrefs.Save();
-        Restart();
+        Play.Restart();
         Play.Click("STEUERUNG");
         string help = Play.Show();
         Assert.Contains("BELEGUNG 0 0/Text: W [button]", help);
@@ -140,7 +130,7 @@ public class MenuTests
         Assert.DoesNotContain("Canvas/Settings", home);
         Assert.Contains("Home/Menu Content/MUSIK/Text: MUSIK: AUS", home);
 
-        Restart();
+        Play.Restart();
         Assert.Contains("Home/Menu Content/MUSIK/Text: MUSIK: AUS", Play.Show());
         Assert.True(MusicMuted);
         Play.Click("MUSIK");

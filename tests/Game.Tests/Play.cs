@@ -17,11 +17,19 @@ static class Play
     public static string DataFolder => Application.persistentDataPath;
     public static readonly List<string> Errors = new List<string>();
 
-    public static void Start()
+    // A fresh config folder; prepare may write saves into it before the game starts.
+    public static void Start(Action prepare = null)
     {
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "ralbelor-tests", Guid.NewGuid().ToString("N")));
-        EngineHost.Reset();
         Errors.Clear();
+        prepare?.Invoke();
+        Restart();
+    }
+
+    // A new run of the game in the same config folder: the saves of the last one are read again.
+    public static void Restart()
+    {
+        EngineHost.Reset();
         Application.logMessageReceived += (text, trace, type) => { if (type == LogType.Error || type == LogType.Exception) Errors.Add(text); };
         new GameObject("GameApp").AddComponent<GameApp>();
         EngineHost.RunAfterSceneLoad(typeof(GameApp).Assembly);
