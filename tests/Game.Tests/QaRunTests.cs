@@ -77,4 +77,15 @@ public class QaRunTests
         Assert.Equal(8, report.GetProperty("cases").GetArrayLength());
         Assert.Equal(0, run.Report("meshy-match.json").GetProperty("failures").GetInt32());
     }
+
+    // 18 staged dome, charger and star-removal events: score, HUD toast and audio clip of each.
+    [Fact]
+    public void ArenaFeedbackFixturePassesEveryEventCase()
+    {
+        using var run = new PlayerRun("", "-qa", "-qaMeshyMatch", "-qaArenaFeedback", "-qaDuration", "40");
+        Assert.Equal(0, run.Exit);
+        var report = run.Report("arena-feedback-report.json");
+        Assert.True(report.GetProperty("complete").GetBoolean() && report.GetProperty("passed").GetBoolean());
+        Assert.Equal(18, report.GetProperty("cases").GetArrayLength());
+    }
 }
