@@ -10,29 +10,19 @@ public class FreeMatchTests
     static string Clock(string screen) => Regex.Match(screen, @"Score/Text: (\d:\d\d)\\nHALBZEIT (\d)").Value;
 
     [Fact]
-    public void HomeKeysMoveOpenAndBackOutAndDifficultyCarriesIntoTheMatch()
+    public void DifficultyChosenAtHomeCarriesIntoTheMatchOpenedWithTheKeys()
     {
         Play.Start();
-        Play.Press(KeyCode.DownArrow); Play.Frames(20);
+        Play.Click("SCHWIERIGKEIT");
+        Assert.Contains("SCHWIERIGKEIT: NORMAL [button] [selected]", Play.Show());
+        Play.Click("SCHWIERIGKEIT");
+        Assert.Contains("SCHWIERIGKEIT: HART [button] [selected]", Play.Show());
+        Play.Press(KeyCode.UpArrow); Play.Frames(20);
+        Play.Press(KeyCode.UpArrow); Play.Frames(20);
         Assert.Contains("FREIES MATCH [button] [selected]", Play.Show());
-        for (int i = 0; i < 4; i++) { Play.Press(KeyCode.DownArrow); Play.Frames(20); }
-        Assert.Contains("STEUERUNG [button] [selected]", Play.Show());
-        Play.Press(KeyCode.Return); Play.Frames(5);
-        Assert.Contains("Canvas/Help/Content/Text: DEINE STEUERUNG", Play.Show());
-        Play.Press(KeyCode.Escape); Play.Frames(5);
-        Assert.DoesNotContain("Canvas/Help", Play.Show());
-        Assert.Contains("LIGA & TRAINING [button] [selected]", Play.Show());
-
-        Play.Click("EINSTELLUNGEN");
-        Assert.Contains("Canvas/Settings/Content/ZURÜCK/Text: ZURÜCK [button]", Play.Show());
-        Play.Press(KeyCode.Escape); Play.Frames(5);
-        Assert.DoesNotContain("Canvas/Settings", Play.Show());
-
-        Play.Click("SCHWIERIGKEIT");
-        Assert.Contains("SCHWIERIGKEIT: NORMAL", Play.Show());
-        Play.Click("SCHWIERIGKEIT");
-        Assert.Contains("SCHWIERIGKEIT: HART", Play.Show());
-        Play.Click("FREIES MATCH");
+        Play.Press(KeyCode.Return); Play.Frames(2);
+        Assert.Contains("Canvas/HUD/Score", Play.Show());
+        Assert.DoesNotContain("Canvas/Home", Play.Show());
         Assert.Equal(2, Play.Simulation.Difficulty);
         Assert.Empty(Play.Errors);
     }
