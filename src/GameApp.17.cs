@@ -277,6 +277,28 @@ namespace RalbeLor
             }
         }
 
+        MeshyMatchAthlete AuditSurfaceActor(SurfaceEntry entry, int id)
+        {
+            MeshyMatchAthlete actor;
+            if (!arena.TryGetMeshyActor(id, out actor) || !actor.Ready)
+            {
+                SurfaceFail("missing actor " + id);
+                return null;
+            }
+            entry.sourceCharacterId = actor.SourceCharacterId;
+            // Checks that the amber actor really shows the CharacterId staged in its
+            // simulation slot.
+            if (actor.SourceCharacterId != simulation.Players[id].CharacterId)
+                SurfaceFail("staged identity mismatch actor " + id);
+            entry.identity = actor.VisualRoot.GetChild(0).name;
+            entry.cameraPosition = arena.GameCamera.transform.position;
+            entry.cameraRotation = arena.GameCamera.transform.rotation;
+            entry.width = Screen.width;
+            entry.height = Screen.height;
+            AuditSurfaceBall(actor, entry);
+            return actor;
+        }
+
         System.Collections.IEnumerator CaptureSurfaceStage(int stage, int id, bool unlit)
         {
             if (surfacePilotMode)
@@ -304,24 +326,9 @@ namespace RalbeLor
                 if (entry.settledSeconds < 1f)
                     SurfaceFail("ordinary state not settled " + stage);
             }
-            MeshyMatchAthlete actor;
-            if (!arena.TryGetMeshyActor(id, out actor) || !actor.Ready)
+            MeshyMatchAthlete actor = AuditSurfaceActor(entry, id);
+            if (actor != null)
             {
-                SurfaceFail("missing actor " + id);
-            }
-            else
-            {
-                entry.sourceCharacterId = actor.SourceCharacterId;
-                // Checks that the amber actor really shows the CharacterId staged in its
-                // simulation slot.
-                if (actor.SourceCharacterId != simulation.Players[id].CharacterId)
-                    SurfaceFail("staged identity mismatch actor " + id);
-                entry.identity = actor.VisualRoot.GetChild(0).name;
-                entry.cameraPosition = arena.GameCamera.transform.position;
-                entry.cameraRotation = arena.GameCamera.transform.rotation;
-                entry.width = Screen.width;
-                entry.height = Screen.height;
-                AuditSurfaceBall(actor, entry);
                 if (!unlit)
                 {
                     ProbeSurface(actor, entry);

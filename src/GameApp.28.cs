@@ -152,22 +152,9 @@ namespace RalbeLor
                     || !surfaceGpuCamera.renderingPathCustomFrameSettingsOverrideMask.mask[(uint)FrameSettingsField.Postprocess]
                     ? "default"
                     : surfaceGpuCamera.renderingPathCustomFrameSettings.IsEnabled(FrameSettingsField.Postprocess) ? "on" : "off";
-                MeshyMatchAthlete actor;
-                if (!arena.TryGetMeshyActor(target, out actor) || !actor.Ready)
+                MeshyMatchAthlete actor = AuditSurfaceActor(entry, target);
+                if (actor != null)
                 {
-                    SurfaceFail("missing actor " + target);
-                }
-                else
-                {
-                    entry.sourceCharacterId = actor.SourceCharacterId;
-                    if (actor.SourceCharacterId != simulation.Players[target].CharacterId)
-                        SurfaceFail("staged identity mismatch actor " + target);
-                    entry.identity = actor.VisualRoot.GetChild(0).name;
-                    entry.cameraPosition = arena.GameCamera.transform.position;
-                    entry.cameraRotation = arena.GameCamera.transform.rotation;
-                    entry.width = Screen.width;
-                    entry.height = Screen.height;
-                    AuditSurfaceBall(actor, entry);
                     // The binding is read back from the skins: lit states keep the team material,
                     // state 3 shows its base map unlit and state 4 the checker.
                     SkinnedMeshRenderer[] skins = actor.VisualRoot.GetComponentsInChildren<SkinnedMeshRenderer>(true);
