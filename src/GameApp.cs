@@ -73,6 +73,7 @@ namespace RalbeLor
     [System.Runtime.InteropServices.DllImport("xinput1_4.dll")]
     static extern uint XInputGetState(uint index, out NativePad state);
     private static ushort previousPadButtons;
+    private static bool padLibraryMissing;
     private const float SimulationStep = 1f / 60f;
     internal static readonly bool MeshyAthletesEnabled = true;
     static bool HasArgument(string flag) => System.Array.IndexOf(System.Environment.GetCommandLineArgs(), flag) >= 0;
@@ -85,8 +86,9 @@ namespace RalbeLor
     static PadInput ReadPad()
     {
         NativePad state;
-        try { if (XInputGetState(0, out state) != 0) state = default; }
-        catch (System.DllNotFoundException) { state = default; }
+        // A library that failed to load is not probed again every frame.
+        try { if (padLibraryMissing || XInputGetState(0, out state) != 0) state = default; }
+        catch (System.DllNotFoundException) { padLibraryMissing = true; state = default; }
         Vector2 move = new Vector2(Mathf.Clamp(state.LX / 32767f, -1f, 1f), Mathf.Clamp(state.LY / 32767f, -1f, 1f));
         // The d-pad bits are up 1, down 2, left 4 and right 8; a pressed d-pad wins over the stick.
         if ((state.Buttons & 15) != 0) move = new Vector2(((state.Buttons & 8) != 0 ? 1 : 0) - ((state.Buttons & 4) != 0 ? 1 : 0), ((state.Buttons & 1) != 0 ? 1 : 0) - ((state.Buttons & 2) != 0 ? 1 : 0));
