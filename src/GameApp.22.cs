@@ -370,7 +370,7 @@ namespace RalbeLor
             if (timedEffectsStage == 12 && realTime >= timedEffectsNextAction)
             {
                 // Pressed through the real pause-panel button found above practiceResetText, not
-                // by calling the restart directly. The phase must already be Countdown on the same
+                // by calling the restart directly. The phase must already be Ready on the same
                 // frame.
                 practiceResetText.GetComponentInParent<Button>().onClick.Invoke();
                 CheckTimedEffects("restart-clears",

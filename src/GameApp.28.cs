@@ -534,11 +534,9 @@ namespace RalbeLor
         }
 
         /// <summary>
-        /// Samples actor 1's soles after each render. Heights, lift and slip are taken only while
-        /// the actor runs: standing or throwing keeps the rest pose, whose soles sit 3 cm under the
-        /// ground line, and a slide plants both soles but carries them along. A sole planted at
-        /// this and the previous sample must not slide (slip is its ground move); one planted now
-        /// but not before is a contact of the window's profile.
+        /// Samples actor 1's soles after each render: their lowest height, highest lift and slip. A
+        /// sole planted at this and the previous sample must not slide (slip is its ground move);
+        /// one planted now but not before is a contact of the window's profile.
         /// </summary>
         void SampleMotionFeet(int recoveryIndex)
         {
@@ -549,11 +547,6 @@ namespace RalbeLor
                 motionReport.finiteFeet = false;
                 motionFeetSampled = false;
                 Debug.LogError("STEEL_MOTION_FAIL non-finite foot");
-                return;
-            }
-            if (simulation.Players[1].Action != PlayerAction.Run)
-            {
-                motionFeetSampled = false;
                 return;
             }
             motionReport.minimumSoleHeight = Mathf.Min(motionReport.minimumSoleHeight,

@@ -153,7 +153,7 @@ namespace RalbeLor {
             paused = false; menu.SetActive(false); management.SetActive(false); pause.SetActive(false); result.SetActive(false); help.SetActive(false); options.SetActive(false);
             hud.SetActive(true); arena.SetShowcase(false); pressQueued = releaseQueued = held = false; accumulator = 0; suppressMatchAction = true;
             opponentName.text = "ZIELTRAINING";
-            eventText.text = "ÜBEN  ·  " + BindingKeyName(keyboardBindings.Get(KeyboardAction.ResetPractice,0)) + " / GAMEPAD Y: NEUER BALL  ·  OHNE MÜNZGEWINNE";
+            eventText.text = "ÜBEN  ·  " + BindingKeyName(keyboardBindings.Get(KeyboardAction.ResetPractice)) + " / GAMEPAD Y: NEUER BALL  ·  OHNE MÜNZGEWINNE";
             toastTime = 5;
             SetPracticeLabels(true);
             UpdateHUD(0);
@@ -161,14 +161,14 @@ namespace RalbeLor {
         }
         void SetPracticeLabels(bool practice) {
             practiceResetText.text = practice ? "NEUER BALL" : "MATCH NEU STARTEN";
-            string action = BindingKeyName(keyboardBindings.Get(KeyboardAction.Action,0));
-            string reset = BindingKeyName(keyboardBindings.Get(KeyboardAction.ResetPractice,0));
-            string pause = BindingKeyName(keyboardBindings.Get(KeyboardAction.Pause,0));
+            string action = BindingKeyName(keyboardBindings.Get(KeyboardAction.Action));
+            string reset = BindingKeyName(keyboardBindings.Get(KeyboardAction.ResetPractice));
+            string pause = BindingKeyName(keyboardBindings.Get(KeyboardAction.Pause));
             // Only the exact W/S/A/D set collapses to the short label. Any rebinding lists all
             // four keys.
-            bool arrowDefaults = keyboardBindings.Get(KeyboardAction.Up,0) == KeyCode.W && keyboardBindings.Get(KeyboardAction.Down,0) == KeyCode.S && keyboardBindings.Get(KeyboardAction.Left,0) == KeyCode.A && keyboardBindings.Get(KeyboardAction.Right,0) == KeyCode.D;
+            bool arrowDefaults = keyboardBindings.Get(KeyboardAction.Up) == KeyCode.W && keyboardBindings.Get(KeyboardAction.Down) == KeyCode.S && keyboardBindings.Get(KeyboardAction.Left) == KeyCode.A && keyboardBindings.Get(KeyboardAction.Right) == KeyCode.D;
             string movement = arrowDefaults ? "WASD / PFEILE / STICK" :
-                BindingKeyName(keyboardBindings.Get(KeyboardAction.Up,0)) + " / " + BindingKeyName(keyboardBindings.Get(KeyboardAction.Down,0)) + " / " + BindingKeyName(keyboardBindings.Get(KeyboardAction.Left,0)) + " / " + BindingKeyName(keyboardBindings.Get(KeyboardAction.Right,0)) + " / STICK";
+                BindingKeyName(keyboardBindings.Get(KeyboardAction.Up)) + " / " + BindingKeyName(keyboardBindings.Get(KeyboardAction.Down)) + " / " + BindingKeyName(keyboardBindings.Get(KeyboardAction.Left)) + " / " + BindingKeyName(keyboardBindings.Get(KeyboardAction.Right)) + " / STICK";
             practiceHelpText.text = practice ? action + " / A  WURF / FANG   " + reset + " / Y  NEUER BALL   " + pause + " / START  PAUSE" : movement + "  BEWEGEN   " + action + " / A  TACKLE / WURF   " + pause + " / START  PAUSE";
         }
         void ResetPracticeAttempt() {

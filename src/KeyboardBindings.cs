@@ -21,7 +21,7 @@ namespace RalbeLor {
         private readonly KeyCode[] keys=new KeyCode[ActionCount*SlotCount];
 
         public KeyboardBindings() { ResetDefaults(); }
-        public KeyCode Get(KeyboardAction action,int slot) {
+        public KeyCode Get(KeyboardAction action,int slot = 0) {
             if(!ValidAddress(action,slot)) throw new ArgumentOutOfRangeException();
             return keys[(int)action*SlotCount+slot];
         }

@@ -39,11 +39,11 @@ public class CaptureRunTests
     [Fact]
     public void FrameStallTraceIsWrittenWhenThePlayerQuits()
     {
-        using var run = new PlayerRun("frames 120\nquit\n", "-traceFrameStalls", "-frameTraceDir", "{D}/traces");
+        using var run = new PlayerRun("frames 240\nquit\n", "-traceFrameStalls", "-frameTraceDir", "{D}/traces");
         Assert.Equal(0, run.Exit);
         string file = Assert.Single(Directory.GetFiles(Path.Combine(run.Dir, "traces"), "qa-frame-diagnostics.json", SearchOption.AllDirectories));
         var trace = JsonDocument.Parse(File.ReadAllText(file)).RootElement;
-        Assert.Equal(120, trace.GetProperty("intervalCount").GetInt32());
+        Assert.Equal(240, trace.GetProperty("intervalCount").GetInt32());
         Assert.True(trace.GetProperty("profilerEnabled").GetBoolean());
     }
 }

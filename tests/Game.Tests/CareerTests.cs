@@ -38,8 +38,8 @@ public class CareerTests
                 : Mathf.Abs(p.SpeedTraining - 1.02f) < 1e-5f && Mathf.Abs(p.ThrowTraining - 1.06f) < 1e-5f && Mathf.Abs(p.ImpactTraining - 1.04f) < 1e-5f, "league bonuses on the opponent only, player " + i);
         }
 
-        for (int i = 0; i < 240 && sim.Phase != MatchPhase.Finished; i++) Play.Frames(60);
-        Play.Frames(2);
+        for (int i = 0; i < 240 && sim.Phase != MatchPhase.Finished; i++) Play.Frames(120);
+        Play.Frames(4);
         int blue = sim.Score[0], amber = sim.Score[1];
         Assert.Contains("Spieltag gespeichert · " + sim.Coins[0] + " Münzen", Play.Show());
         CareerData saved = Saved;

@@ -18,7 +18,7 @@ public class MenuTests
     {
         Play.Start();
         Play.Click("ÜBEN");
-        Play.Frames(30);
+        Play.Frames(60);
         MatchSimulation sim = Play.Simulation;
         string first = Regex.Match(File.ReadAllText(Path.Combine(Play.DataFolder, "career-v1.json")), "\"CharacterId\": (\\d+)").Groups[1].Value;
         Assert.Equal(first, sim.Players[1].CharacterId.ToString());
@@ -28,19 +28,19 @@ public class MenuTests
         Assert.Contains("ÜBEN  ·  R / GAMEPAD Y: NEUER BALL  ·  OHNE MÜNZGEWINNE", hud);
         Assert.True(sim.Practice && sim.Ball.Owner == 1);
 
-        Play.Hold(KeyCode.W, 60);
+        Play.Hold(KeyCode.W, 120);
         Play.Press(KeyCode.Space);
-        Play.Frames(90);
+        Play.Frames(180);
         Assert.Equal(10, sim.Score[0]);
         Play.Press(KeyCode.Space);
-        Play.Frames(10);
+        Play.Frames(20);
         Assert.Equal(-1, sim.Ball.Owner);
         Play.Press(KeyCode.R);
         Assert.Contains("NEUER BALL  ·  WURFRICHTUNG WÄHLEN", Play.Show());
         Assert.Equal(1, sim.Ball.Owner);
 
         Play.Press(KeyCode.Space);
-        Play.Frames(10);
+        Play.Frames(20);
         Play.Press(KeyCode.Escape);
         string paused = Play.Show();
         Assert.Contains("Pause/Content/MATCH NEU STARTEN/Text: NEUER BALL [button]", paused);
@@ -80,9 +80,9 @@ public class MenuTests
         Assert.Contains("ÜBEN  ·  B / GAMEPAD Y: NEUER BALL", Play.Show());
         PlayerState athlete = Play.Simulation.Players[1];
         float y = athlete.Position.y;
-        Play.Hold(KeyCode.W, 30);
+        Play.Hold(KeyCode.W, 60);
         Assert.Equal(y, athlete.Position.y);
-        Play.Hold(KeyCode.I, 30);
+        Play.Hold(KeyCode.I, 60);
         Assert.True(athlete.Position.y > y + 1f, "I moves forward: " + (athlete.Position.y - y));
 
         Play.Press(KeyCode.Escape);
@@ -145,44 +145,44 @@ public class MenuTests
         Play.Start();
         Play.Press(KeyCode.Escape);
         Assert.Contains("LIGA & TRAINING [button] [selected]", Play.Show());
-        Play.Press(KeyCode.Return); Play.Frames(2);
+        Play.Press(KeyCode.Return); Play.Frames(4);
         Assert.Contains("SPIELTAG STARTEN [button] [selected]", Play.Show());
-        Play.Press(KeyCode.Escape); Play.Frames(2);
+        Play.Press(KeyCode.Escape); Play.Frames(4);
         Assert.DoesNotContain("Canvas/Club Management", Play.Show());
-        for (int i = 0; i < 6; i++) { Play.Press(KeyCode.DownArrow); Play.Frames(20); }
-        Play.Press(KeyCode.Return); Play.Frames(2);
+        for (int i = 0; i < 6; i++) { Play.Press(KeyCode.DownArrow); Play.Frames(40); }
+        Play.Press(KeyCode.Return); Play.Frames(4);
         Assert.Contains("Settings/Content/SCHWIERIGKEIT/Text: SCHWIERIGKEIT: EINSTIEG [button] [selected]", Play.Show());
-        Play.Press(KeyCode.DownArrow); Play.Frames(2);
+        Play.Press(KeyCode.DownArrow); Play.Frames(4);
         Assert.Contains("Settings/Content/MUSIK/Text: MUSIK: AN [button] [selected]", Play.Show());
-        Play.Press(KeyCode.Escape); Play.Frames(2);
+        Play.Press(KeyCode.Escape); Play.Frames(4);
         Assert.DoesNotContain("Canvas/Settings", Play.Show());
         Assert.Contains("LIGA & TRAINING [button] [selected]", Play.Show());
 
         Play.Click("STEUERUNG");
         Assert.Contains("BELEGUNG 0 0/Text: W [button] [selected]", Play.Show());
-        Play.Press(KeyCode.RightArrow); Play.Frames(2);
-        Play.Press(KeyCode.Return); Play.Frames(2);
+        Play.Press(KeyCode.RightArrow); Play.Frames(4);
+        Play.Press(KeyCode.Return); Play.Frames(4);
         Assert.Contains("BELEGUNG 0 1/Text: TASTE ... [button] [selected]", Play.Show());
-        Play.Press(KeyCode.Escape); Play.Frames(2);
+        Play.Press(KeyCode.Escape); Play.Frames(4);
         Assert.Contains("BELEGUNG 0 1/Text: HOCH [button] [selected]", Play.Show());
-        Play.Press(KeyCode.Escape); Play.Frames(2);
+        Play.Press(KeyCode.Escape); Play.Frames(4);
         Assert.DoesNotContain("Canvas/Help", Play.Show());
 
         Play.Click("FREIES MATCH");
-        Play.Frames(120);
+        Play.Frames(240);
         Play.Press(KeyCode.Escape);
-        Play.Press(KeyCode.DownArrow); Play.Frames(2);
+        Play.Press(KeyCode.DownArrow); Play.Frames(4);
         Assert.Contains("Pause/Content/MATCH NEU STARTEN/Text: MATCH NEU STARTEN [button] [selected]", Play.Show());
         Play.Press(KeyCode.Escape);
         Assert.DoesNotContain("Canvas/Pause", Play.Show());
         MatchSimulation sim = Play.Simulation;
         float left = sim.RemainingSeconds;
-        Play.Frames(30);
+        Play.Frames(60);
         Assert.True(sim.RemainingSeconds < left);
 
         // Played out in quarter-second steps, as the game's own menu QA does.
         while (sim.Phase != MatchPhase.Finished) sim.Tick(0.25f, new PlayerCommand(), true);
-        Play.Frames(2);
+        Play.Frames(4);
         Assert.Contains("Result/Content/REVANCHE/Text: REVANCHE [button] [selected]", Play.Show());
         Play.Press(KeyCode.Escape);
         string home = Play.Show();

@@ -33,7 +33,7 @@ static class Play
         Application.logMessageReceived += (text, trace, type) => { if (type == LogType.Error || type == LogType.Exception) Errors.Add(text); };
         new GameObject("GameApp").AddComponent<GameApp>();
         EngineHost.RunAfterSceneLoad(typeof(GameApp).Assembly);
-        Frames(10);
+        Frames(20);
     }
 
     public static void Frames(int count) { for (int i = 0; i < count; i++) EngineHost.Frame(); }
