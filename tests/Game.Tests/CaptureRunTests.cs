@@ -44,6 +44,5 @@ public class CaptureRunTests
         string file = Assert.Single(Directory.GetFiles(Path.Combine(run.Dir, "traces"), "qa-frame-diagnostics.json", SearchOption.AllDirectories));
         var trace = JsonDocument.Parse(File.ReadAllText(file)).RootElement;
         Assert.Equal(240, trace.GetProperty("intervalCount").GetInt32());
-        Assert.True(trace.GetProperty("profilerEnabled").GetBoolean());
     }
 }

@@ -53,9 +53,13 @@ public class FreeMatchTests
         EngineHost.SetKey(KeyCode.UpArrow, false);
         Assert.True(right > 1f && up > 1f, "D and the up arrow move the active athlete: " + right + ", " + up);
 
-        // Without the ball the action key is a slide tackle; with it, a throw.
-        PlayerState active = sim.Players[sim.ActivePlayer];
-        if (!active.HasBall) { Play.Press(KeyCode.Space); Assert.Equal(PlayerAction.Slide, active.Action); }
+        // Without the ball the action key is a slide tackle; with it, a throw. The ball goes to a rival first.
+        PlayerState active = sim.Players[sim.ActivePlayer], rival = sim.Players[13];
+        foreach (PlayerState p in sim.Players) p.HasBall = false;
+        sim.Ball.Owner = rival.Id; rival.HasBall = true; sim.Ball.Position = rival.Position; sim.Ball.Height = 0;
+        active.Recovery = 0; active.Action = PlayerAction.Idle;
+        Play.Press(KeyCode.Space);
+        Assert.Equal(PlayerAction.Slide, active.Action);
         Play.Frames(120);
         active = sim.Players[sim.ActivePlayer];
         sim.Ball.Owner = active.Id; active.HasBall = true; sim.Ball.Height = 0; active.Recovery = 0; active.Action = PlayerAction.Idle;
