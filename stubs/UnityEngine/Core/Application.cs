@@ -4,7 +4,7 @@ using System.IO;
 
 namespace UnityEngine
 {
-    public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
+    public enum LogType { Error, Warning, Log, Exception }
 
     public static class Application
     {
@@ -58,29 +58,30 @@ namespace UnityEngine
         }
         static void Write(object message, LogType type)
         {
-            var text = message == null ? "Null" : message is Object o && !o ? "null" : message.ToString();
+            var text = message == null || (message is Object o && !o) ? "null" : message.ToString();
             if (type == LogType.Log) Console.Out.WriteLine(text); else Console.Error.WriteLine(text);
             Application.Raise(text, "", type);
         }
     }
 
-    public enum FullScreenMode { ExclusiveFullScreen = 0, FullScreenWindow = 1, MaximizedWindow = 2, Windowed = 3 }
-    public struct RefreshRate { public uint numerator, denominator; public double value => denominator == 0 ? 0 : (double)numerator / denominator; }
-    public struct Resolution { public int width, height; public RefreshRate refreshRateRatio; }
+    // The game sets and reports only the windowed mode.
+    public enum FullScreenMode { FullScreenWindow }
+    public struct RefreshRate { internal uint numerator, denominator; public double value => denominator == 0 ? 0 : (double)numerator / denominator; }
+    public struct Resolution { public RefreshRate refreshRateRatio; }
 
     public static class Screen
     {
         public static int width => 1920;
         public static int height => 1080;
         public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.FullScreenWindow;
-        public static Resolution currentResolution => new Resolution { width = 1920, height = 1080, refreshRateRatio = new RefreshRate { numerator = 60, denominator = 1 } };
+        public static Resolution currentResolution => new Resolution { refreshRateRatio = new RefreshRate { numerator = 60, denominator = 1 } };
         internal static void Reset() => fullScreenMode = FullScreenMode.FullScreenWindow;
     }
 
-    // No GPU on these machines: the engine reports its null device.
+    // No GPU on these machines: no device to name.
     public static class SystemInfo
     {
-        public static string graphicsDeviceName => "Null Device";
+        public static string graphicsDeviceName => "none (no GPU here)";
         public static Rendering.GraphicsDeviceType graphicsDeviceType => Rendering.GraphicsDeviceType.Null;
     }
 
@@ -92,5 +93,5 @@ namespace UnityEngine
 
 namespace UnityEngine.Rendering
 {
-    public enum GraphicsDeviceType { Null = 4 }
+    public enum GraphicsDeviceType { Null }
 }

@@ -39,10 +39,10 @@ namespace UnityEngine
 
         public Coroutine StartCoroutine(IEnumerator routine)
         {
-            if (routine == null) throw new NullReferenceException("routine is null");
+            if (routine == null) throw new ArgumentNullException(nameof(routine));
             if (go == null || !go.activeInHierarchy || destroyed)
             {
-                Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
+                Debug.LogError("StartCoroutine on '" + name + "': its object is not active, so the routine does not run");
                 return null;
             }
             return EngineHost.StartRoutine(this, routine);

@@ -170,9 +170,11 @@ namespace UnityEngine
         }
 
         // ---- destroy ----
+        // A transform goes only with its object.
+        const string TransformStays = "Destroy: a Transform cannot be destroyed on its own; destroy its GameObject";
         internal static void ScheduleDestroy(Object obj)
         {
-            if (obj is Transform) { Debug.LogError("Destroying the transform component is not allowed."); return; }
+            if (obj is Transform) { Debug.LogError(TransformStays); return; }
             pendingDestroy.Add(obj);
         }
         // Destroys requested during teardown (OnDestroy calling Destroy) are run in the same pass.
@@ -189,7 +191,7 @@ namespace UnityEngine
         {
             if (obj.destroyed) return;
             if (obj is GameObject g) { DestroyTree(g); return; }
-            if (obj is Transform) { Debug.LogError("Destroying the transform component is not allowed."); return; }
+            if (obj is Transform) { Debug.LogError(TransformStays); return; }
             if (obj is Component c)
             {
                 if (c is MonoBehaviour mb) Teardown(mb);

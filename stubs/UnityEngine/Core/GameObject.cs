@@ -39,8 +39,8 @@ namespace UnityEngine
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
         public Component AddComponent(Type type)
         {
-            if (destroyed) throw new MissingReferenceException("The object of type 'GameObject' has been destroyed but you are still trying to access it.");
-            if (type == null || !typeof(Component).IsAssignableFrom(type) || type.IsAbstract) { Debug.LogError("AddComponent asking for invalid type"); return null; }
+            if (destroyed) throw new InvalidOperationException("AddComponent on '" + name + "', which is already destroyed");
+            if (type == null || !typeof(Component).IsAssignableFrom(type) || type.IsAbstract) { Debug.LogError("AddComponent: " + (type == null ? "no type given" : type.Name + " is not a component that can be added")); return null; }
             if (typeof(Transform).IsAssignableFrom(type)) return ReplaceTransform(type);
             foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
                 foreach (var need in r.types) if (need != null && GetComponent(need) == null) AddComponent(need);
@@ -170,6 +170,4 @@ namespace UnityEngine
                 }
         }
     }
-
-    public class MissingReferenceException : Exception { public MissingReferenceException(string message) : base(message) { } }
 }

@@ -18,7 +18,7 @@ namespace UnityEngine
             {
                 case "Horizontal": return Axis(KeyCode.RightArrow, KeyCode.D) - Axis(KeyCode.LeftArrow, KeyCode.A);
                 case "Vertical": return Axis(KeyCode.UpArrow, KeyCode.W) - Axis(KeyCode.DownArrow, KeyCode.S);
-                default: throw new ArgumentException("Input Axis " + axisName + " is not setup.");
+                default: throw new ArgumentException("GetAxisRaw: no axis named '" + axisName + "' here (only Horizontal and Vertical)");
             }
         }
         static float Axis(KeyCode a, KeyCode b) => frameHeld.Contains(a) || frameHeld.Contains(b) ? 1f : 0f;
@@ -33,6 +33,8 @@ namespace UnityEngine
         internal static void Reset() { held.Clear(); frameHeld.Clear(); down.Clear(); }
     }
 
+    // The numbers are kept: the game saves key bindings as these ints (KeyboardBindings.ToJson, in PlayerPrefs)
+    // and reads them back, and it tells keyboard keys from mouse buttons by value (below Mouse0).
     public enum KeyCode
     {
         None = 0, Backspace = 8, Tab = 9, Clear = 12, Return = 13, Pause = 19, Escape = 27, Space = 32,

@@ -30,13 +30,12 @@ namespace UnityEngine
         {
             var type = typeof(T);
             if (string.IsNullOrEmpty(json)) return default;
-            if (typeof(Object).IsAssignableFrom(type)) throw new ArgumentException("Cannot deserialize JSON to new instances of type '" + type.Name + ".'");
             JsonDocument doc;
             try { doc = JsonDocument.Parse(json, new JsonDocumentOptions { AllowTrailingCommas = true, CommentHandling = JsonCommentHandling.Skip }); }
-            catch (JsonException e) { throw new ArgumentException("JSON parse error: " + e.Message); }
+            catch (JsonException e) { throw new ArgumentException("FromJson: the text is not valid JSON (" + e.Message + ")"); }
             using (doc)
             {
-                if (doc.RootElement.ValueKind != JsonValueKind.Object) throw new ArgumentException("JSON must represent an object type.");
+                if (doc.RootElement.ValueKind != JsonValueKind.Object) throw new ArgumentException("FromJson: the text must hold one JSON object { ... }");
                 var obj = Activator.CreateInstance(type, true);
                 return (T)ReadInto(obj, doc.RootElement, 0);
             }
@@ -68,20 +67,16 @@ namespace UnityEngine
         static bool Scalar(Type t) => t.IsPrimitive || t.IsEnum || t == typeof(string);
         static Type ElementType(Type t) => t.IsArray ? (t.GetArrayRank() == 1 ? t.GetElementType() : null) : t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) ? t.GetGenericArguments()[0] : null;
 
-        // Engine value types are written with the member names the engine's serializer uses.
+        // The engine value types that the game's serialized types hold, written as their parts ("json:field" where
+        // the names differ).
         static string[] EngineStruct(Type t)
         {
-            if (!t.IsValueType || t.Namespace != "UnityEngine") return null;
-            switch (t.Name)
-            {
-                case "Vector2": case "Vector2Int": return new[] { "x", "y" };
-                case "Vector3": case "Vector3Int": return new[] { "x", "y", "z" };
-                case "Vector4": case "Quaternion": return new[] { "x", "y", "z", "w" };
-                case "Color": case "Color32": return new[] { "r", "g", "b", "a" };
-                case "Rect": return new[] { "x:m_X", "y:m_Y", "width:m_Width", "height:m_Height" };
-                case "Bounds": return new[] { "m_Center", "m_Extent:m_Extents" };
-                default: return null;
-            }
+            if (t == typeof(Vector2)) return new[] { "x", "y" };
+            if (t == typeof(Vector3)) return new[] { "x", "y", "z" };
+            if (t == typeof(Quaternion)) return new[] { "x", "y", "z", "w" };
+            if (t == typeof(Color)) return new[] { "r", "g", "b", "a" };
+            if (t == typeof(Bounds)) return new[] { "center:mid", "extents:half" };
+            return null;
         }
         static (string json, MemberInfo member) EngineMember(Type t, string spec)
         {

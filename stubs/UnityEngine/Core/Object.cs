@@ -4,7 +4,8 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    [Flags] public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
+    // Kept as set; nothing reads it here. The game sets only HideAndDontSave.
+    public enum HideFlags { None, HideAndDontSave }
 
     public partial class Object
     {
@@ -63,7 +64,7 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)InstantiateCore(original, parent, false);
         static Object InstantiateCore(Object original, Transform parent, bool worldStays)
         {
-            if (!IsAlive(original)) throw new ArgumentException("The Object you want to instantiate is null.");
+            if (!IsAlive(original)) throw new ArgumentException("Instantiate: nothing to copy (null or destroyed)");
             if (original is GameObject g) return GameObject.CloneTree(g, parent, worldStays);
             if (original is Component c) return GameObject.CloneTree(c.gameObject, parent, worldStays).GetComponentAt(c.gameObject.components.IndexOf(c));
             var copy = original.CloneForInstantiate();

@@ -1,4 +1,5 @@
 // Stand-in for the engine (not the engine): Core. Only what the game calls.
+using System;
 using System.Collections;
 using System.Collections.Generic;
 
@@ -107,7 +108,7 @@ namespace UnityEngine
         public int childCount => children.Count;
         public Transform GetChild(int index)
         {
-            if (index < 0 || index >= children.Count) throw new UnityException("Transform child out of bounds");
+            if (index < 0 || index >= children.Count) throw new ArgumentOutOfRangeException(nameof(index), "GetChild(" + index + ") on '" + name + "', which has " + children.Count + " children");
             return children[index];
         }
         public Transform Find(string path)
@@ -129,7 +130,7 @@ namespace UnityEngine
             if (parentTr == null) return;
             var list = parentTr.children;
             list.Remove(this);
-            list.Insert(System.Math.Max(0, System.Math.Min(index, list.Count)), this);
+            list.Insert(Math.Max(0, Math.Min(index, list.Count)), this);
         }
         public void SetAsFirstSibling() => SetSiblingIndex(0);
         public bool IsChildOf(Transform p)
@@ -139,6 +140,4 @@ namespace UnityEngine
         }
         public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
     }
-
-    public class UnityException : System.Exception { public UnityException(string message) : base(message) { } }
 }

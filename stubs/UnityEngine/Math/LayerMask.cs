@@ -7,8 +7,8 @@ namespace UnityEngine
     [Serializable]
     public struct LayerMask
     {
-        int m_Mask;
-        public static implicit operator int(LayerMask m) => m.m_Mask;
-        public static implicit operator LayerMask(int i) => new LayerMask { m_Mask = i };
+        int bits;
+        public static implicit operator int(LayerMask m) => m.bits;
+        public static implicit operator LayerMask(int i) => new LayerMask { bits = i };
     }
 }

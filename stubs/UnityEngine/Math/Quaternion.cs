@@ -47,7 +47,12 @@ namespace UnityEngine
         static Quaternion Normalize(Quaternion q) { float m = (float)Math.Sqrt(Dot(q, q)); return m < 1e-12f ? identity : new Quaternion(q.x / m, q.y / m, q.z / m, q.w / m); }
 
         static float Dot(Quaternion a, Quaternion b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
-        public static float Angle(Quaternion a, Quaternion b) { float d = Math.Min(Math.Abs(Dot(a, b)), 1f); return d > 1f - 1e-6f ? 0f : (float)Math.Acos(d) * 2f * Mathf.Rad2Deg; }
+        // The rotation angle of the difference a^-1 b, from its axis part and its w (steady near 0 degrees).
+        public static float Angle(Quaternion a, Quaternion b)
+        {
+            Quaternion r = Inverse(a) * b;
+            return (float)(2.0 * Math.Atan2(Math.Sqrt((double)r.x * r.x + (double)r.y * r.y + (double)r.z * r.z), Math.Abs((double)r.w)) * (180.0 / Math.PI));
+        }
         public static Quaternion Inverse(Quaternion q) { float n = Dot(q, q); return n < 1e-12f ? identity : new Quaternion(-q.x / n, -q.y / n, -q.z / n, q.w / n); }
 
         public static Quaternion Slerp(Quaternion a, Quaternion b, float t)

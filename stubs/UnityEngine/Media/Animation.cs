@@ -6,13 +6,12 @@ using UnityEngine.Playables;
 
 namespace UnityEngine
 {
-    public enum AnimatorCullingMode { AlwaysAnimate = 0 }
+    public enum AnimatorCullingMode { AlwaysAnimate }
 
     public enum HumanBodyBones
     {
-        Hips = 0, LeftUpperLeg = 1, RightUpperLeg = 2, LeftLowerLeg = 3, RightLowerLeg = 4, LeftFoot = 5, RightFoot = 6,
-        Spine = 7, Chest = 8, Neck = 9, Head = 10, LeftUpperArm = 13, RightUpperArm = 14, LeftLowerArm = 15,
-        RightLowerArm = 16, LeftHand = 17, RightHand = 18, UpperChest = 54
+        Hips, Spine, Chest, UpperChest, Neck, Head, LeftUpperLeg, RightUpperLeg, LeftLowerLeg, RightLowerLeg, LeftFoot, RightFoot,
+        LeftUpperArm, RightUpperArm, LeftLowerArm, RightLowerArm, LeftHand, RightHand
     }
 
     public class RuntimeAnimatorController : Object { }
@@ -37,23 +36,19 @@ namespace UnityEngine
         public void Play(string stateName, int layer, float normalizedTime) { }
         public void CrossFade(string stateName, float normalizedTransitionDuration) { }
 
-        // CRC-32 of the UTF-8 name.
+        // A stable id per name (FNV-1a of its UTF-8 bytes); the game only hands it back to a playable.
         public static int StringToHash(string name)
         {
-            uint crc = ~0u;
-            foreach (byte b in Encoding.UTF8.GetBytes(name))
-            {
-                crc ^= b;
-                for (int k = 0; k < 8; k++) crc = (crc >> 1) ^ (0xEDB88320u & (0u - (crc & 1u)));
-            }
-            return (int)~crc;
+            uint h = 2166136261u;
+            foreach (byte b in Encoding.UTF8.GetBytes(name)) h = (h ^ b) * 16777619u;
+            return (int)h;
         }
     }
 }
 
 namespace UnityEngine.Playables
 {
-    public enum DirectorUpdateMode { Manual = 3 }
+    public enum DirectorUpdateMode { Manual }
 
     public struct PlayableGraph
     {
@@ -61,7 +56,7 @@ namespace UnityEngine.Playables
         internal State state;
         public static PlayableGraph Create(string name) => new PlayableGraph { state = new State() };
         public bool IsValid() => state != null && !state.destroyed;
-        internal State Valid() => IsValid() ? state : throw new InvalidOperationException("This PlayableGraph is invalid");
+        internal State Valid() => IsValid() ? state : throw new InvalidOperationException("PlayableGraph: not created, or already destroyed");
         public void Destroy() => Valid().destroyed = true;
         public void SetTimeUpdateMode(DirectorUpdateMode value) => Valid().mode = value;
         public void Play() => Valid().playing = true;

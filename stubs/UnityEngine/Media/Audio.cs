@@ -12,9 +12,7 @@ namespace UnityEngine
         AudioClip() { }
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
         {
-            if (lengthSamples <= 0) throw new ArgumentException("Length of created clip must be larger than 0");
-            if (channels <= 0) throw new ArgumentException("Number of channels in created clip must be greater than 0");
-            if (frequency <= 0) throw new ArgumentException("Frequency in created clip must be greater than 0");
+            if (lengthSamples <= 0 || channels <= 0 || frequency <= 0) throw new ArgumentException("AudioClip.Create '" + name + "': samples, channels and rate must all be above 0");
             return new AudioClip { name = name, lengthSamples = lengthSamples, frequency = frequency };
         }
         public float length => (float)lengthSamples / frequency;
@@ -38,7 +36,7 @@ namespace UnityEngine
 
         public void Play()
         {
-            if (!isActiveAndEnabled) { Debug.LogWarning("Can not play a disabled audio source"); return; }
+            if (!isActiveAndEnabled) { Debug.LogWarning("AudioSource.Play on '" + name + "': the source is switched off or its object inactive, so it stays silent"); return; }
             if (clip == null) return;
             position = 0f;
             if (!isOn) { isOn = true; playing.Add(this); }

@@ -8,7 +8,7 @@ using Unity.Profiling.LowLevel.Unsafe;
 
 namespace Unity.Profiling
 {
-    public enum ProfilerMarkerDataUnit : byte { TimeNanoseconds = 1 }
+    public enum ProfilerMarkerDataUnit { TimeNanoseconds }
 
     public enum ProfilerRecorderOptions { Default }
 

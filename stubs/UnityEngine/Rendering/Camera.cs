@@ -3,7 +3,7 @@ using System;
 
 namespace UnityEngine
 {
-    public enum CameraClearFlags { Skybox = 1, SolidColor = 2 }
+    public enum CameraClearFlags { Skybox, SolidColor }
 
     // Projection is real: camera position and rotation (scale ignored), field of view or orthographic size, and the
     // 1920x1080 screen. Nothing is drawn.
@@ -16,7 +16,7 @@ namespace UnityEngine
         public bool orthographic { get; set; }
         public float orthographicSize { get; set; } = 5f;
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
-        public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
+        public Color backgroundColor { get; set; } = Color.black;
         public int cullingMask { get; set; } = -1;
         public float aspect { get => aspect_ ?? (float)Screen.width / Screen.height; set => aspect_ = value; }
 

@@ -3,7 +3,7 @@ using UnityEngine.Rendering;
 
 namespace UnityEngine
 {
-    public enum LightType { Directional = 1, Point = 2, Rectangle = 3 }
+    public enum LightType { Directional, Point, Rectangle }
     public enum LightShadows { None, Hard, Soft }
     public enum ReflectionProbeMode { Baked, Realtime, Custom }
 

@@ -13,12 +13,10 @@ namespace UnityEngine
         // true for them on any material using it. The game is built for the high definition pipeline, so its two stock
         // shaders are present. Shaders loaded as assets are blank: they declare nothing.
         static readonly object white = new Color(1f, 1f, 1f, 1f), black = new Color(0f, 0f, 0f, 1f);
-        static readonly object[] hdLit = { "_BaseColor", white, "_Color", white, "_BaseColorMap", null, "_MainTex", null, "_MaskMap", null, "_NormalMap", null,
+        static readonly object[] hdLit = { "_BaseColor", white, "_Color", white, "_BaseColorMap", null, "_MaskMap", null, "_NormalMap", null,
             "_NormalScale", 1f, "_Metallic", 0f, "_Smoothness", 0.5f, "_MetallicRemapMin", 0f, "_MetallicRemapMax", 1f, "_SmoothnessRemapMin", 0f,
-            "_SmoothnessRemapMax", 1f, "_EmissiveColor", black, "_EmissiveColorMap", null, "_MaterialID", 1f, "_ReceivesSSR", 1f, "_SurfaceType", 0f,
-            "_StencilRefGBuffer", 2f };
-        static readonly object[] hdUnlit = { "_UnlitColor", white, "_Color", white, "_UnlitColorMap", null, "_MainTex", null, "_EmissiveColor", black,
-            "_EmissiveColorMap", null, "_SurfaceType", 0f };
+            "_SmoothnessRemapMax", 1f, "_EmissiveColor", black, "_ReceivesSSR", 1f, "_SurfaceType", 0f };
+        static readonly object[] hdUnlit = { "_UnlitColor", white, "_Color", white, "_UnlitColorMap", null, "_EmissiveColor", black, "_SurfaceType", 0f };
 
         internal readonly Dictionary<string, object> declared = new Dictionary<string, object>();
 

@@ -51,15 +51,15 @@ namespace UnityEngine
         int[] CheckIndices(IList<int> t)
         {
             if (t == null) throw new ArgumentNullException("triangles");
-            if (t.Count % 3 != 0) throw new ArgumentException("Mesh '" + name + "': the number of supplied triangle indices must be a multiple of 3.");
-            foreach (int i in t) if (i < 0 || i >= vertices_.Length) throw new ArgumentException("Mesh '" + name + "': some indices are referencing out of bounds vertices.");
+            if (t.Count % 3 != 0) throw new ArgumentException("Mesh '" + name + "': " + t.Count + " indices do not make whole triangles");
+            foreach (int i in t) if (i < 0 || i >= vertices_.Length) throw new ArgumentException("Mesh '" + name + "': index " + i + " is outside its " + vertices_.Length + " vertices");
             var a = new int[t.Count]; t.CopyTo(a, 0); return a;
         }
 
         public void SetTriangles(List<int> triangles, int submesh, bool calculateBounds = true) => SetTriangles((IList<int>)triangles, submesh, calculateBounds);
         void SetTriangles(IList<int> t, int submesh, bool calculateBounds)
         {
-            if (submesh < 0 || submesh >= subMeshes.Count) throw new IndexOutOfRangeException("Mesh.SetTriangles: submesh index out of range.");
+            if (submesh < 0 || submesh >= subMeshes.Count) throw new IndexOutOfRangeException("SetTriangles: no submesh " + submesh + " (the mesh has " + subMeshes.Count + ")");
             subMeshes[submesh] = CheckIndices(t);
             if (calculateBounds) RecalculateBounds();
         }

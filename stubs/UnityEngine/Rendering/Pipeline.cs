@@ -5,14 +5,14 @@ using System;
 namespace UnityEngine.Rendering
 {
     public enum ShadowCastingMode { Off, On }
-    public enum LightUnit { Lumen, Nits = 3 }
+    public enum LightUnit { Lumen, Nits }
 }
 
 namespace UnityEngine.Rendering.HighDefinition
 {
-    public enum FrameSettingsField { Postprocess = 15, SSR = 23 }
+    public enum FrameSettingsField { Postprocess, SSR }
     public enum InfluenceShape { Box, Sphere }
-    public enum PlanarReflectionAtlasResolution { Resolution512 = 512, Resolution2048 = 2048 }
+    public enum PlanarReflectionAtlasResolution { Resolution512, Resolution2048 }
 
     public struct BitArray128
     {
@@ -40,13 +40,13 @@ namespace UnityEngine.Rendering.HighDefinition
 
     public sealed class HDAdditionalCameraData : MonoBehaviour
     {
-        public enum AntialiasingMode { None = 0, TemporalAntialiasing = 3 }
+        public enum AntialiasingMode { None, TemporalAntialiasing }
         public enum ClearColorMode { Sky, Color }
 
         FrameSettings frameSettings;
         public AntialiasingMode antialiasing = AntialiasingMode.None;
         public ClearColorMode clearColorMode = ClearColorMode.Sky;
-        public Color backgroundColorHDR = new Color(0.025f, 0.07f, 0.19f, 0f);
+        public Color backgroundColorHDR = Color.black;
         public bool customRenderingSettings;
         public FrameSettingsOverrideMask renderingPathCustomFrameSettingsOverrideMask;
         public ref FrameSettings renderingPathCustomFrameSettings => ref frameSettings;
@@ -74,7 +74,6 @@ namespace UnityEngine.Rendering.HighDefinition
             var s = new ProbeSettings();
             s.cameraSettings.culling.cullingMask = -1;
             s.proxySettings.mirrorRotationProxySpace = Quaternion.identity;
-            s.resolutionScalable.@override = PlanarReflectionAtlasResolution.Resolution512;
             return s;
         }
     }

@@ -5,11 +5,11 @@ using System.IO.Compression;
 
 namespace UnityEngine
 {
-    public enum TextureFormat { RGBA32 = 4, RGBAHalf = 17 }
+    public enum TextureFormat { RGBA32, RGBAHalf }
     public enum TextureWrapMode { Repeat, Clamp }
     public enum FilterMode { Point, Bilinear, Trilinear }
     public enum CubemapFace { PositiveX, NegativeX, PositiveY, NegativeY, PositiveZ, NegativeZ }
-    public enum RenderTextureFormat { ARGB32 = 0, Default = 7 }
+    public enum RenderTextureFormat { Default, ARGB32 }
 
     public class Texture : Object
     {
@@ -61,7 +61,7 @@ namespace UnityEngine
         public override bool isReadable => readable;
         internal override Color[] Pixels => readable ? px : null;
         internal override Object CloneForInstantiate() { var t = (Texture2D)base.CloneForInstantiate(); t.px = (Color[])px.Clone(); return t; }
-        void Check() { if (!readable) throw new InvalidOperationException("Texture '" + name + "' is not readable"); }
+        void Check() { if (!readable) throw new InvalidOperationException("Texture2D '" + name + "': its pixels were given up by Apply(makeNoLongerReadable)"); }
 
         internal static Color Store(TextureFormat f, Color c)
         {
@@ -78,8 +78,8 @@ namespace UnityEngine
         {
             Check();
             if (colors == null) throw new ArgumentNullException(nameof(colors));
-            if (x < 0 || y < 0 || x + blockWidth > w || y + blockHeight > h) throw new ArgumentException("Texture2D.SetPixels: rectangle out of bounds");
-            if (colors.Length < blockWidth * blockHeight) throw new ArgumentException("Texture2D.SetPixels: array size is too small");
+            if (x < 0 || y < 0 || x + blockWidth > w || y + blockHeight > h) throw new ArgumentException("SetPixels: the block does not fit in " + w + "x" + h);
+            if (colors.Length < blockWidth * blockHeight) throw new ArgumentException("SetPixels: fewer colours than the block has pixels");
             for (int j = 0; j < blockHeight; j++) for (int i = 0; i < blockWidth; i++) px[(y + j) * w + x + i] = Store(format, colors[j * blockWidth + i]);
         }
         public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { Check(); if (makeNoLongerReadable) readable = false; }
@@ -120,12 +120,12 @@ namespace UnityEngine
 
         public override bool isReadable => readable;
         internal override Object CloneForInstantiate() { var c = (Cubemap)base.CloneForInstantiate(); c.faces = Array.ConvertAll(faces, f => (Color[])f.Clone()); return c; }
-        int Face(CubemapFace face) { if (!readable) throw new InvalidOperationException("Cubemap '" + name + "' is not readable"); if (face < 0 || (int)face > 5) throw new ArgumentException("Cubemap: invalid face"); return (int)face; }
+        int Face(CubemapFace face) { if (!readable) throw new InvalidOperationException("Cubemap '" + name + "': its pixels were given up by Apply(makeNoLongerReadable)"); if (face < 0 || (int)face > 5) throw new ArgumentException("Cubemap: no face " + face); return (int)face; }
         public void SetPixels(Color[] colors, CubemapFace face, int miplevel = 0)
         {
             int f = Face(face);
             if (miplevel != 0) return;
-            if (colors == null || colors.Length < w * w) throw new ArgumentException("Cubemap.SetPixels: array size is too small");
+            if (colors == null || colors.Length < w * w) throw new ArgumentException("SetPixels: fewer colours than the face has pixels");
             for (int i = 0; i < w * w; i++) faces[f][i] = Texture2D.Store(format, colors[i]);
         }
         public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { Face(CubemapFace.PositiveX); if (makeNoLongerReadable) readable = false; }

@@ -5,7 +5,7 @@ using UnityEngine.EventSystems;
 namespace UnityEngine
 {
     public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
-    [Flags] public enum AdditionalCanvasShaderChannels { None = 0, TexCoord1 = 1 }
+    public enum AdditionalCanvasShaderChannels { None, TexCoord1 }
 
     // Nothing is drawn; a screen-space root canvas lays its RectTransform over the screen (1920x1080 / scale).
     public sealed class Canvas : Behaviour

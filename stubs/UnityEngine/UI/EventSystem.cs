@@ -89,7 +89,7 @@ namespace UnityEngine.EventSystems
         public void SetSelectedGameObject(GameObject selected) => SetSelectedGameObject(selected, new BaseEventData(this));
         internal void SetSelectedGameObject(GameObject selected, BaseEventData pointer)
         {
-            if (selecting) { Debug.LogError("Attempting to select " + selected + " while already selecting an object."); return; }
+            if (selecting) { Debug.LogError("SetSelectedGameObject(" + selected + ") called from within another selection change; ignored"); return; }
             selecting = true;
             try
             {
