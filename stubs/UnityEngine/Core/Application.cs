@@ -47,7 +47,8 @@ namespace UnityEngine
         public static void Log(object message) => Write(message, LogType.Log);
         public static void LogWarning(object message) => Write(message, LogType.Warning);
         public static void LogError(object message) => Write(message, LogType.Error);
-        public static void LogException(Exception exception)
+        // Exceptions from the game's callbacks (the game itself does not call this).
+        internal static void LogException(Exception exception)
         {
             var text = exception.GetType().Name + ": " + exception.Message;
             // The host's reflection frames are left out, as the engine's own frames are.

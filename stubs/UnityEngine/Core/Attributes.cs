@@ -11,15 +11,4 @@ namespace UnityEngine
         internal readonly RuntimeInitializeLoadType loadType;
         public RuntimeInitializeOnLoadMethodAttribute(RuntimeInitializeLoadType loadType) { this.loadType = loadType; }
     }
-
-    // Used by the UI area: AddComponent adds the required components first.
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
-    public sealed class RequireComponent : Attribute
-    {
-        internal readonly Type[] types;
-        public RequireComponent(Type requiredComponent) { types = new[] { requiredComponent }; }
-    }
-
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class SerializeField : Attribute { }
 }

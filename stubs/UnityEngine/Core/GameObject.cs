@@ -42,8 +42,6 @@ namespace UnityEngine
             if (destroyed) throw new InvalidOperationException("AddComponent on '" + name + "', which is already destroyed");
             if (type == null || !typeof(Component).IsAssignableFrom(type) || type.IsAbstract) { Debug.LogError("AddComponent: " + (type == null ? "no type given" : type.Name + " is not a component that can be added")); return null; }
             if (typeof(Transform).IsAssignableFrom(type)) return ReplaceTransform(type);
-            foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (var need in r.types) if (need != null && GetComponent(need) == null) AddComponent(need);
             var c = (Component)Activator.CreateInstance(type, true);
             c.go = this;
             components.Add(c);

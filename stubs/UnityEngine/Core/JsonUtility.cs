@@ -9,8 +9,9 @@ using System.Text.Json;
 
 namespace UnityEngine
 {
-    // Field-based JSON as the game's comments describe: public fields and [SerializeField] private fields of
-    // [Serializable] types, arrays and List<T>, nested serializable types; properties and dictionaries are not written.
+    // Field-based JSON as the game's comments describe: public fields of [Serializable] types, arrays and List<T>,
+    // nested serializable types; properties and dictionaries are not written. No serialized game type holds an
+    // engine object (asset or component), so those fields are left out.
     public static class JsonUtility
     {
         const int MaxDepth = 10;
@@ -52,16 +53,16 @@ namespace UnityEngine
                 var list = new List<FieldInfo>();
                 foreach (var t in chain)
                     foreach (var fi in t.GetFields(Fields))
-                        if (!fi.IsInitOnly && !fi.IsLiteral && !fi.IsDefined(typeof(NonSerializedAttribute), false) && (fi.IsPublic || fi.IsDefined(typeof(SerializeField), false)) && Supported(fi.FieldType)) list.Add(fi);
+                        if (!fi.IsInitOnly && !fi.IsLiteral && !fi.IsDefined(typeof(NonSerializedAttribute), false) && fi.IsPublic && Supported(fi.FieldType)) list.Add(fi);
                 return fieldCache[type] = list.ToArray();
             }
         }
         static bool IsSerializableType(Type t) => t.IsDefined(typeof(SerializableAttribute), false) && !t.IsGenericType;
         static bool Supported(Type t)
         {
-            if (Scalar(t) || EngineStruct(t) != null || typeof(Object).IsAssignableFrom(t)) return true;
+            if (Scalar(t) || EngineStruct(t) != null) return true;
             var e = ElementType(t);
-            if (e != null) return ElementType(e) == null && (Scalar(e) || EngineStruct(e) != null || typeof(Object).IsAssignableFrom(e) || IsSerializableType(e));
+            if (e != null) return ElementType(e) == null && (Scalar(e) || EngineStruct(e) != null || IsSerializableType(e));
             return IsSerializableType(t) && !t.IsArray;
         }
         static bool Scalar(Type t) => t.IsPrimitive || t.IsEnum || t == typeof(string);
@@ -128,7 +129,6 @@ namespace UnityEngine
             if (type == typeof(double)) { sb.Append(Number(((double)v).ToString("R", CultureInfo.InvariantCulture))); return; }
             if (type == typeof(char)) { sb.Append((int)(char)v); return; }
             if (type.IsPrimitive) { sb.Append(Convert.ToString(v, CultureInfo.InvariantCulture)); return; }
-            if (typeof(Object).IsAssignableFrom(type)) { sb.Append(pretty ? "{\n" : "{").Append(pretty ? new string(' ', depth * 4 + 4) : "").Append(pretty ? "\"instanceID\": " : "\"instanceID\":").Append(v is Object o && o ? o.GetInstanceID() : 0); Indent(sb, pretty, depth); sb.Append('}'); return; }
             var e = ElementType(type);
             if (e != null)
             {
@@ -147,7 +147,7 @@ namespace UnityEngine
             }
             WriteObject(sb, v ?? Default(type), pretty, depth);
         }
-        static object Default(Type t) => t == typeof(string) ? "" : typeof(Object).IsAssignableFrom(t) ? null : Activator.CreateInstance(t, true);
+        static object Default(Type t) => t == typeof(string) ? "" : Activator.CreateInstance(t, true);
         static string Number(string s) => s == "NaN" || s.Contains("Infinity") || s.IndexOfAny(new[] { '.', 'E' }) >= 0 ? s : s + ".0";
         static void WriteString(StringBuilder sb, string s)
         {
@@ -204,7 +204,6 @@ namespace UnityEngine
                     value = type.IsEnum ? Enum.ToObject(type, n) : n;
                     return true;
                 }
-                if (typeof(Object).IsAssignableFrom(type)) return false;
                 var e = ElementType(type);
                 if (e != null)
                 {

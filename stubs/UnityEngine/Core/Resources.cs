@@ -58,15 +58,14 @@ namespace UnityEngine
         {
             var name = Path.GetFileNameWithoutExtension(file);
             if (type == typeof(TextAsset) || type == typeof(Object)) return new TextAsset(File.ReadAllText(file));
-            // Texture2D and AudioClip come from other areas; they are built through the engine's public signatures.
-            if (type.Name == "Texture2D")
+            if (type == typeof(Texture2D))
             {
                 var b = File.ReadAllBytes(file);
                 // PNG: width and height are big-endian ints at bytes 16 and 20 of the IHDR chunk.
                 if (b.Length < 24 || b[0] != 0x89 || b[1] != (byte)'P') return null;
-                return (Object)Activator.CreateInstance(type, BigEndian(b, 16), BigEndian(b, 20));
+                return new Texture2D(BigEndian(b, 16), BigEndian(b, 20));
             }
-            if (type.Name == "AudioClip") return Wav(file, name, type);
+            if (type == typeof(AudioClip)) return Wav(file, name);
             if (typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract) return (Object)Activator.CreateInstance(type, true);
             if (typeof(Component).IsAssignableFrom(type) || type == typeof(GameObject)) return null;
             var blank = Blank(type, name);
@@ -94,7 +93,7 @@ namespace UnityEngine
         static int BigEndian(byte[] b, int i) => b[i] << 24 | b[i + 1] << 16 | b[i + 2] << 8 | b[i + 3];
 
         // WAV: the fmt chunk gives channels, rate and bits; the data chunk's size gives the length. Samples stay silent.
-        static Object Wav(string file, string name, Type clip)
+        static Object Wav(string file, string name)
         {
             using var r = new BinaryReader(File.OpenRead(file));
             if (r.BaseStream.Length < 12 || new string(r.ReadChars(4)) != "RIFF") return null;
@@ -110,7 +109,7 @@ namespace UnityEngine
             }
             if (channels <= 0 || rate <= 0 || dataBytes < 0 || bits < 8) return null;
             int samples = (int)(dataBytes / (channels * (bits / 8)));
-            return (Object)clip.GetMethod("Create", new[] { typeof(string), typeof(int), typeof(int), typeof(int), typeof(bool) }).Invoke(null, new object[] { name, samples, channels, rate, false });
+            return AudioClip.Create(name, samples, channels, rate);
         }
 
         internal static void Reset() => loaded.Clear();

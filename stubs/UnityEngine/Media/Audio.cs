@@ -10,7 +10,8 @@ namespace UnityEngine
     {
         int lengthSamples, frequency;
         AudioClip() { }
-        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
+        // Made by Resources from a WAV file's header.
+        internal static AudioClip Create(string name, int lengthSamples, int channels, int frequency)
         {
             if (lengthSamples <= 0 || channels <= 0 || frequency <= 0) throw new ArgumentException("AudioClip.Create '" + name + "': samples, channels and rate must all be above 0");
             return new AudioClip { name = name, lengthSamples = lengthSamples, frequency = frequency };

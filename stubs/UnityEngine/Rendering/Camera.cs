@@ -63,8 +63,6 @@ namespace UnityEngine
 
         public Vector3 WorldToViewportPoint(Vector3 position) => ViewToViewport(ToView(position));
         public Vector3 WorldToScreenPoint(Vector3 position) => ViewportToScreen(WorldToViewportPoint(position));
-        public Vector3 ViewportToWorldPoint(Vector3 position) => FromView(ViewportToView(position));
-        public Vector3 ScreenToWorldPoint(Vector3 position) => ViewportToWorldPoint(ScreenToViewport(position));
         Ray ViewportPointToRay(Vector3 position)
         {
             Vector3 near = ViewportToView(new Vector3(position.x, position.y, nearClipPlane));

@@ -4,13 +4,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    // Only as bind poses (row r, column c in mRC); the game itself does no matrix maths.
-    public struct Matrix4x4
-    {
-        public float m00, m01, m02, m03, m10, m11, m12, m13, m20, m21, m22, m23, m30, m31, m32, m33;
-        public static Matrix4x4 identity => new Matrix4x4 { m00 = 1f, m11 = 1f, m22 = 1f, m33 = 1f };
-    }
-
     public struct BoneWeight
     {
         public int boneIndex0, boneIndex1, boneIndex2, boneIndex3;
@@ -22,8 +15,6 @@ namespace UnityEngine
         Vector3[] vertices_ = new Vector3[0], normals_ = new Vector3[0];
         Vector4[] tangents_ = new Vector4[0];
         Vector2[] uv_ = new Vector2[0];
-        BoneWeight[] boneWeights_ = new BoneWeight[0];
-        Matrix4x4[] bindposes_ = new Matrix4x4[0];
         List<int[]> subMeshes = new List<int[]> { new int[0] };
         Bounds bounds_;
 
@@ -37,8 +28,8 @@ namespace UnityEngine
         public Vector3[] vertices { get => Copy(vertices_); set => vertices_ = Copy(value); }
         public Vector3[] normals { get => Copy(normals_); set => normals_ = Copy(value); }
         public Vector2[] uv { get => Copy(uv_); set => uv_ = Copy(value); }
-        public BoneWeight[] boneWeights { get => Copy(boneWeights_); set => boneWeights_ = Copy(value); }
-        public Matrix4x4[] bindposes { get => Copy(bindposes_); set => bindposes_ = Copy(value); }
+        // Only a model importer (not here) gives a mesh skinning weights.
+        public BoneWeight[] boneWeights => new BoneWeight[0];
 
         public int subMeshCount => subMeshes.Count;
 
@@ -75,7 +66,7 @@ namespace UnityEngine
         internal void Clear()
         {
             vertices_ = new Vector3[0]; normals_ = new Vector3[0]; tangents_ = new Vector4[0]; uv_ = new Vector2[0];
-            boneWeights_ = new BoneWeight[0]; subMeshes = new List<int[]> { new int[0] }; bounds_ = default;
+            subMeshes = new List<int[]> { new int[0] }; bounds_ = default;
         }
 
         public void RecalculateBounds()
@@ -132,23 +123,18 @@ namespace UnityEngine
         internal Vector3[] RawVertices => vertices_;
         internal Vector3[] RawNormals => normals_;
         internal Vector4[] RawTangents => tangents_;
-        internal Vector2[] RawUV => uv_;
-        internal BoneWeight[] RawBoneWeights => boneWeights_;
-        internal Matrix4x4[] RawBindposes => bindposes_;
         internal List<int[]> RawSubMeshes => subMeshes;
 
         internal override Object CloneForInstantiate() { var m = (Mesh)base.CloneForInstantiate(); CopyTo(m); return m; }
         internal void CopyTo(Mesh m)
         {
             m.vertices_ = Copy(vertices_); m.normals_ = Copy(normals_); m.tangents_ = Copy(tangents_); m.uv_ = Copy(uv_);
-            m.boneWeights_ = Copy(boneWeights_); m.bindposes_ = Copy(bindposes_);
             m.subMeshes = subMeshes.ConvertAll(Copy); m.bounds_ = bounds_;
         }
 
         internal void SetBaked(Vector3[] v, Vector3[] n, Vector4[] t, Mesh source)
         {
             vertices_ = v; normals_ = n; tangents_ = t; uv_ = Copy(source.uv_);
-            boneWeights_ = new BoneWeight[0]; bindposes_ = new Matrix4x4[0];
             subMeshes = source.subMeshes.ConvertAll(Copy);
             RecalculateBounds();
         }
@@ -164,14 +150,6 @@ namespace UnityEngine
             Vector3 p = Vector3.Cross(n, Math.Abs(n.y) < 0.99f ? Vector3.up : Vector3.right);
             return p.sqrMagnitude > 1e-12f ? p.normalized : Vector3.right;
         }
-        public static Vector3 Point(Matrix4x4 m, Vector3 p) => new Vector3(
-            m.m00 * p.x + m.m01 * p.y + m.m02 * p.z + m.m03,
-            m.m10 * p.x + m.m11 * p.y + m.m12 * p.z + m.m13,
-            m.m20 * p.x + m.m21 * p.y + m.m22 * p.z + m.m23);
-        public static Vector3 Dir(Matrix4x4 m, Vector3 p) => new Vector3(
-            m.m00 * p.x + m.m01 * p.y + m.m02 * p.z,
-            m.m10 * p.x + m.m11 * p.y + m.m12 * p.z,
-            m.m20 * p.x + m.m21 * p.y + m.m22 * p.z);
         // World bounds of a local box under a transform (the 8 corners, as the engine's renderer bounds).
         public static Bounds WorldBox(Transform t, Bounds local)
         {

@@ -68,51 +68,29 @@ namespace UnityEngine
     {
         Mesh mesh_;
         Bounds? localBounds_;
-        Transform[] bones_ = new Transform[0];
-        public Transform rootBone { get; set; }
         public bool updateWhenOffscreen { get; set; }
         public Mesh sharedMesh { get => mesh_; set { mesh_ = value; localBounds_ = null; } }
-        public Transform[] bones { get => (Transform[])bones_.Clone(); set => bones_ = value == null ? new Transform[0] : (Transform[])value.Clone(); }
+        // Only a model importer (not here) gives a renderer bones.
+        public Transform[] bones => new Transform[0];
         public Bounds localBounds { get => localBounds_ ?? (mesh_ != null ? mesh_.bounds : default); set => localBounds_ = value; }
         internal override Bounds? LocalBounds => mesh_ != null || localBounds_ != null ? localBounds : (Bounds?)null;
-        internal override Transform BoundsSpace => rootBone != null ? rootBone : transform;
 
-        // Each vertex goes through its bones' current world matrices times the mesh's bind poses, blended by its
-        // bone weights (a mesh without skinning data follows this renderer's transform), and is then expressed
-        // relative to this renderer: with its scale taken out (useScale) or with position and rotation only.
+        // Without bones the mesh follows this renderer's transform; each vertex is then expressed relative to this
+        // renderer: with its scale taken out (useScale) or with position and rotation only.
         public void BakeMesh(Mesh mesh, bool useScale)
         {
             if (mesh == null) throw new ArgumentNullException(nameof(mesh));
             var src = mesh_;
             if (src == null) { mesh.Clear(); return; }
             Vector3[] v = src.RawVertices, n = src.RawNormals; Vector4[] t = src.RawTangents;
-            BoneWeight[] w = src.RawBoneWeights; Matrix4x4[] bind = src.RawBindposes;
-            bool skinned = w.Length == v.Length && v.Length > 0 && bind.Length > 0 && bones_.Length > 0;
             var ov = new Vector3[v.Length]; var on = new Vector3[n.Length == v.Length ? v.Length : 0]; var ot = new Vector4[t.Length == v.Length ? v.Length : 0];
             Transform me = transform; Quaternion inv = Quaternion.Inverse(me.rotation); Vector3 pos = me.position;
             Vector3 ToLocal(Vector3 p) => useScale ? me.InverseTransformPoint(p) : inv * (p - pos);
             for (int i = 0; i < v.Length; i++)
             {
-                Vector3 p = default, nn = default, tt = default;
-                if (skinned)
-                {
-                    var bw = w[i];
-                    Add(bw.boneIndex0, bw.weight0); Add(bw.boneIndex1, bw.weight1); Add(bw.boneIndex2, bw.weight2); Add(bw.boneIndex3, bw.weight3);
-                    void Add(int b, float wt)
-                    {
-                        if (wt == 0f || b < 0 || b >= bones_.Length || b >= bind.Length || bones_[b] == null) return;
-                        var bone = bones_[b]; var m = bind[b];
-                        p += bone.TransformPoint(Geo.Point(m, v[i])) * wt;
-                        if (on.Length > 0) nn += bone.TransformVector(Geo.Dir(m, n[i])) * wt;
-                        if (ot.Length > 0) tt += bone.TransformVector(Geo.Dir(m, new Vector3(t[i].x, t[i].y, t[i].z))) * wt;
-                    }
-                }
-                else
-                {
-                    p = me.TransformPoint(v[i]);
-                    if (on.Length > 0) nn = me.TransformVector(n[i]);
-                    if (ot.Length > 0) tt = me.TransformVector(new Vector3(t[i].x, t[i].y, t[i].z));
-                }
+                Vector3 p = me.TransformPoint(v[i]), nn = default, tt = default;
+                if (on.Length > 0) nn = me.TransformVector(n[i]);
+                if (ot.Length > 0) tt = me.TransformVector(new Vector3(t[i].x, t[i].y, t[i].z));
                 ov[i] = ToLocal(p);
                 if (on.Length > 0) on[i] = (inv * nn).normalized;
                 if (ot.Length > 0) { var d = (inv * tt).normalized; ot[i] = new Vector4(d.x, d.y, d.z, t[i].w); }
@@ -120,7 +98,6 @@ namespace UnityEngine
             mesh.SetBaked(ov, on, ot, src);
         }
 
-        internal override Object CloneForInstantiate() { var c = (SkinnedMeshRenderer)base.CloneForInstantiate(); c.bones_ = (Transform[])bones_.Clone(); return c; }
     }
 
     public sealed class LineRenderer : Renderer

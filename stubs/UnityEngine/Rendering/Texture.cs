@@ -18,7 +18,6 @@ namespace UnityEngine
         public int height => h;
         public TextureWrapMode wrapMode { get; set; }
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-        public virtual bool isReadable => false;
         public int mipmapCount { get; private protected set; } = 1;
 
         internal static int MipCount(int w, int h, bool chain) { int n = 1, s = Math.Max(w, h); if (chain) while (s > 1) { s >>= 1; n++; } return n; }
@@ -58,7 +57,6 @@ namespace UnityEngine
             px = new Color[width * height];
         }
 
-        public override bool isReadable => readable;
         internal override Color[] Pixels => readable ? px : null;
         internal override Object CloneForInstantiate() { var t = (Texture2D)base.CloneForInstantiate(); t.px = (Color[])px.Clone(); return t; }
         void Check() { if (!readable) throw new InvalidOperationException("Texture2D '" + name + "': its pixels were given up by Apply(makeNoLongerReadable)"); }
@@ -118,7 +116,6 @@ namespace UnityEngine
             for (int i = 0; i < 6; i++) faces[i] = new Color[width * width];
         }
 
-        public override bool isReadable => readable;
         internal override Object CloneForInstantiate() { var c = (Cubemap)base.CloneForInstantiate(); c.faces = Array.ConvertAll(faces, f => (Color[])f.Clone()); return c; }
         int Face(CubemapFace face) { if (!readable) throw new InvalidOperationException("Cubemap '" + name + "': its pixels were given up by Apply(makeNoLongerReadable)"); if (face < 0 || (int)face > 5) throw new ArgumentException("Cubemap: no face " + face); return (int)face; }
         public void SetPixels(Color[] colors, CubemapFace face, int miplevel = 0)
@@ -143,12 +140,9 @@ namespace UnityEngine
         internal Color[] Buffer { get { if (buffer == null || buffer.Length != w * h) { buffer = new Color[w * h]; Array.Fill(buffer, Color.black); } return buffer; } }
         internal override Color[] Pixels => Buffer;
 
-        public bool Create() => true;
-        public void Release() => buffer = null;
-
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0, RenderTextureFormat format = RenderTextureFormat.Default)
-        { var rt = new RenderTexture(width, height, depthBuffer, format); rt.Create(); return rt; }
-        public static void ReleaseTemporary(RenderTexture temp) { if (temp != null) { if (active == temp) active = null; temp.Release(); Destroy(temp); } }
+            => new RenderTexture(width, height, depthBuffer, format);
+        public static void ReleaseTemporary(RenderTexture temp) { if (temp != null) { if (active == temp) active = null; temp.buffer = null; Destroy(temp); } }
     }
 
     public static class Graphics

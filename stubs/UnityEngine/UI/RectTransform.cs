@@ -44,15 +44,11 @@ namespace UnityEngine
             Vector2 ps = ParentSize();
             sizeDelta = axis == Axis.Horizontal ? new Vector2(value - ps.x * (aMax.x - aMin.x), size.y) : new Vector2(size.x, value - ps.y * (aMax.y - aMin.y));
         }
-        public void GetLocalCorners(Vector3[] corners)
+        public void GetWorldCorners(Vector3[] corners)
         {
             Rect r = rect;
             corners[0] = new Vector3(r.xMin, r.yMin, 0f); corners[1] = new Vector3(r.xMin, r.yMax, 0f);
             corners[2] = new Vector3(r.xMax, r.yMax, 0f); corners[3] = new Vector3(r.xMax, r.yMin, 0f);
-        }
-        public void GetWorldCorners(Vector3[] corners)
-        {
-            GetLocalCorners(corners);
             for (int i = 0; i < 4; i++) corners[i] = TransformPoint(corners[i]);
         }
 

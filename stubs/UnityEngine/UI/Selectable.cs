@@ -12,7 +12,6 @@ namespace UnityEngine.UI
         bool canInteract = true;
 
         public bool interactable { get => canInteract; set => canInteract = value; }
-        public Graphic targetGraphic { get; set; }
         // Interactable unless switched off here or by an enabled CanvasGroup above (up to one ignoring its parents).
         public virtual bool IsInteractable() => canInteract && CanvasGroup.Allows(transform);
 
