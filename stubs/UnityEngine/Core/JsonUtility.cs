@@ -9,8 +9,9 @@ using System.Text.Json;
 
 namespace UnityEngine
 {
-    // Field-based JSON as the game's comments describe: public fields and [SerializeField] private fields of
-    // [Serializable] types, arrays and List<T>, nested serializable types; properties and dictionaries are not written.
+    // Field-based JSON as the game's comments describe: public fields of [Serializable] types, arrays and List<T>,
+    // nested serializable types; properties and dictionaries are not written. No serialized game type holds an
+    // engine object (asset or component), so those fields are left out.
     public static class JsonUtility
     {
         const int MaxDepth = 10;
@@ -30,13 +31,12 @@ namespace UnityEngine
         {
             var type = typeof(T);
             if (string.IsNullOrEmpty(json)) return default;
-            if (typeof(Object).IsAssignableFrom(type)) throw new ArgumentException("Cannot deserialize JSON to new instances of type '" + type.Name + ".'");
             JsonDocument doc;
             try { doc = JsonDocument.Parse(json, new JsonDocumentOptions { AllowTrailingCommas = true, CommentHandling = JsonCommentHandling.Skip }); }
-            catch (JsonException e) { throw new ArgumentException("JSON parse error: " + e.Message); }
+            catch (JsonException e) { throw new ArgumentException("FromJson: the text is not valid JSON (" + e.Message + ")"); }
             using (doc)
             {
-                if (doc.RootElement.ValueKind != JsonValueKind.Object) throw new ArgumentException("JSON must represent an object type.");
+                if (doc.RootElement.ValueKind != JsonValueKind.Object) throw new ArgumentException("FromJson: the text must hold one JSON object { ... }");
                 var obj = Activator.CreateInstance(type, true);
                 return (T)ReadInto(obj, doc.RootElement, 0);
             }
@@ -53,35 +53,31 @@ namespace UnityEngine
                 var list = new List<FieldInfo>();
                 foreach (var t in chain)
                     foreach (var fi in t.GetFields(Fields))
-                        if (!fi.IsInitOnly && !fi.IsLiteral && !fi.IsDefined(typeof(NonSerializedAttribute), false) && (fi.IsPublic || fi.IsDefined(typeof(SerializeField), false)) && Supported(fi.FieldType)) list.Add(fi);
+                        if (!fi.IsInitOnly && !fi.IsLiteral && !fi.IsDefined(typeof(NonSerializedAttribute), false) && fi.IsPublic && Supported(fi.FieldType)) list.Add(fi);
                 return fieldCache[type] = list.ToArray();
             }
         }
         static bool IsSerializableType(Type t) => t.IsDefined(typeof(SerializableAttribute), false) && !t.IsGenericType;
         static bool Supported(Type t)
         {
-            if (Scalar(t) || EngineStruct(t) != null || typeof(Object).IsAssignableFrom(t)) return true;
+            if (Scalar(t) || EngineStruct(t) != null) return true;
             var e = ElementType(t);
-            if (e != null) return ElementType(e) == null && (Scalar(e) || EngineStruct(e) != null || typeof(Object).IsAssignableFrom(e) || IsSerializableType(e));
+            if (e != null) return ElementType(e) == null && (Scalar(e) || EngineStruct(e) != null || IsSerializableType(e));
             return IsSerializableType(t) && !t.IsArray;
         }
         static bool Scalar(Type t) => t.IsPrimitive || t.IsEnum || t == typeof(string);
         static Type ElementType(Type t) => t.IsArray ? (t.GetArrayRank() == 1 ? t.GetElementType() : null) : t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) ? t.GetGenericArguments()[0] : null;
 
-        // Engine value types are written with the member names the engine's serializer uses.
+        // The engine value types that the game's serialized types hold, written as their parts ("json:field" where
+        // the names differ).
         static string[] EngineStruct(Type t)
         {
-            if (!t.IsValueType || t.Namespace != "UnityEngine") return null;
-            switch (t.Name)
-            {
-                case "Vector2": case "Vector2Int": return new[] { "x", "y" };
-                case "Vector3": case "Vector3Int": return new[] { "x", "y", "z" };
-                case "Vector4": case "Quaternion": return new[] { "x", "y", "z", "w" };
-                case "Color": case "Color32": return new[] { "r", "g", "b", "a" };
-                case "Rect": return new[] { "x:m_X", "y:m_Y", "width:m_Width", "height:m_Height" };
-                case "Bounds": return new[] { "m_Center", "m_Extent:m_Extents" };
-                default: return null;
-            }
+            if (t == typeof(Vector2)) return new[] { "x", "y" };
+            if (t == typeof(Vector3)) return new[] { "x", "y", "z" };
+            if (t == typeof(Quaternion)) return new[] { "x", "y", "z", "w" };
+            if (t == typeof(Color)) return new[] { "r", "g", "b", "a" };
+            if (t == typeof(Bounds)) return new[] { "center:mid", "extents:half" };
+            return null;
         }
         static (string json, MemberInfo member) EngineMember(Type t, string spec)
         {
@@ -133,7 +129,6 @@ namespace UnityEngine
             if (type == typeof(double)) { sb.Append(Number(((double)v).ToString("R", CultureInfo.InvariantCulture))); return; }
             if (type == typeof(char)) { sb.Append((int)(char)v); return; }
             if (type.IsPrimitive) { sb.Append(Convert.ToString(v, CultureInfo.InvariantCulture)); return; }
-            if (typeof(Object).IsAssignableFrom(type)) { sb.Append(pretty ? "{\n" : "{").Append(pretty ? new string(' ', depth * 4 + 4) : "").Append(pretty ? "\"instanceID\": " : "\"instanceID\":").Append(v is Object o && o ? o.GetInstanceID() : 0); Indent(sb, pretty, depth); sb.Append('}'); return; }
             var e = ElementType(type);
             if (e != null)
             {
@@ -152,7 +147,7 @@ namespace UnityEngine
             }
             WriteObject(sb, v ?? Default(type), pretty, depth);
         }
-        static object Default(Type t) => t == typeof(string) ? "" : typeof(Object).IsAssignableFrom(t) ? null : Activator.CreateInstance(t, true);
+        static object Default(Type t) => t == typeof(string) ? "" : Activator.CreateInstance(t, true);
         static string Number(string s) => s == "NaN" || s.Contains("Infinity") || s.IndexOfAny(new[] { '.', 'E' }) >= 0 ? s : s + ".0";
         static void WriteString(StringBuilder sb, string s)
         {
@@ -209,7 +204,6 @@ namespace UnityEngine
                     value = type.IsEnum ? Enum.ToObject(type, n) : n;
                     return true;
                 }
-                if (typeof(Object).IsAssignableFrom(type)) return false;
                 var e = ElementType(type);
                 if (e != null)
                 {

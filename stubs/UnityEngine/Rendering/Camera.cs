@@ -3,7 +3,7 @@ using System;
 
 namespace UnityEngine
 {
-    public enum CameraClearFlags { Skybox = 1, SolidColor = 2 }
+    public enum CameraClearFlags { Skybox, SolidColor }
 
     // Projection is real: camera position and rotation (scale ignored), field of view or orthographic size, and the
     // 1920x1080 screen. Nothing is drawn.
@@ -16,7 +16,7 @@ namespace UnityEngine
         public bool orthographic { get; set; }
         public float orthographicSize { get; set; } = 5f;
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
-        public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
+        public Color backgroundColor { get; set; } = Color.black;
         public int cullingMask { get; set; } = -1;
         public float aspect { get => aspect_ ?? (float)Screen.width / Screen.height; set => aspect_ = value; }
 
@@ -63,8 +63,6 @@ namespace UnityEngine
 
         public Vector3 WorldToViewportPoint(Vector3 position) => ViewToViewport(ToView(position));
         public Vector3 WorldToScreenPoint(Vector3 position) => ViewportToScreen(WorldToViewportPoint(position));
-        public Vector3 ViewportToWorldPoint(Vector3 position) => FromView(ViewportToView(position));
-        public Vector3 ScreenToWorldPoint(Vector3 position) => ViewportToWorldPoint(ScreenToViewport(position));
         Ray ViewportPointToRay(Vector3 position)
         {
             Vector3 near = ViewportToView(new Vector3(position.x, position.y, nearClipPlane));

@@ -5,11 +5,11 @@ using System.IO.Compression;
 
 namespace UnityEngine
 {
-    public enum TextureFormat { RGBA32 = 4, RGBAHalf = 17 }
+    public enum TextureFormat { RGBA32, RGBAHalf }
     public enum TextureWrapMode { Repeat, Clamp }
     public enum FilterMode { Point, Bilinear, Trilinear }
     public enum CubemapFace { PositiveX, NegativeX, PositiveY, NegativeY, PositiveZ, NegativeZ }
-    public enum RenderTextureFormat { ARGB32 = 0, Default = 7 }
+    public enum RenderTextureFormat { Default, ARGB32 }
 
     public class Texture : Object
     {
@@ -18,7 +18,6 @@ namespace UnityEngine
         public int height => h;
         public TextureWrapMode wrapMode { get; set; }
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-        public virtual bool isReadable => false;
         public int mipmapCount { get; private protected set; } = 1;
 
         internal static int MipCount(int w, int h, bool chain) { int n = 1, s = Math.Max(w, h); if (chain) while (s > 1) { s >>= 1; n++; } return n; }
@@ -58,10 +57,9 @@ namespace UnityEngine
             px = new Color[width * height];
         }
 
-        public override bool isReadable => readable;
         internal override Color[] Pixels => readable ? px : null;
         internal override Object CloneForInstantiate() { var t = (Texture2D)base.CloneForInstantiate(); t.px = (Color[])px.Clone(); return t; }
-        void Check() { if (!readable) throw new InvalidOperationException("Texture '" + name + "' is not readable"); }
+        void Check() { if (!readable) throw new InvalidOperationException("Texture2D '" + name + "': its pixels were given up by Apply(makeNoLongerReadable)"); }
 
         internal static Color Store(TextureFormat f, Color c)
         {
@@ -78,8 +76,8 @@ namespace UnityEngine
         {
             Check();
             if (colors == null) throw new ArgumentNullException(nameof(colors));
-            if (x < 0 || y < 0 || x + blockWidth > w || y + blockHeight > h) throw new ArgumentException("Texture2D.SetPixels: rectangle out of bounds");
-            if (colors.Length < blockWidth * blockHeight) throw new ArgumentException("Texture2D.SetPixels: array size is too small");
+            if (x < 0 || y < 0 || x + blockWidth > w || y + blockHeight > h) throw new ArgumentException("SetPixels: the block does not fit in " + w + "x" + h);
+            if (colors.Length < blockWidth * blockHeight) throw new ArgumentException("SetPixels: fewer colours than the block has pixels");
             for (int j = 0; j < blockHeight; j++) for (int i = 0; i < blockWidth; i++) px[(y + j) * w + x + i] = Store(format, colors[j * blockWidth + i]);
         }
         public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { Check(); if (makeNoLongerReadable) readable = false; }
@@ -118,14 +116,13 @@ namespace UnityEngine
             for (int i = 0; i < 6; i++) faces[i] = new Color[width * width];
         }
 
-        public override bool isReadable => readable;
         internal override Object CloneForInstantiate() { var c = (Cubemap)base.CloneForInstantiate(); c.faces = Array.ConvertAll(faces, f => (Color[])f.Clone()); return c; }
-        int Face(CubemapFace face) { if (!readable) throw new InvalidOperationException("Cubemap '" + name + "' is not readable"); if (face < 0 || (int)face > 5) throw new ArgumentException("Cubemap: invalid face"); return (int)face; }
+        int Face(CubemapFace face) { if (!readable) throw new InvalidOperationException("Cubemap '" + name + "': its pixels were given up by Apply(makeNoLongerReadable)"); if (face < 0 || (int)face > 5) throw new ArgumentException("Cubemap: no face " + face); return (int)face; }
         public void SetPixels(Color[] colors, CubemapFace face, int miplevel = 0)
         {
             int f = Face(face);
             if (miplevel != 0) return;
-            if (colors == null || colors.Length < w * w) throw new ArgumentException("Cubemap.SetPixels: array size is too small");
+            if (colors == null || colors.Length < w * w) throw new ArgumentException("SetPixels: fewer colours than the face has pixels");
             for (int i = 0; i < w * w; i++) faces[f][i] = Texture2D.Store(format, colors[i]);
         }
         public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { Face(CubemapFace.PositiveX); if (makeNoLongerReadable) readable = false; }
@@ -143,12 +140,9 @@ namespace UnityEngine
         internal Color[] Buffer { get { if (buffer == null || buffer.Length != w * h) { buffer = new Color[w * h]; Array.Fill(buffer, Color.black); } return buffer; } }
         internal override Color[] Pixels => Buffer;
 
-        public bool Create() => true;
-        public void Release() => buffer = null;
-
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0, RenderTextureFormat format = RenderTextureFormat.Default)
-        { var rt = new RenderTexture(width, height, depthBuffer, format); rt.Create(); return rt; }
-        public static void ReleaseTemporary(RenderTexture temp) { if (temp != null) { if (active == temp) active = null; temp.Release(); Destroy(temp); } }
+            => new RenderTexture(width, height, depthBuffer, format);
+        public static void ReleaseTemporary(RenderTexture temp) { if (temp != null) { if (active == temp) active = null; temp.buffer = null; Destroy(temp); } }
     }
 
     public static class Graphics
