@@ -351,14 +351,7 @@ namespace RalbeLor
                         SurfaceFail("paired camera or head pose moved actor " + id);
                     // The unlit entry reuses the lit samples instead of probing again, so both
                     // frames are read at the same pixels.
-                    foreach (SurfaceSample sample in paired.samples)
-                    {
-                        entry.samples.Add(new SurfaceSample {
-                            region = sample.region, triangle = sample.triangle,
-                            uv = sample.uv, screen = sample.screen,
-                            world = sample.world, baseRgba = sample.baseRgba,
-                            maskRgba = sample.maskRgba, visible = sample.visible });
-                    }
+                    CopyPairedSamples(entry, paired);
                 }
             }
             var frame = ScreenCapture.CaptureScreenshotAsTexture();
@@ -373,6 +366,12 @@ namespace RalbeLor
             {
                 SurfaceFail("missing frame " + stage);
             }
+            FinishSurfaceStage(entry);
+        }
+
+        /// <summary>Records a captured stage and schedules the next one.</summary>
+        void FinishSurfaceStage(SurfaceEntry entry)
+        {
             // The JSON is rewritten after every stage, so an interrupted run still leaves a
             // report.
             surfaceReport.entries.Add(entry);
@@ -383,6 +382,19 @@ namespace RalbeLor
             ClearSurfaceGeometry();
             surfaceCapturePending = false;
             surfaceNextStageTime = realTime + 1.3f;
+        }
+
+        /// <summary>A new copy of each paired sample's probe, for an entry read at the same pixels.</summary>
+        static void CopyPairedSamples(SurfaceEntry entry, SurfaceEntry paired)
+        {
+            foreach (SurfaceSample sample in paired.samples)
+            {
+                entry.samples.Add(new SurfaceSample {
+                    region = sample.region, triangle = sample.triangle,
+                    uv = sample.uv, screen = sample.screen,
+                    world = sample.world, baseRgba = sample.baseRgba,
+                    maskRgba = sample.maskRgba, visible = sample.visible });
+            }
         }
 
         void ProbeSurface(MeshyMatchAthlete actor, SurfaceEntry entry)

@@ -191,12 +191,7 @@ namespace RalbeLor
                             if (Vector3.Distance(entry.cameraPosition, paired.cameraPosition) > 0.001f
                                 || Quaternion.Angle(entry.cameraRotation, paired.cameraRotation) > 0.01f)
                                 SurfaceFail("paired camera moved actor " + target);
-                            foreach (SurfaceSample sample in paired.samples)
-                                entry.samples.Add(new SurfaceSample {
-                                    region = sample.region, triangle = sample.triangle,
-                                    uv = sample.uv, screen = sample.screen,
-                                    world = sample.world, baseRgba = sample.baseRgba,
-                                    maskRgba = sample.maskRgba, visible = sample.visible });
+                            CopyPairedSamples(entry, paired);
                         }
                     }
                 }
@@ -229,12 +224,7 @@ namespace RalbeLor
                 {
                     SurfaceFail("missing frame " + next);
                 }
-                surfaceReport.entries.Add(entry);
-                File.WriteAllText(Path.Combine(captureDirectory, "meshy-surface.json"),
-                    JsonUtility.ToJson(surfaceReport, true));
-                ClearSurfaceGeometry();
-                surfaceCapturePending = false;
-                surfaceNextStageTime = realTime + 1.3f;
+                FinishSurfaceStage(entry);
             }
         }
 
