@@ -192,7 +192,8 @@ namespace RalbeLor
                 p11[axis] = p10[axis] = lo;
                 p00[a] = p10[a] = first * hi; p01[a] = p11[a] = first * lo;
                 p00[b] = p10[b] = second * lo; p01[b] = p11[b] = second * hi;
-                Face(p00, p01, p11, p10);
+                if (first == second) Face(p00, p01, p11, p10);
+                else Face(p00, p10, p11, p01);
             }
             // eight corner planes
             for (var x = -1; x <= 1; x += 2)
@@ -201,8 +202,12 @@ namespace RalbeLor
             {
                 // The fourth vertex repeats the first, so the second triangle has zero area and
                 // each corner renders as one triangle.
-                Face(new Vector3(x * hi, y * lo, z * lo), new Vector3(x * lo, y * hi, z * lo),
-                    new Vector3(x * lo, y * lo, z * hi), new Vector3(x * hi, y * lo, z * lo));
+                if (x * y * z > 0)
+                    Face(new Vector3(x * hi, y * lo, z * lo), new Vector3(x * lo, y * hi, z * lo),
+                        new Vector3(x * lo, y * lo, z * hi), new Vector3(x * hi, y * lo, z * lo));
+                else
+                    Face(new Vector3(x * hi, y * lo, z * lo), new Vector3(x * lo, y * lo, z * hi),
+                        new Vector3(x * lo, y * hi, z * lo), new Vector3(x * hi, y * lo, z * lo));
             }
             var mesh = new Mesh { name = "Shared beveled armor and panel mesh" };
             var uvs = new List<Vector2>(vertices.Count);
