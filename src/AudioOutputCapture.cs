@@ -89,7 +89,8 @@ namespace RalbeLor
         public bool Save(string path)
         {
             if (!IsComplete) return false;
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            string directory = Path.GetDirectoryName(path);
+            if (!string.IsNullOrEmpty(directory)) Directory.CreateDirectory(directory);
             using (var writer = new BinaryWriter(File.Create(path)))
             {
                 // The file is 16-bit PCM stereo at 4 bytes per frame. That makes the byte rate
