@@ -186,7 +186,7 @@ namespace RalbeLor
             // Inactive buttons are searched too. The label must match exactly, and every button
             // under root needs a Text child.
             foreach (var button in root.GetComponentsInChildren<Button>(true))
-                if (button.GetComponentInChildren<Text>().text == label) return button;
+                if (button.GetComponentInChildren<Text>(true).text == label) return button;
             // A missing label stops the run instead of passing a check by mistake.
             throw new InvalidOperationException("Missing QA menu button: " + label);
         }
