@@ -168,17 +168,21 @@ namespace RalbeLor.MeshyTeam
             yield return Frame("eighteen-overview.png");
             // One exact close-up per distinct model, after the congregated proof.
             foreach (Animator animator in animators) animator.gameObject.SetActive(false);
-            // This pairs animators[index] with Characters[index], which holds only while every
-            // earlier instance was a valid humanoid and Characters has at most 18 entries.
+            // Each character is paired with its first animated instance by name; a character
+            // without one gets no close-up.
             for (var index = 0; index < Characters.Length; index++) {
-                animators[index].gameObject.SetActive(true);
-                Vector3 target = animators[index].transform.position;
+                string characterName = Characters[index].Name;
+                Animator close = animators.Find(candidate =>
+                    candidate.transform.name.Substring(0, candidate.transform.name.LastIndexOf(' ')) == characterName);
+                if (close == null) continue;
+                close.gameObject.SetActive(true);
+                Vector3 target = close.transform.position;
                 cameraView.fieldOfView = 32f;
                 cameraView.transform.position = target + new Vector3(1.8f, 1.7f, 4f);
                 cameraView.transform.LookAt(target + Vector3.up * 0.95f);
                 yield return new WaitForSeconds(1f);
                 yield return Frame(Characters[index].Name + ".png");
-                animators[index].gameObject.SetActive(false);
+                close.gameObject.SetActive(false);
             }
             foreach (Animator animator in animators) animator.gameObject.SetActive(true);
             yield return new WaitForSeconds(17f);

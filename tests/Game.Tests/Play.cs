@@ -65,9 +65,11 @@ sealed class PlayerRun : IDisposable
         using var p = Process.Start(start);
         p.StandardInput.Write(input); p.StandardInput.Close();
         var err = p.StandardError.ReadToEndAsync();
-        Out = p.StandardOutput.ReadToEnd();
-        Assert.True(p.WaitForExit(120000), "player did not quit");
-        Err = err.Result; Exit = p.ExitCode;
+        var output = p.StandardOutput.ReadToEndAsync();
+        bool quit = p.WaitForExit(120000);
+        if (!quit) p.Kill(true);
+        Assert.True(quit, "player did not quit");
+        Out = output.Result; Err = err.Result; Exit = p.ExitCode;
     }
 
     static string Temp() => Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "ralbelor-tests", Guid.NewGuid().ToString("N"))).FullName;

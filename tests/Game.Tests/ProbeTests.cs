@@ -27,4 +27,19 @@ public class ProbeTests
         }
         finally { if (Directory.Exists(evidence)) Directory.Delete(evidence, true); }
     }
+
+    // The team probe pairs each character with a filmed instance by name; with no humanoid it films no
+    // close-up, still writes its report and quits.
+    [Fact]
+    public void TeamProbeWithoutHumanoidsRunsToItsReportAndQuits()
+    {
+        using var run = new PlayerRun("", "-scene", "MeshyTeamProbe", "-teamQaPath", "{D}");
+        Assert.Equal(0, run.Exit);
+        var report = run.Report("report.json");
+        Assert.Equal(21, report.GetProperty("errors").GetInt32());
+        Assert.Equal(0, report.GetProperty("humanCount").GetInt32());
+        Assert.Equal(3, report.GetProperty("characters").GetArrayLength());
+        foreach (var file in new[] { "close-walk.png", "close-run.png", "frontal-body.png", "game-camera.png", "eighteen-overview.png" })
+            Assert.True(File.Exists(Path.Combine(run.Dir, file)), file);
+    }
 }
