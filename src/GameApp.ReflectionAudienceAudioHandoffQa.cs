@@ -1,13 +1,13 @@
 using System.Collections.Generic;
 using System;
 using System.IO;
-using UnityN = UnityEngine;
+using UnityEngine;
 using HDFrame = UnityEngine.Rendering.HighDefinition.FrameSettingsField;
 using HD = UnityEngine.Rendering.HighDefinition;
 
 namespace RalbeLor
 {
-    public sealed partial class GameApp : UnityN.MonoBehaviour
+    public sealed partial class GameApp : MonoBehaviour
     {
         /// <summary>
         /// Puts every reflection setting back to its saved value; it runs at every stage change.
@@ -25,7 +25,7 @@ namespace RalbeLor
             // Only athlete mode revalidates after forcing _ReceivesSSR, so only that mode
             // revalidates here.
             if (reflectionAthletes) HD.HDMaterial.ValidateMaterial(reflectionFloor);
-            reflectionPlanar.settingsRaw.cameraSettings.culling.cullingMask = (UnityN.LayerMask)originalPlanarMask;
+            reflectionPlanar.settingsRaw.cameraSettings.culling.cullingMask = (LayerMask)originalPlanarMask;
             foreach (var item in reflectionAthleteLayers)
                 item.Key.gameObject.layer = item.Value;
             arena.GameCamera.GetComponent<HD.HDAdditionalCameraData>()
@@ -41,7 +41,7 @@ namespace RalbeLor
             // Stages advance every 4 seconds after the 3 second warm-up and clamp at total, which
             // is the restored baseline. Example: realTime 10 gives (10 - 3) / 4 = 1.75, so stage
             // 1; athlete mode stops at stage 4, the other mode at stage 7.
-            int total = reflectionAthletes ? 4 : 7, stage = UnityN.Mathf.Min(total, UnityN.Mathf.FloorToInt((realTime - 3f) / 4f));
+            int total = reflectionAthletes ? 4 : 7, stage = Mathf.Min(total, Mathf.FloorToInt((realTime - 3f) / 4f));
             if (stage != reflectionStage)
             {
                 // Every stage starts from the original settings, so each stage differs from the
@@ -61,7 +61,7 @@ namespace RalbeLor
                     // stages 2 and 3 drop layer 10 from the planar probe, and stage 0 keeps both
                     // paths.
                     reflectionPlanar.settingsRaw.cameraSettings.culling.cullingMask =
-                        (UnityN.LayerMask)(stage == 2 || stage == 3
+                        (LayerMask)(stage == 2 || stage == 3
                             ? originalPlanarMask & ~(1 << 10) : originalPlanarMask | (1 << 10));
                 }
                 if (!reflectionAthletes && stage == 1)
@@ -97,10 +97,10 @@ namespace RalbeLor
                 planarWeight = reflectionPlanar.weight,
                 floorSsr = reflectionFloor.GetFloat("_ReceivesSSR"),
                 disableSsrKeyword = reflectionFloor.IsKeywordEnabled("_DISABLE_SSR"),
-                baseMipCount = ((UnityN.Texture)reflectionFloor
-                    .GetTexture("_BaseColorMap")).mipmapCount,
-                maskMipCount = ((UnityN.Texture)reflectionFloor
-                    .GetTexture("_MaskMap")).mipmapCount,
+                baseMipCount = reflectionFloor
+                    .GetTexture("_BaseColorMap").mipmapCount,
+                maskMipCount = reflectionFloor
+                    .GetTexture("_MaskMap").mipmapCount,
                 seamsEnabled = reflectionAthletes || stage != 1,
                 ceilingLedsEnabled = reflectionAthletes || stage != 4,
                 whiteAreaLightsEnabled = reflectionAthletes || stage != 5,
@@ -117,7 +117,7 @@ namespace RalbeLor
                     (1 << 10)) != 0,
                 cameraSsrOverride = data.renderingPathCustomFrameSettings
                     .IsEnabled(HDFrame.SSR)});
-            UnityN.ScreenCapture.CaptureScreenshot(Path.Combine(captureDirectory,
+            ScreenCapture.CaptureScreenshot(Path.Combine(captureDirectory,
                 "reflection-" + (reflectionAthletes ? AthleteReflectionStates[stage]
                     : ReflectionStates[stage]) + ".png"));
             // Only the final, restored stage runs the check and writes the report.
@@ -132,7 +132,7 @@ namespace RalbeLor
                 "reflection settings not restored");
             reflectionReview.restored = true;
             File.WriteAllText(Path.Combine(captureDirectory, "reflection-review.json"),
-                UnityN.JsonUtility.ToJson(reflectionReview, true));
+                JsonUtility.ToJson(reflectionReview, true));
         }
 
         /// <summary>
@@ -148,9 +148,9 @@ namespace RalbeLor
                 int fans = arena.MeshyCrowdFanCount;
                 audienceLiveReport.fans = fans;
                 // The arrays are sized once, from the fan count read at the first call.
-                audienceFeet = new UnityN.Vector3[fans * 2];
-                audiencePelvis = new UnityN.Vector3[fans];
-                audienceHands = new UnityN.Vector3[fans];
+                audienceFeet = new Vector3[fans * 2];
+                audiencePelvis = new Vector3[fans];
+                audienceHands = new Vector3[fans];
                 for (int i = 0; i < fans; i++)
                 {
                     var fan = arena.GetMeshyCrowdFan(i);
@@ -170,11 +170,11 @@ namespace RalbeLor
                         player.Health = 0;
                         player.Action = PlayerAction.Injured;
                         player.Recovery = 60;
-                        player.Velocity = UnityN.Vector2.zero;
+                        player.Velocity = Vector2.zero;
                     }
                     simulation.Ball.Owner = -1;
-                    simulation.Ball.Position = UnityN.Vector2.zero;
-                    simulation.Ball.Velocity = UnityN.Vector2.zero;
+                    simulation.Ball.Position = Vector2.zero;
+                    simulation.Ball.Velocity = Vector2.zero;
                     simulation.Ball.PickupLock = simulation.Ball.DeviceLock = 60;
                 }
             }
@@ -186,31 +186,31 @@ namespace RalbeLor
                 for (int i = 0; i < arena.MeshyCrowdFanCount; i++)
                 {
                     var fan = arena.GetMeshyCrowdFan(i);
-                    float hand = UnityN.Vector3.Distance(
+                    float hand = Vector3.Distance(
                         audienceHands[i], fan.LeftHandPosition);
                     // A hand counts as moving when it shifts more than 2 cm within one sample.
                     if (hand > 0.02f) moving++;
                     if (hand > 0.02f && fan.GetComponentInChildren<
-                        UnityN.SkinnedMeshRenderer>().isVisible) visibleMoving++;
-                    audienceLiveReport.maxHandStep = UnityN.Mathf.Max(
+                        SkinnedMeshRenderer>().isVisible) visibleMoving++;
+                    audienceLiveReport.maxHandStep = Mathf.Max(
                         audienceLiveReport.maxHandStep, hand);
-                    audienceLiveReport.maxFootDrift = UnityN.Mathf.Max(
+                    audienceLiveReport.maxFootDrift = Mathf.Max(
                         new[] { audienceLiveReport.maxFootDrift,
-                        UnityN.Vector3.Distance(audienceFeet[i * 2],
-                            fan.LeftFootPosition), UnityN.Vector3.Distance(
+                        Vector3.Distance(audienceFeet[i * 2],
+                            fan.LeftFootPosition), Vector3.Distance(
                         audienceFeet[i * 2 + 1], fan.RightFootPosition) });
-                    audienceLiveReport.maxPelvisDrift = UnityN.Mathf.Max(
+                    audienceLiveReport.maxPelvisDrift = Mathf.Max(
                         audienceLiveReport.maxPelvisDrift,
-                        UnityN.Vector3.Distance(audiencePelvis[i],
+                        Vector3.Distance(audiencePelvis[i],
                             fan.PelvisPosition));
                     // Only the hand baseline moves forward each sample, so maxHandStep is a
                     // per-sample step while foot and pelvis drift are measured from the first
                     // frame.
                     audienceHands[i] = fan.LeftHandPosition;
                 }
-                audienceLiveReport.maxMovingFans = UnityN.Mathf.Max(
+                audienceLiveReport.maxMovingFans = Mathf.Max(
                     audienceLiveReport.maxMovingFans, moving);
-                audienceLiveReport.maxVisibleMovingFans = UnityN.Mathf.Max(
+                audienceLiveReport.maxVisibleMovingFans = Mathf.Max(
                     audienceLiveReport.maxVisibleMovingFans, visibleMoving);
                 if (visibleMoving > 0) audienceLiveReport.visibleMotionSamples++;
             }
@@ -219,7 +219,7 @@ namespace RalbeLor
             var captures = new[] { 5f, 5.35f, 11f, 11.35f, 17f, 17.35f };
             if (audienceCapture < captures.Length && realTime >= captures[audienceCapture])
             {
-                UnityN.ScreenCapture.CaptureScreenshot(Path.Combine(
+                ScreenCapture.CaptureScreenshot(Path.Combine(
                     captureDirectory, "audience-" + audienceCapture + ".png"));
                 audienceCapture++;
             }
@@ -240,8 +240,8 @@ namespace RalbeLor
                 (!audienceLiveReport.quietFixture || audienceLiveReport.goals == 0);
             audienceLiveReport.written = true;
             File.WriteAllText(Path.Combine(captureDirectory, "audience-live.json"),
-                UnityN.JsonUtility.ToJson(audienceLiveReport, true));
-            if (!audienceLiveReport.passed) UnityN.Debug.LogError("STEEL_AUDIENCE_LIVE_FAILED");
+                JsonUtility.ToJson(audienceLiveReport, true));
+            if (!audienceLiveReport.passed) Debug.LogError("STEEL_AUDIENCE_LIVE_FAILED");
         }
 
         /// <summary>
@@ -252,11 +252,11 @@ namespace RalbeLor
             if (passed)
             {
                 audioContextReport.passed++;
-                UnityN.Debug.Log("STEEL_AUDIO_CONTEXT_OK " + name);
+                Debug.Log("STEEL_AUDIO_CONTEXT_OK " + name);
                 return;
             }
             audioContextReport.failed++;
-            UnityN.Debug.LogError("STEEL_AUDIO_CONTEXT_FAILED " + name);
+            Debug.LogError("STEEL_AUDIO_CONTEXT_FAILED " + name);
         }
 
         private void UpdateAudioContextQA()
@@ -278,7 +278,7 @@ namespace RalbeLor
             }
             else if (audioContextStage == 2 && realTime >= 17f)
             {
-                sound.Play(new MatchEvent(MatchEventKind.Goal, UnityN.Vector2.zero));
+                sound.Play(new MatchEvent(MatchEventKind.Goal, Vector2.zero));
                 audioContextStage++;
             }
             else if (audioContextStage == 3 && realTime >= 18f)
@@ -299,7 +299,7 @@ namespace RalbeLor
             }
             else if (audioContextStage == 5 && realTime >= 33f)
             {
-                sound.Play(new MatchEvent(MatchEventKind.Goal, UnityN.Vector2.zero));
+                sound.Play(new MatchEvent(MatchEventKind.Goal, Vector2.zero));
                 audioContextStage++;
             }
             else if (audioContextStage == 6 && realTime >= 34f)
@@ -332,7 +332,7 @@ namespace RalbeLor
             Directory.CreateDirectory(captureDirectory);
             File.WriteAllText(Path.Combine(captureDirectory,
                 "audio-context-report.json"),
-                UnityN.JsonUtility.ToJson(audioContextReport, true));
+                JsonUtility.ToJson(audioContextReport, true));
         }
         /// <summary>
         /// AI chain cases from the tenth on run 45 steps, other chain cases 120, and single
@@ -378,14 +378,14 @@ namespace RalbeLor
             // AI chain cases from the tenth on aim at player 10; receiverTeam is read from that
             // player, not assumed.
             if (handoffChainAI && handoffCase >= 9) receiver = 10;
-            UnityN.Vector2 carrierPos = new UnityN.Vector2(0, team == 0 ? -3 : -9),
-                direction = team == 0 ? UnityN.Vector2.up : UnityN.Vector2.down;
+            Vector2 carrierPos = new Vector2(0, team == 0 ? -3 : -9),
+                direction = team == 0 ? Vector2.up : Vector2.down;
             foreach (var player in simulation.Players)
             {
                 // Everyone else is parked on the sidelines and stunned with recovery 20, so only
                 // the carrier and receiver act.
-                player.Position = new UnityN.Vector2(player.Team == 0 ? -10 : 10, (player.Role - 4) * 4);
-                player.Velocity = UnityN.Vector2.zero; player.Facing = direction;
+                player.Position = new Vector2(player.Team == 0 ? -10 : 10, (player.Role - 4) * 4);
+                player.Velocity = Vector2.zero; player.Facing = direction;
                 player.Action = PlayerAction.Stunned; player.ActionTime = 0; player.Recovery = 20;
                 player.Health = 100; player.HasBall = false; player.IsKeeper = false;
                 player.CharacterId = handoffOriginalIds[player.Id];
@@ -403,13 +403,13 @@ namespace RalbeLor
             if (handoffChain) r.CharacterId = HandoffSources[source];
             if (team == 1)
             {
-                simulation.Players[5].Position = carrierPos + UnityN.Vector2.right * 8;
+                simulation.Players[5].Position = carrierPos + Vector2.right * 8;
                 simulation.Players[5].Action = PlayerAction.Idle; simulation.Players[5].Recovery = 10;
             }
             simulation.Ball.Owner = scenario == 19 ? -1 : carrier;
-            simulation.Ball.Position = scenario == 19 ? carrierPos + UnityN.Vector2.down * .7f :
+            simulation.Ball.Position = scenario == 19 ? carrierPos + Vector2.down * .7f :
                 carrierPos + direction * .43f;
-            simulation.Ball.Velocity = scenario == 19 ? UnityN.Vector2.up * 8 : UnityN.Vector2.zero;
+            simulation.Ball.Velocity = scenario == 19 ? Vector2.up * 8 : Vector2.zero;
             simulation.Ball.Height = scenario == 19 ? 1.1f : 1.05f;
             simulation.Ball.High = scenario == 19; simulation.Ball.FlightTime = scenario == 19 ? .1f : 0;
             simulation.Ball.FlightDuration = 0.75f; simulation.Ball.Charge = 0;
@@ -443,20 +443,20 @@ namespace RalbeLor
             var record = handoffReport.cases[handoffCase];
             int carrier = record.team == 0 ? 1 : 10;
             var carrierActor = simulation.Players[carrier];
-            UnityN.Vector2 direction = record.team == 0 ? UnityN.Vector2.up : UnityN.Vector2.down;
+            Vector2 direction = record.team == 0 ? Vector2.up : Vector2.down;
             var receiver = simulation.Players[record.receiver];
             // In chain cases the receiver presses again once it is active and the ball is loose,
             // high and within 1.6 m, which starts the jumping catch.
             bool jump = handoffChain && simulation.ActivePlayer == receiver.Id &&
                 simulation.Ball.Owner < 0 && simulation.Ball.High &&
-                receiver.Recovery <= 0 && UnityN.Vector2.Distance(receiver.Position, simulation.Ball.Position) < 1.6f;
+                receiver.Recovery <= 0 && Vector2.Distance(receiver.Position, simulation.Ball.Position) < 1.6f;
             var previousPosition = simulation.Ball.Position; float previousHeight = simulation.Ball.Height;
             int previousOwner = simulation.Ball.Owner;
             arena.CaptureSimulationStep(simulation);
             // 0.0166666675f is 1/60 as a float. Pressing on step 0 starts the throw, and chain
             // cases stop moving after step 7.
             simulation.Tick(0.0166666675f, new PlayerCommand { Pressed = handoffStep == 0 || jump, Held = handoffChain || record.scenario == 18,
-                Move = handoffChain && handoffStep >= 7 || record.scenario == 19 ? UnityN.Vector2.zero : direction });
+                Move = handoffChain && handoffStep >= 7 || record.scenario == 19 ? Vector2.zero : direction });
             simulationSteps++;
             foreach (var item in simulation.Events)
             {
@@ -472,10 +472,10 @@ namespace RalbeLor
             // the ball moved under 2 m (squared 4); otherwise it takes the new state. Example: a 1
             // m move at alpha 0.5 expects the midpoint.
             if (previousOwner == simulation.Ball.Owner && (rendered - previousPosition).sqrMagnitude < 4f)
-            { rendered = UnityN.Vector2.Lerp(previousPosition, rendered, renderAlpha); renderedHeight = UnityN.Mathf.Lerp(previousHeight, renderedHeight, renderAlpha); }
+            { rendered = Vector2.Lerp(previousPosition, rendered, renderAlpha); renderedHeight = Mathf.Lerp(previousHeight, renderedHeight, renderAlpha); }
             // The ball is drawn 0.22 above its height and never below 0.23.
-            UnityN.Vector3 raw = new UnityN.Vector3(rendered.x,
-                UnityN.Mathf.Max(.23f, renderedHeight + .22f), rendered.y);
+            Vector3 raw = new Vector3(rendered.x,
+                Mathf.Max(.23f, renderedHeight + .22f), rendered.y);
             // While held, the ball should sit in the right hand during a throw and at the catch
             // point otherwise.
             if (simulation.Ball.Owner >= 0 && arena.TryGetMeshyActor(
@@ -494,11 +494,11 @@ namespace RalbeLor
                 rendered = handoffBall.position, raw = raw, simulation = simulation.Ball.Position,
                 height = simulation.Ball.Height, velocity = simulation.Ball.Velocity,
                 high = simulation.Ball.High, renderAlpha = renderAlpha,
-                jumpMeters = UnityN.Vector3.Distance(handoffPreviousBall, handoffBall.position),
-                rawError = UnityN.Vector3.Distance(raw, handoffBall.position),
-                screenJump = UnityN.Vector2.Distance(camera.WorldToScreenPoint(
+                jumpMeters = Vector3.Distance(handoffPreviousBall, handoffBall.position),
+                rawError = Vector3.Distance(raw, handoffBall.position),
+                screenJump = Vector2.Distance(camera.WorldToScreenPoint(
                     handoffPreviousBall), ballScreen),
-                locatorError = UnityN.Vector2.Distance(camera.WorldToScreenPoint(
+                locatorError = Vector2.Distance(camera.WorldToScreenPoint(
                     handoffLocator.position), ballScreen),
                 cameraPosition = camera.transform.position,
                 cameraRotation = camera.transform.rotation, ballScreen = ballScreen,
@@ -506,9 +506,9 @@ namespace RalbeLor
                 aa = camera.GetComponent<HD.HDAdditionalCameraData>().antialiasing.ToString() };
             // Selection error is measured in the XZ plane, ignoring height.
             if (arena.TryGetMeshyActor(simulation.ActivePlayer, out var selected))
-                sample.selectionError = UnityN.Vector2.Distance(
-                    new UnityN.Vector2(handoffSelection.position.x, handoffSelection.position.z),
-                    new UnityN.Vector2(selected.transform.position.x, selected.transform.position.z));
+                sample.selectionError = Vector2.Distance(
+                    new Vector2(handoffSelection.position.x, handoffSelection.position.z),
+                    new Vector2(selected.transform.position.x, selected.transform.position.z));
             record.samples.Add(sample);
             // The locator must match the ball within 0.01 pixel on screen under temporal
             // antialiasing.
@@ -522,7 +522,7 @@ namespace RalbeLor
                 // Three renders with zero time must leave the ball where it was at an ownership
                 // change.
                 for (int i = 0; i < 3; i++) arena.Render(simulation, 0);
-                sample.pausedDrift = UnityN.Vector3.Distance(before, handoffBall.position);
+                sample.pausedDrift = Vector3.Distance(before, handoffBall.position);
                 MeshyCheck(sample.pausedDrift < 0.001f,
                     "ball transfer moves while paused");
             }
@@ -530,7 +530,7 @@ namespace RalbeLor
                 handoffChain && handoffStep >= 25 && handoffStep <= 60);
             if (!qaNoCaptures && (handoffStep == 1 || handoffStep == 7 || handoffStep == 45 ||
                 handoffStep == HandoffSteps || ownerChanged || capture))
-                UnityN.ScreenCapture.CaptureScreenshot(Path.Combine(captureDirectory, "handoff-"
+                ScreenCapture.CaptureScreenshot(Path.Combine(captureDirectory, "handoff-"
                 + record.scenario + "-" + handoffStep + ".png"));
             handoffPreviousBall = handoffBall.position;
             handoffPreviousOwner = simulation.Ball.Owner;
@@ -539,7 +539,7 @@ namespace RalbeLor
             // The report is rewritten at the end of each case, so results so far are on disk.
             if (handoffStep == HandoffSteps)
                 File.WriteAllText(Path.Combine(captureDirectory, "ball-handoff.json"),
-                    UnityN.JsonUtility.ToJson(handoffReport, true));
+                    JsonUtility.ToJson(handoffReport, true));
         }
         /// <summary>
         /// Checks each case for the events its scenario needs, then writes the final report.
@@ -606,7 +606,7 @@ namespace RalbeLor
             for (int i = 0; i < 18; i++) simulation.Players[i].CharacterId = handoffOriginalIds[i];
             handoffReport.complete = handoffReport.cases.Count == handoffReport.expectedCases && handoffStep == HandoffSteps;
             handoffReport.failures = meshyReport.failures;
-            File.WriteAllText(Path.Combine(captureDirectory, "ball-handoff.json"), UnityN.JsonUtility.ToJson(handoffReport, true));
+            File.WriteAllText(Path.Combine(captureDirectory, "ball-handoff.json"), JsonUtility.ToJson(handoffReport, true));
         }
     }
 }
