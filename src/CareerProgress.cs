@@ -216,7 +216,7 @@ namespace RalbeLor
         public void AddCoins(int amount)
         {
             if (amount <= 0 || data.Coins == int.MaxValue) return;
-            CareerData next = Copy(data); next.Coins = (int)Math.Min((long)int.MaxValue, (long)next.Coins + amount);
+            CareerData next = Copy(data); next.Coins = (int)Math.Min(int.MaxValue, (long)next.Coins + amount);
             // A failed save, including a blocked one, surfaces as an exception here because there
             // is no failure result.
             if (!Commit(next, out string failure)) throw new System.IO.IOException(failure);

@@ -16,7 +16,7 @@ public sealed partial class GameApp : MonoBehaviour
         dialog.anchorMin=dialog.anchorMax=dialog.pivot=new Vector2(.5f,.5f);
         dialog.anchoredPosition=Vector2.zero;
         dialog.sizeDelta=new Vector2(1080,852);
-        ((Graphic)dialog.GetComponentInChildren<Text>()).rectTransform.sizeDelta=new Vector2(1000,65);
+        dialog.GetComponentInChildren<Text>().rectTransform.sizeDelta=new Vector2(1000,65);
 
         Color accent=new Color(.23f,.88f,1f),soft=new Color(.78f,.85f,.92f);
         Label(dialog,"TASTATUR",new Vector2(40,-112),new Vector2(190,28),22,accent,FontStyle.Bold);

@@ -56,7 +56,7 @@ namespace UnityEngine
 
     public class MeshRenderer : Renderer
     {
-        internal override Bounds? LocalBounds { get { var f = GetComponent<MeshFilter>(); var m = f != null ? f.sharedMesh : null; return m != null ? m.bounds : (Bounds?)null; } }
+        internal override Bounds? LocalBounds { get { var f = GetComponent<MeshFilter>(); var m = f != null ? f.sharedMesh : null; return m != null ? m.bounds : null; } }
     }
 
     public sealed class MeshFilter : Component
@@ -73,7 +73,7 @@ namespace UnityEngine
         // Only a model importer (not here) gives a renderer bones.
         public Transform[] bones => new Transform[0];
         public Bounds localBounds { get => localBounds_ ?? (mesh_ != null ? mesh_.bounds : default); set => localBounds_ = value; }
-        internal override Bounds? LocalBounds => mesh_ != null || localBounds_ != null ? localBounds : (Bounds?)null;
+        internal override Bounds? LocalBounds => mesh_ != null || localBounds_ != null ? localBounds : null;
 
         // Without bones the mesh follows this renderer's transform; each vertex is then expressed relative to this
         // renderer: with its scale taken out (useScale) or with position and rotation only.
