@@ -144,8 +144,7 @@ namespace UnityEngine
             foreach (var ch in src.tr.children)
             {
                 if (ch.destroyed) continue;
-                var cg = CloneShallow(ch.go, map);
-                cg.tr.SetParentRaw(g.tr);
+                CloneShallow(ch.go, map).tr.SetParentRaw(g.tr);
             }
             g.selfActive = src.selfActive;
             return g;

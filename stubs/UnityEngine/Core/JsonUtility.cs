@@ -29,7 +29,6 @@ namespace UnityEngine
 
         public static T FromJson<T>(string json)
         {
-            var type = typeof(T);
             if (string.IsNullOrEmpty(json)) return default;
             JsonDocument doc;
             try { doc = JsonDocument.Parse(json, new JsonDocumentOptions { AllowTrailingCommas = true, CommentHandling = JsonCommentHandling.Skip }); }
@@ -37,8 +36,7 @@ namespace UnityEngine
             using (doc)
             {
                 if (doc.RootElement.ValueKind != JsonValueKind.Object) throw new ArgumentException("FromJson: the text must hold one JSON object { ... }");
-                var obj = Activator.CreateInstance(type, true);
-                return (T)ReadInto(obj, doc.RootElement, 0);
+                return (T)ReadInto(Activator.CreateInstance(typeof(T), true), doc.RootElement, 0);
             }
         }
 

@@ -35,7 +35,7 @@ namespace UnityEngine
         // Hex forms only (#RGB, #RGBA, #RRGGBB, #RRGGBBAA): the game parses colour tags it wrote itself.
         public static bool TryParseHtmlString(string s, out Color color)
         {
-            color = new Color(0f, 0f, 0f, 1f);
+            color = Color.black;
             if (s == null || s.Length < 2 || s[0] != '#') return false;
             string h = s.Substring(1);
             if (h.Length == 3 || h.Length == 4) { var d = new System.Text.StringBuilder(); foreach (char ch in h) d.Append(ch).Append(ch); h = d.ToString(); }

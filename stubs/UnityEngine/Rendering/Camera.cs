@@ -66,7 +66,7 @@ namespace UnityEngine
         Ray ViewportPointToRay(Vector3 position)
         {
             Vector3 near = ViewportToView(new Vector3(position.x, position.y, nearClipPlane));
-            Vector3 dir = orthographic ? new Vector3(0f, 0f, 1f) : near;
+            Vector3 dir = orthographic ? Vector3.forward : near;
             return new Ray(FromView(near), transform.rotation * dir.normalized);
         }
         public Ray ScreenPointToRay(Vector3 position) => ViewportPointToRay(ScreenToViewport(position));

@@ -12,7 +12,7 @@ namespace UnityEngine
         // The properties a shader declares, with their defaults (a float, a colour, or null for a texture); HasProperty is
         // true for them on any material using it. The game is built for the high definition pipeline, so its two stock
         // shaders are present. Shaders loaded as assets are blank: they declare nothing.
-        static readonly object white = new Color(1f, 1f, 1f, 1f), black = new Color(0f, 0f, 0f, 1f);
+        static readonly object white = Color.white, black = Color.black;
         static readonly object[] hdLit = { "_BaseColor", white, "_Color", white, "_BaseColorMap", null, "_MaskMap", null, "_NormalMap", null,
             "_NormalScale", 1f, "_Metallic", 0f, "_Smoothness", 0.5f, "_MetallicRemapMin", 0f, "_MetallicRemapMax", 1f, "_SmoothnessRemapMin", 0f,
             "_SmoothnessRemapMax", 1f, "_EmissiveColor", black, "_ReceivesSSR", 1f, "_SurfaceType", 0f };
@@ -88,9 +88,9 @@ namespace UnityEngine
         public void SetTexture(string name, Texture value) => textures[name] = value;
         public Texture GetTexture(string name) => textures.TryGetValue(name, out var t) ? t : null;
         public void SetTextureScale(string name, Vector2 value) => scales[name] = value;
-        public Vector2 GetTextureScale(string name) => scales.TryGetValue(name, out var v) ? v : new Vector2(1f, 1f);
+        public Vector2 GetTextureScale(string name) => scales.TryGetValue(name, out var v) ? v : Vector2.one;
         public void SetTextureOffset(string name, Vector2 value) => offsets[name] = value;
-        public Vector2 GetTextureOffset(string name) => offsets.TryGetValue(name, out var v) ? v : new Vector2(0f, 0f);
+        public Vector2 GetTextureOffset(string name) => offsets.TryGetValue(name, out var v) ? v : Vector2.zero;
 
         public void EnableKeyword(string keyword) => keywords.Add(keyword);
         public void DisableKeyword(string keyword) => keywords.Remove(keyword);

@@ -47,11 +47,11 @@ namespace UnityEngine
                         }
                     break;
                 case PrimitiveType.Sphere:
-                    b.Grid(seg, rings, (x, y) => Round(x, y, 0.5f, -pi / 2 + pi * y) * 0.5f, (x, y) => Round(x, y, 1f, -pi / 2 + pi * y));
+                    b.Grid(seg, rings, (x, y) => SpherePoint(x, y, 0.5f, -pi / 2 + pi * y) * 0.5f, (x, y) => SpherePoint(x, y, 1f, -pi / 2 + pi * y));
                     break;
                 case PrimitiveType.Capsule:
-                    b.Grid(seg, rings + 1, (x, y) => Round(x, y, 1f, CapsuleLat(y, rings)) * 0.5f + new Vector3(0f, Math.Round(y * (rings + 1)) <= rings / 2 ? -0.5f : 0.5f, 0f),
-                        (x, y) => Round(x, y, 1f, CapsuleLat(y, rings)));
+                    b.Grid(seg, rings + 1, (x, y) => SpherePoint(x, y, 1f, CapsuleLat(y, rings)) * 0.5f + new Vector3(0f, Math.Round(y * (rings + 1)) <= rings / 2 ? -0.5f : 0.5f, 0f),
+                        (x, y) => SpherePoint(x, y, 1f, CapsuleLat(y, rings)));
                     break;
                 case PrimitiveType.Cylinder:
                     b.Grid(seg, 1, (x, y) => Ring(x) * 0.5f + new Vector3(0f, y * 2f - 1f, 0f), (x, y) => Ring(x));
@@ -77,7 +77,7 @@ namespace UnityEngine
 
         static Vector3 Axis(int a) => a == 0 ? Vector3.right : a == 1 ? Vector3.up : Vector3.forward;
         static Vector3 Ring(float x) => new Vector3((float)Math.Cos(x * 2 * Math.PI), 0f, (float)Math.Sin(x * 2 * Math.PI));
-        static Vector3 Round(float x, float y, float r, float lat) { float c = (float)Math.Cos(lat); Vector3 ring = Ring(x); return new Vector3(ring.x * c, (float)Math.Sin(lat), ring.z * c) * r; }
+        static Vector3 SpherePoint(float x, float y, float r, float lat) { float c = (float)Math.Cos(lat); Vector3 ring = Ring(x); return new Vector3(ring.x * c, (float)Math.Sin(lat), ring.z * c) * r; }
         // Capsule rows: the lower half-sphere up to the equator, the same equator again 1 higher, then the upper half.
         static float CapsuleLat(float y, int rings)
         {

@@ -23,7 +23,7 @@ namespace UnityEngine
         Material Instance(int i)
         {
             if (i >= mats.Length || mats[i] == null) return null;
-            if (!ReferenceEquals(mats[i], instances[i])) { var m = new Material(mats[i]) { name = mats[i].name + " (Instance)" }; mats[i] = instances[i] = m; }
+            if (!ReferenceEquals(mats[i], instances[i])) mats[i] = instances[i] = new Material(mats[i]) { name = mats[i].name + " (Instance)" };
             return mats[i];
         }
 

@@ -55,9 +55,9 @@ namespace UnityEngine.UI
     public class CanvasScaler : UIBehaviour
     {
         public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize }
-        ScaleMode ui; Vector2 reference = new Vector2(800f, 600f);
+        ScaleMode scaleMode; Vector2 reference = new Vector2(800f, 600f);
 
-        public ScaleMode uiScaleMode { get => ui; set { ui = value; Redrive(); } }
+        public ScaleMode uiScaleMode { get => scaleMode; set { scaleMode = value; Redrive(); } }
         public Vector2 referenceResolution { get => reference; set { reference = value; Redrive(); } }
 
         void Redrive() => GetComponent<Canvas>()?.Drive();
@@ -65,7 +65,7 @@ namespace UnityEngine.UI
         protected override void OnDisable() => Redrive();
 
         // Scale with screen size matches the width (the engine's default weighting); otherwise 1.
-        internal float Scale() => ui == ScaleMode.ScaleWithScreenSize && reference.x > 0f ? Screen.width / reference.x : 1f;
+        internal float Scale() => scaleMode == ScaleMode.ScaleWithScreenSize && reference.x > 0f ? Screen.width / reference.x : 1f;
     }
 
     // Pointer hits come only from the host's `click`.
