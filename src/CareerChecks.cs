@@ -10,7 +10,7 @@ namespace RalbeLor
         /// <summary>
         /// These are the default character ids by squad slot 0–8.
         /// </summary>
-        static readonly int[] SeasonOne = { 18, 0, 6, 12, 24, 30, 36, 42, 2 };
+        static readonly int[] DefaultSquadIds = { 18, 0, 6, 12, 24, 30, 36, 42, 2 };
         public static string[] Run()
         {
             var errors = new List<string>();
@@ -19,7 +19,7 @@ namespace RalbeLor
             if (data.Schema != 2 || data.Season != 1 || data.Round != 0 || data.Coins != 0 ||
                 data.Squad.Length != 9 || data.Bench.Length != 3) errors.Add("Career defaults are invalid.");
             for (int slot = 0; slot < 9; slot++)
-                if (data.Squad[slot].CharacterId != SeasonOne[slot]) errors.Add("Default squad changed at slot " + slot);
+                if (data.Squad[slot].CharacterId != DefaultSquadIds[slot]) errors.Add("Default squad changed at slot " + slot);
             if (data.Bench[0].CharacterId != 20 || data.Bench[1].CharacterId != 8 ||
                 data.Bench[2].CharacterId != 14) errors.Add("Default reserves are invalid.");
             CheckSchedule(data.Fixtures, errors);
@@ -65,16 +65,15 @@ namespace RalbeLor
                 errors.Add("Career training or opponent profiles were not applied.");
             // Character ids index a 48-entry table here, so every id on both sides must be below
             // 48 and appear only once.
-            bool[] used = new bool[48];
+            bool[] used = new bool[CharacterRoster.Count];
             foreach (var athlete in harness.Players)
             {
                 if (used[athlete.CharacterId]) errors.Add("Career match reused a character profile.");
                 used[athlete.CharacterId] = true;
             }
 
-            var tickHarness = harness;
             float virtualStep = 1f / 60f;
-            tickHarness.Tick(virtualStep, new PlayerCommand());
+            harness.Tick(virtualStep, new PlayerCommand());
             harness.Players[1].Position = new Vector2(0f, -7f);
             harness.Players[1].Recovery = 0f;
             harness.Players[1].Action = PlayerAction.Idle;
@@ -92,56 +91,56 @@ namespace RalbeLor
             if (!first.TryTrain(5, TrainingKind.Throw, out _) ||
                 !first.TryTrain(5, TrainingKind.Impact, out _))
                 errors.Add("Training of kickoff athlete failed.");
-            var baseThrow = new MatchSimulation(81);
-            baseThrow.StartMatch(1);
-            first.ApplyTo(baseThrow, 1);
             var trainedThrow = new MatchSimulation(81);
             trainedThrow.StartMatch(1);
             first.ApplyTo(trainedThrow, 1);
-            // trainedThrow has the kickoff athlete's throw multiplier forced back to 1. So,
-            // despite the names, baseThrow is the run carrying 1.02, and the expected ratio is
-            // base over trained.
-            trainedThrow.Players[5].ThrowTraining = 1f;
-            baseThrow.Tick(virtualStep, new PlayerCommand());
+            var resetThrow = new MatchSimulation(81);
+            resetThrow.StartMatch(1);
+            first.ApplyTo(resetThrow, 1);
+            // resetThrow has the kickoff athlete's throw multiplier forced back to 1, so
+            // trainedThrow is the run carrying 1.02, and the expected ratio is
+            // trained over reset.
+            resetThrow.Players[5].ThrowTraining = 1f;
             trainedThrow.Tick(virtualStep, new PlayerCommand());
-            baseThrow.Tick(virtualStep, new PlayerCommand { Pressed = true, Move = Vector2.left });
+            resetThrow.Tick(virtualStep, new PlayerCommand());
             trainedThrow.Tick(virtualStep, new PlayerCommand { Pressed = true, Move = Vector2.left });
-            baseThrow.Tick(0.12f, new PlayerCommand());
+            resetThrow.Tick(virtualStep, new PlayerCommand { Pressed = true, Move = Vector2.left });
             trainedThrow.Tick(0.12f, new PlayerCommand());
-            if (baseThrow.Ball.Owner >= 0 || trainedThrow.Ball.Owner >= 0 ||
-                Mathf.Abs(baseThrow.Ball.Velocity.magnitude / trainedThrow.Ball.Velocity.magnitude - 1.02f) > 0.005f)
+            resetThrow.Tick(0.12f, new PlayerCommand());
+            if (trainedThrow.Ball.Owner >= 0 || resetThrow.Ball.Owner >= 0 ||
+                Mathf.Abs(trainedThrow.Ball.Velocity.magnitude / resetThrow.Ball.Velocity.magnitude - 1.02f) > 0.005f)
                 errors.Add("Public Tick did not apply throw training to ball speed.");
 
-            var baseImpact = new MatchSimulation(82);
-            baseImpact.StartMatch(1);
-            first.ApplyTo(baseImpact, 1);
             var trainedImpact = new MatchSimulation(82);
             trainedImpact.StartMatch(1);
             first.ApplyTo(trainedImpact, 1);
-            // This uses the same inversion as the throw check. trainedImpact has impact reset to
-            // 1, so baseLoss / trainedLoss should come out at 1.02.
-            trainedImpact.Players[5].ImpactTraining = 1f;
-            baseImpact.Tick(virtualStep, new PlayerCommand());
+            var resetImpact = new MatchSimulation(82);
+            resetImpact.StartMatch(1);
+            first.ApplyTo(resetImpact, 1);
+            // This uses the same setup as the throw check. resetImpact has impact reset to
+            // 1, so trainedLoss / resetLoss should come out at 1.02.
+            resetImpact.Players[5].ImpactTraining = 1f;
             trainedImpact.Tick(virtualStep, new PlayerCommand());
-            PlayerState attacker = baseImpact.Players[5];
-            PlayerState basePlayer = baseImpact.Players[14];
+            resetImpact.Tick(virtualStep, new PlayerCommand());
             PlayerState trainedAttacker = trainedImpact.Players[5];
             PlayerState trainedPlayer = trainedImpact.Players[14];
-            baseImpact.Ball.Owner = -1;
+            PlayerState resetAttacker = resetImpact.Players[5];
+            PlayerState resetPlayer = resetImpact.Players[14];
             trainedImpact.Ball.Owner = -1;
-            attacker.HasBall = false;
+            resetImpact.Ball.Owner = -1;
             trainedAttacker.HasBall = false;
-            attacker.Position = new Vector2(0f, -2f);
-            trainedAttacker.Position = attacker.Position;
-            basePlayer.Position = attacker.Position + Vector2.right * 0.5f;
-            trainedPlayer.Position = basePlayer.Position;
-            baseImpact.Ball.Position = attacker.Position;
+            resetAttacker.HasBall = false;
+            trainedAttacker.Position = new Vector2(0f, -2f);
+            resetAttacker.Position = trainedAttacker.Position;
+            trainedPlayer.Position = trainedAttacker.Position + Vector2.right * 0.5f;
+            resetPlayer.Position = trainedPlayer.Position;
             trainedImpact.Ball.Position = trainedAttacker.Position;
-            baseImpact.Tick(virtualStep, new PlayerCommand { Pressed = true, Move = Vector2.right });
+            resetImpact.Ball.Position = resetAttacker.Position;
             trainedImpact.Tick(virtualStep, new PlayerCommand { Pressed = true, Move = Vector2.right });
-            float baseLoss = 100f - basePlayer.Health;
+            resetImpact.Tick(virtualStep, new PlayerCommand { Pressed = true, Move = Vector2.right });
             float trainedLoss = 100f - trainedPlayer.Health;
-            if (baseLoss <= 0f || trainedLoss <= 0f || Mathf.Abs(baseLoss / trainedLoss - 1.02f) > 0.001f)
+            float resetLoss = 100f - resetPlayer.Health;
+            if (trainedLoss <= 0f || resetLoss <= 0f || Mathf.Abs(trainedLoss / resetLoss - 1.02f) > 0.001f)
                 errors.Add("Public Tick did not apply impact training to contact damage.");
 
             // Levels 1→5 cost 6 + 9 + 12 + 15 = 42. At level 5 the cost is -1 and training is
@@ -161,23 +160,23 @@ namespace RalbeLor
                 (first.TrainingCost(1, TrainingKind.Speed) != -1 || first.TryTrain(1, TrainingKind.Speed, out _)))
                 errors.Add("Training cap was bypassed.");
 
-            LeagueFixture player = first.NextPlayerFixture();
+            LeagueFixture playerFixture = first.NextPlayerFixture();
             // Negative scores are refused. A fixture three indexes ahead belongs to the next
             // round, so it is not the current one.
-            if (player == null || first.CompleteRound(player.Index, -1, 0, out _) ||
-                first.CompleteRound(player.Index + 3, 1, 0, out _)) errors.Add("Invalid or stale result was accepted.");
+            if (playerFixture == null || first.CompleteRound(playerFixture.Index, -1, 0, out _) ||
+                first.CompleteRound(playerFixture.Index + 3, 1, 0, out _)) errors.Add("Invalid or stale result was accepted.");
             int beforeResultCoins = first.Data.Coins;
-            if (!first.CompleteRound(player.Index, 7, 4, out _)) errors.Add("First round could not complete.");
+            if (!first.CompleteRound(playerFixture.Index, 7, 4, out _)) errors.Add("First round could not complete.");
             else
             {
-                var fixture = first.Data.Fixtures[player.Index];
+                var fixture = first.Data.Fixtures[playerFixture.Index];
                 // The first score is always club 0's, and it lands in HomeScore or AwayScore
                 // depending on club 0's side. A result pays no coins, and resubmitting the same
                 // fixture must fail.
-                if (fixture.HomeScore != (player.Home == 0 ? 7 : 4) ||
-                    fixture.AwayScore != (player.Home == 0 ? 4 : 7) ||
+                if (fixture.HomeScore != (playerFixture.Home == 0 ? 7 : 4) ||
+                    fixture.AwayScore != (playerFixture.Home == 0 ? 4 : 7) ||
                     first.Data.Coins != beforeResultCoins || first.Data.Round != 1 ||
-                    first.CompleteRound(player.Index, 7, 4, out _))
+                    first.CompleteRound(playerFixture.Index, 7, 4, out _))
                     errors.Add("Round result mapping, reward, or duplicate guard failed.");
                 // Completing the player's fixture also completes the other two fixtures of round
                 // 0, which are indexes 0–2.
@@ -346,7 +345,7 @@ namespace RalbeLor
             // ExchangeCost takes a slot and a character id. It is -1 when the character is already
             // on the roster (character 0 sits in slot 1) or the id is 48 or more.
             if (career.ExchangeCost(1, 3) != 6 || career.ExchangeCost(0, 19) != 12 ||
-                career.ExchangeCost(1, 0) != -1 || career.ExchangeCost(1, 48) != -1)
+                career.ExchangeCost(1, 0) != -1 || career.ExchangeCost(1, CharacterRoster.Count) != -1)
                 errors.Add("Exchange price or offer guard is wrong.");
             if (!career.TryTrain(9, TrainingKind.Speed, out _) ||
                 !career.TryTrain(10, TrainingKind.Throw, out _) ||
@@ -448,14 +447,14 @@ namespace RalbeLor
             if (!career.TryTrain(0, TrainingKind.Speed, out _) ||
                 career.OpponentTrainingLevel(5, TrainingKind.Speed) != 1)
                 errors.Add("Human training changed opponent level.");
-            LeagueFixture first = career.NextPlayerFixture();
-            if (!career.CompleteRound(first.Index, 7, 4, out _) ||
+            LeagueFixture fixture = career.NextPlayerFixture();
+            if (!career.CompleteRound(fixture.Index, 7, 4, out _) ||
                 career.OpponentTrainingLevel(5, TrainingKind.Speed) != 1)
                 errors.Add("Round or result changed opponent level.");
             for (int round = 1; round < 10; round++)
             {
-                first = career.NextPlayerFixture();
-                if (first == null || !career.CompleteRound(first.Index, 2, 1, out _))
+                fixture = career.NextPlayerFixture();
+                if (fixture == null || !career.CompleteRound(fixture.Index, 2, 1, out _))
                 {
                     errors.Add("Opponent cadence setup could not finish season one.");
                     return;
@@ -474,8 +473,8 @@ namespace RalbeLor
                         errors.Add("Opponent level increased before season three.");
             for (int round = 0; round < 10; round++)
             {
-                first = career.NextPlayerFixture();
-                if (first == null || !career.CompleteRound(first.Index, 2, 1, out _))
+                fixture = career.NextPlayerFixture();
+                if (fixture == null || !career.CompleteRound(fixture.Index, 2, 1, out _))
                 {
                     errors.Add("Opponent cadence setup could not finish season two.");
                     return;
@@ -519,7 +518,7 @@ namespace RalbeLor
             var leagueHarness = new MatchSimulation(83);
             leagueHarness.StartMatch(1);
             career.ApplyTo(leagueHarness, 5, true);
-            bool[] used = new bool[48];
+            bool[] used = new bool[CharacterRoster.Count];
             foreach (var player in leagueHarness.Players)
             {
                 if (used[player.CharacterId]) errors.Add("League training reused a character profile.");
@@ -544,18 +543,18 @@ namespace RalbeLor
                     break;
                 }
 
-            var baseSpeed = new MatchSimulation(84);
-            var trainedSpeed = new MatchSimulation(84);
-            baseSpeed.StartMatch(1);
-            trainedSpeed.StartMatch(1);
-            // The simulation named base gets league training (true) and the trained one gets none,
-            // so every ratio below is base over trained. Club five in season three sits at levels
+            var leagueSpeed = new MatchSimulation(84);
+            var freeSpeed = new MatchSimulation(84);
+            leagueSpeed.StartMatch(1);
+            freeSpeed.StartMatch(1);
+            // The simulation named league gets league training (true) and the free one gets none,
+            // so every ratio below is league over free. Club five in season three sits at levels
             // 2, 4 and 3, which gives 1.04, 1.08 and 1.06.
-            career.ApplyTo(baseSpeed, 5, true);
-            career.ApplyTo(trainedSpeed, 5, false);
-            baseSpeed.Tick(1f / 60f, new PlayerCommand());
-            trainedSpeed.Tick(1f / 60f, new PlayerCommand());
-            foreach (var harness in new[] { baseSpeed, trainedSpeed })
+            career.ApplyTo(leagueSpeed, 5, true);
+            career.ApplyTo(freeSpeed, 5, false);
+            leagueSpeed.Tick(1f / 60f, new PlayerCommand());
+            freeSpeed.Tick(1f / 60f, new PlayerCommand());
+            foreach (var harness in new[] { leagueSpeed, freeSpeed })
             {
                 // Player 10 stands 2 units from the ball carrier, and the other opponents are
                 // placed far off. Only player 10's speeds are compared.
@@ -565,45 +564,45 @@ namespace RalbeLor
                 harness.Players[1].HasBall = true;
                 harness.Ball.Owner = 1;
             }
-            baseSpeed.Tick(1f / 60f, new PlayerCommand());
-            trainedSpeed.Tick(1f / 60f, new PlayerCommand());
-            if (trainedSpeed.Players[10].Velocity.magnitude < 0.01f ||
-                Mathf.Abs(baseSpeed.Players[10].Velocity.magnitude / trainedSpeed.Players[10].Velocity.magnitude - 1.04f) > 0.005f)
+            leagueSpeed.Tick(1f / 60f, new PlayerCommand());
+            freeSpeed.Tick(1f / 60f, new PlayerCommand());
+            if (freeSpeed.Players[10].Velocity.magnitude < 0.01f ||
+                Mathf.Abs(leagueSpeed.Players[10].Velocity.magnitude / freeSpeed.Players[10].Velocity.magnitude - 1.04f) > 0.005f)
                 errors.Add("Public Tick did not apply amber speed training.");
 
-            var baseThrow = new MatchSimulation(85);
-            var trainedThrow = new MatchSimulation(85);
-            baseThrow.StartMatch(1);
-            trainedThrow.StartMatch(1);
-            career.ApplyTo(baseThrow, 5, true);
-            career.ApplyTo(trainedThrow, 5, false);
-            baseThrow.Tick(1f / 60f, new PlayerCommand());
-            trainedThrow.Tick(1f / 60f, new PlayerCommand());
-            foreach (var harness in new[] { baseThrow, trainedThrow })
+            var leagueThrow = new MatchSimulation(85);
+            var freeThrow = new MatchSimulation(85);
+            leagueThrow.StartMatch(1);
+            freeThrow.StartMatch(1);
+            career.ApplyTo(leagueThrow, 5, true);
+            career.ApplyTo(freeThrow, 5, false);
+            leagueThrow.Tick(1f / 60f, new PlayerCommand());
+            freeThrow.Tick(1f / 60f, new PlayerCommand());
+            foreach (var harness in new[] { leagueThrow, freeThrow })
             {
                 // Opponent 14 holds the ball, and after 0.2 s the ball must be free in both runs.
                 harness.Players[14].Position = new Vector2(0f, -9.36f);
                 harness.Players[14].HasBall = true;
                 harness.Ball.Owner = 14;
             }
-            baseThrow.Tick(1f / 60f, new PlayerCommand());
-            trainedThrow.Tick(1f / 60f, new PlayerCommand());
-            baseThrow.Tick(0.2f, new PlayerCommand());
-            trainedThrow.Tick(0.2f, new PlayerCommand());
-            if (baseThrow.Ball.Owner >= 0 || trainedThrow.Ball.Owner >= 0 ||
-                trainedThrow.Ball.Velocity.magnitude < 0.01f ||
-                Mathf.Abs(baseThrow.Ball.Velocity.magnitude / trainedThrow.Ball.Velocity.magnitude - 1.08f) > 0.005f)
+            leagueThrow.Tick(1f / 60f, new PlayerCommand());
+            freeThrow.Tick(1f / 60f, new PlayerCommand());
+            leagueThrow.Tick(0.2f, new PlayerCommand());
+            freeThrow.Tick(0.2f, new PlayerCommand());
+            if (leagueThrow.Ball.Owner >= 0 || freeThrow.Ball.Owner >= 0 ||
+                freeThrow.Ball.Velocity.magnitude < 0.01f ||
+                Mathf.Abs(leagueThrow.Ball.Velocity.magnitude / freeThrow.Ball.Velocity.magnitude - 1.08f) > 0.005f)
                 errors.Add("Public Tick did not apply amber throw training.");
 
-            var baseImpact = new MatchSimulation(86);
-            var trainedImpact = new MatchSimulation(86);
-            baseImpact.StartMatch(1);
-            trainedImpact.StartMatch(1);
-            career.ApplyTo(baseImpact, 5, true);
-            career.ApplyTo(trainedImpact, 5, false);
-            baseImpact.Tick(1f / 60f, new PlayerCommand());
-            trainedImpact.Tick(1f / 60f, new PlayerCommand());
-            foreach (var harness in new[] { baseImpact, trainedImpact })
+            var leagueImpact = new MatchSimulation(86);
+            var freeImpact = new MatchSimulation(86);
+            leagueImpact.StartMatch(1);
+            freeImpact.StartMatch(1);
+            career.ApplyTo(leagueImpact, 5, true);
+            career.ApplyTo(freeImpact, 5, false);
+            leagueImpact.Tick(1f / 60f, new PlayerCommand());
+            freeImpact.Tick(1f / 60f, new PlayerCommand());
+            foreach (var harness in new[] { leagueImpact, freeImpact })
             {
                 PlayerState slider = harness.Players[14];
                 PlayerState target = harness.Players[5];
@@ -617,11 +616,11 @@ namespace RalbeLor
                 target.Position = slider.Position + Vector2.right * 0.5f;
                 target.Armor = 0f;
             }
-            baseImpact.Tick(1f / 60f, new PlayerCommand());
-            trainedImpact.Tick(1f / 60f, new PlayerCommand());
-            float baseLoss = 100f - baseImpact.Players[5].Health;
-            float trainedLoss = 100f - trainedImpact.Players[5].Health;
-            if (trainedLoss <= 0f || Mathf.Abs(baseLoss / trainedLoss - 1.06f) > 0.001f)
+            leagueImpact.Tick(1f / 60f, new PlayerCommand());
+            freeImpact.Tick(1f / 60f, new PlayerCommand());
+            float leagueLoss = 100f - leagueImpact.Players[5].Health;
+            float freeLoss = 100f - freeImpact.Players[5].Health;
+            if (freeLoss <= 0f || Mathf.Abs(leagueLoss / freeLoss - 1.06f) > 0.001f)
                 errors.Add("Public Tick did not apply amber impact training.");
         }
         static void CheckSchedule(LeagueFixture[] fixtures, List<string> errors)

@@ -187,7 +187,7 @@ namespace RalbeLor
         public int ExchangeCost(int slot, int characterId)
         {
             // A silhouette-3 character may only fill slot 0 or 9.
-            if (slot < 0 || slot >= 12 || characterId < 0 || characterId >= 48
+            if (slot < 0 || slot >= 12 || characterId < 0 || characterId >= CharacterRoster.Count
                 || (CharacterRoster.Get(characterId).Silhouette == 3) != (slot == 0 || slot == 9)) return -1;
             // Refusing an id that is already on any of the twelve slots keeps ids unique, as Valid
             // requires.
@@ -402,11 +402,11 @@ namespace RalbeLor
             if (value == null || (value.Schema != 1 && value.Schema != 2) || value.Season < 1 || value.Round < 0 || value.Round > 10 || value.Coins < 0
                 || value.Squad == null || value.Squad.Length != 9 || value.Fixtures == null || value.Fixtures.Length != 30) return false;
             if (value.Schema == 2 && (value.Bench == null || value.Bench.Length != 3)) return false;
-            bool[] seen = new bool[48];
+            bool[] seen = new bool[CharacterRoster.Count];
             for (int slot = 0; slot < (value.Schema == 1 ? 9 : 12); slot++)
             {
                 SquadMember member = slot < 9 ? value.Squad[slot] : value.Bench[slot - 9];
-                if (member == null || member.CharacterId < 0 || member.CharacterId >= 48
+                if (member == null || member.CharacterId < 0 || member.CharacterId >= CharacterRoster.Count
                     || (value.Schema == 1 ? member.CharacterId != InitialSquad[slot] : (CharacterRoster.Get(member.CharacterId).Silhouette == 3) != (slot == 0 || slot == 9))
                     || seen[member.CharacterId] || member.Speed < 0 || member.Speed > 5 || member.Throw < 0 || member.Throw > 5 || member.Impact < 0 || member.Impact > 5) return false;
                 seen[member.CharacterId] = true;
@@ -450,7 +450,7 @@ namespace RalbeLor
         {
             LeagueFixture[] fixtures = new LeagueFixture[30];
             int[] clubs = { 0, 1, 2, 3, 4, 5 };
-            for (int first = 0; first < 5; first++)
+            for (int round = 0; round < 5; round++)
             {
                 for (int pair = 0; pair < 3; pair++)
                 {
@@ -458,8 +458,8 @@ namespace RalbeLor
                     // 5-9 repeat rounds 0-4 with home and away swapped, so every club meets every
                     // other twice.
                     int home = clubs[pair], away = clubs[5 - pair];
-                    fixtures[first * 3 + pair] = new LeagueFixture { Index = first * 3 + pair, Round = first, Home = home, Away = away };
-                    fixtures[(first + 5) * 3 + pair] = new LeagueFixture { Index = (first + 5) * 3 + pair, Round = first + 5, Home = away, Away = home };
+                    fixtures[round * 3 + pair] = new LeagueFixture { Index = round * 3 + pair, Round = round, Home = home, Away = away };
+                    fixtures[(round + 5) * 3 + pair] = new LeagueFixture { Index = (round + 5) * 3 + pair, Round = round + 5, Home = away, Away = home };
                 }
                 int rotating = clubs[5];
                 for (int index = 5; index > 1; index--) clubs[index] = clubs[index - 1];

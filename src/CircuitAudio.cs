@@ -221,7 +221,7 @@ namespace RalbeLor
             voice.pitch = 1f;
             // Pan follows x: x = 13 gives 0.55, x = -6.5 gives -0.275, clamped to ±0.55. Goal and
             // End always play centred.
-            voice.panStereo = evt.Kind == MatchEventKind.Goal || evt.Kind == MatchEventKind.End ? 0f : Mathf.Clamp(evt.Position.x / 13f * 0.55f, -0.55f, 0.55f);
+            voice.panStereo = evt.Kind == MatchEventKind.Goal || evt.Kind == MatchEventKind.End ? 0f : Mathf.Clamp(evt.Position.x / ArenaRules.HalfWidth * 0.55f, -0.55f, 0.55f);
             priorities[selectedVoice] = priority;
             // Busy time is the clip length at pitch 1, which matches the pitch set above.
             busyUntil[selectedVoice] = now + selected.length;

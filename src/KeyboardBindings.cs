@@ -53,8 +53,8 @@ namespace RalbeLor {
             try {
                 if(string.IsNullOrEmpty(json)) return false;
                 KeyboardBindingsData data=JsonUtility.FromJson<KeyboardBindingsData>(json);
-                // Fourteen is ActionCount times SlotCount and must change with them.
-                if(data==null||data.Schema!=1||data.Keys==null||data.Keys.Length!=14) return false;
+                // The saved key count must be ActionCount times SlotCount.
+                if(data==null||data.Schema!=1||data.Keys==null||data.Keys.Length!=ActionCount*SlotCount) return false;
                 // Keys go into a separate instance, so a failure partway through returns defaults
                 // instead of a partial set.
                 var loaded=new KeyboardBindings();

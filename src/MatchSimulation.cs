@@ -368,10 +368,10 @@ namespace RalbeLor
                 p.Velocity *= 0.94f;
                 // Deep in the attacking end (beyond 13.4) and aimed mostly forward, holding the
                 // button does not turn the throw into a lob.
-                bool passingPhase = p.Position.y * Attack(p.Team) > 13.4f && p.ThrowDirection.y * Attack(p.Team) > 0.5f;
+                bool shootingPosition = p.Position.y * Attack(p.Team) > 13.4f && p.ThrowDirection.y * Attack(p.Team) > 0.5f;
                 // ActionTime is a sum of 1/60 steps. The tiny epsilon lets the sixth step count as
                 // reaching 0.1 s despite float rounding.
-                if (p.ActionTime + 0.000001f >= 0.1f) ReleaseThrow(p, c.Held && !passingPhase, false, m);
+                if (p.ActionTime + 0.000001f >= 0.1f) ReleaseThrow(p, c.Held && !shootingPosition, false, m);
             }
             else if (p.Recovery > 0) p.Velocity *= p.Action == PlayerAction.Slide || p.Action == PlayerAction.Dive ? SlideDrag : 0.85f;
             else if (c.Pressed)
@@ -433,9 +433,9 @@ namespace RalbeLor
             if (p.Recovery > 0) { p.Velocity *= p.Action == PlayerAction.Slide || p.Action == PlayerAction.Dive ? SlideDrag : 0.88f; return; }
             if (p.HasBall)
             {
-                bool ownHalf = p.Position.y * Attack(p.Team) > 8.124994f;
+                bool inShootingRange = p.Position.y * Attack(p.Team) > 8.124994f;
                 // A 0.003 chance per step is about 0.18 per second of throwing without pressure.
-                bool commit = p.IsKeeper || ownHalf || NearestOpponentDistance(p) < 1.5f || random.NextDouble() < 0.003;
+                bool commit = p.IsKeeper || inShootingRange || NearestOpponentDistance(p) < 1.5f || random.NextDouble() < 0.003;
                 if (commit)
                 {
                     SetAction(p, PlayerAction.Throw);
@@ -445,7 +445,7 @@ namespace RalbeLor
                 {
                     // The lane y is 23.4 × 0.833 = 19.5 toward the attacking end, and x is ±2.1125
                     // by role parity.
-                    Vector2 lane = new(p.Role % 2 == 0 ? -2.1125f : 2.1125f, Attack(p.Team) * 23.4f * 0.833333f);
+                    Vector2 lane = new(p.Role % 2 == 0 ? -2.1125f : 2.1125f, Attack(p.Team) * ArenaRules.HalfLength * 0.833333f);
                     // Close to home, role % 3 == 0 carries to the team's multiplier while the team
                     // has none, and role % 3 == 1 carries to the first unlit star.
                     if (p.Position.y * Attack(p.Team) < 4.8749924f && p.Role % 3 == 0 && Multipliers[p.Team] == 0) lane = ArenaRules.MultiplierPosition(p.Team);
@@ -457,20 +457,20 @@ namespace RalbeLor
             }
             Vector2 target = RoleTarget(p);
             float reaction = p.IsKeeper ? 3.2f : 2.5f;
-            bool support = !p.IsKeeper && PrimaryChaser(p);
-            if (!p.IsKeeper && !support)
+            bool isChaser = !p.IsKeeper && PrimaryChaser(p);
+            if (!p.IsKeeper && !isChaser)
             {
                 int club = clubTactics[p.Team];
                 target.x *= ClubWidths[club];
                 target.y += Attack(p.Team) * ClubDepthOffsets[club];
                 target = ClampPlayer(target);
             }
-            bool shouldChase = p.IsKeeper ? Vector2.Distance(p.Position, Ball.Position) < reaction : support;
-            bool opponentOwnsBall = Ball.Owner < 0 || Players[Ball.Owner].Team != p.Team;
+            bool shouldChase = p.IsKeeper ? Vector2.Distance(p.Position, Ball.Position) < reaction : isChaser;
+            bool teamLacksBall = Ball.Owner < 0 || Players[Ball.Owner].Team != p.Team;
             PlayerState victim = null;
             // Pickup detours are skipped for keepers, for chasers when the ball is loose or held
             // by an opponent, and within 2 units of an opposing carrier.
-            if (!p.IsKeeper && !(support && opponentOwnsBall) && !NearOpponentCarrier(p))
+            if (!p.IsKeeper && !(isChaser && teamLacksBall) && !NearOpponentCarrier(p))
             {
                 float bestPickupSq = 3.5f * 3.5f;
                 foreach (PickupState pickup in Pickups)
@@ -489,12 +489,12 @@ namespace RalbeLor
                 Vector2 predicted = Ball.Position + Ball.Velocity * Mathf.Min(lead, Vector2.Distance(p.Position, Ball.Position) / speed);
                 if (lead > 0.35f)
                 {
-                    float containedLaneX = 12.87f;
+                    float ballWallX = 12.87f;
                     // Mirrors the prediction off the side wall with the same 0.78 restitution the
                     // ball uses. For example, a predicted x of 14 becomes 12.87 - 1.13 × 0.78 ≈
                     // 11.99.
-                    if (Mathf.Abs(predicted.x) > containedLaneX)
-                        predicted.x = Mathf.Sign(predicted.x) * (containedLaneX - (Mathf.Abs(predicted.x) - containedLaneX) * 0.78f);
+                    if (Mathf.Abs(predicted.x) > ballWallX)
+                        predicted.x = Mathf.Sign(predicted.x) * (ballWallX - (Mathf.Abs(predicted.x) - ballWallX) * 0.78f);
                 }
                 target = ClampPlayer(predicted);
                 if (p.IsKeeper && IncomingKeeperBall(p))
@@ -525,7 +525,7 @@ namespace RalbeLor
                 target = Players[Ball.Owner].Position;
                 victim = Players[Ball.Owner];
             }
-            if (!p.IsKeeper && !support && p.Energy >= 10 && CharacterRoster.Get(p.CharacterId).Aggression > 1f && Vector2.Distance(p.Position, Ball.Position) > 3)
+            if (!p.IsKeeper && !isChaser && p.Energy >= 10 && CharacterRoster.Get(p.CharacterId).Aggression > 1f && Vector2.Distance(p.Position, Ball.Position) > 3)
             {
                 float bestSq = 1.5f * 1.5f;
                 foreach (PlayerState o in Players)
@@ -635,7 +635,7 @@ namespace RalbeLor
                 foreach (PlayerState player in Players)
                 {
                     if (player.Action == PlayerAction.Injured || player.Action == PlayerAction.Stunned) continue;
-                    if (pickup.Kind == PickupKind.Armor && player.Armor >= 40f) continue;
+                    if (pickup.Kind == PickupKind.Armor && player.Armor >= ArenaRules.ArmorCapacity) continue;
                     if (pickup.Kind == PickupKind.Health && player.Health >= 100f) continue;
                     float d = (player.Position - pickup.Position).sqrMagnitude;
                     if (d > collectionSq) continue;
@@ -646,17 +646,17 @@ namespace RalbeLor
                 if (pickup.Kind == PickupKind.Coin)
                 {
                     Coins[collector.Team]++;
-                    Events.Add(new MatchEvent(MatchEventKind.Coin, pickup.Position, collector.Team, 1));
+                    Events.Add(new MatchEvent(MatchEventKind.Coin, pickup.Position, collector.Team, ArenaRules.CoinValue));
                 }
                 else if (pickup.Kind == PickupKind.Armor)
                 {
-                    collector.Armor = 40f;
-                    Events.Add(new MatchEvent(MatchEventKind.Armor, pickup.Position, collector.Team, Mathf.RoundToInt(40f)));
+                    collector.Armor = ArenaRules.ArmorCapacity;
+                    Events.Add(new MatchEvent(MatchEventKind.Armor, pickup.Position, collector.Team, Mathf.RoundToInt(ArenaRules.ArmorCapacity)));
                 }
                 else if (pickup.Kind == PickupKind.Health)
                 {
                     float previous = collector.Health;
-                    collector.Health = Mathf.Min(100f, collector.Health + 35f);
+                    collector.Health = Mathf.Min(100f, collector.Health + ArenaRules.HealthPickupRestore);
                     Events.Add(new MatchEvent(MatchEventKind.Heal, pickup.Position, collector.Team, Mathf.RoundToInt(collector.Health - previous)));
                 }
                 else
@@ -700,7 +700,7 @@ namespace RalbeLor
             }
             // (Role - 1) % 4 maps roles 1-8 to four lanes of -1.5 to 1.5 × 5.12. For example, role
             // 3 gives about 2.56.
-            float lane = ((p.Role - 1) % 4 - 1.5f) * 13f * 0.39375f;
+            float lane = ((p.Role - 1) % 4 - 1.5f) * ArenaRules.HalfWidth * 0.39375f;
             if (Ball.Owner >= 0 && Players[Ball.Owner].Team == p.Team)
             {
                 float carrierDepth = Players[Ball.Owner].Position.y * a;
@@ -786,7 +786,7 @@ namespace RalbeLor
         {
             // Aims at the goal side away from the opposing keeper's x.
             float x = Players[(1 - p.Team) * 9].Position.x >= 0 ? -1.1875f : 1.1875f;
-            Vector2 goal = new(x, Attack(p.Team) * 23.4f);
+            Vector2 goal = new(x, Attack(p.Team) * ArenaRules.HalfLength);
             if (p.Position.y * Attack(p.Team) > 8.124994f && ClearThrowLane(p, goal)) return goal;
             PlayerState best = null; float bestScore = -999;
             for (int i = p.Team * 9; i < p.Team * 9 + 9; i++)
@@ -1015,7 +1015,7 @@ namespace RalbeLor
             if (target.HasBall) DropBall(target, direction.normalized * 6 + attacker.Velocity * 0.3f, false, 0.42f);
             target.Velocity = injured ? Vector2.zero : direction.normalized * 6;
             // Injury lasts 12 s, and a stun lasts 1.2 s.
-            target.Recovery = injured ? 12 : 1.2f;
+            target.Recovery = injured ? ArenaRules.InjuryRecoverySeconds : 1.2f;
             SetAction(target, injured ? PlayerAction.Injured : PlayerAction.Stunned);
             if (injured) { target.Injuries++; AddPoints(attacker.Team, 10, MatchEventKind.Injury, target.Position); }
             Events.Add(new MatchEvent(MatchEventKind.Tackle, target.Position, attacker.Team));
@@ -1040,20 +1040,19 @@ namespace RalbeLor
                 Vector2 target = ArenaRules.MultiplierPosition(team);
                 var previous = previousPosition - target;
                 var current = Ball.Position - target;
-                bool entering = previous.sqrMagnitude < 0.65f * 0.65f;
-                bool exiting = current.sqrMagnitude < 0.65f * 0.65f;
+                bool wasInside = previous.sqrMagnitude < 0.65f * 0.65f;
+                bool isInside = current.sqrMagnitude < 0.65f * 0.65f;
                 var passage = multiplierPassages[team];
-                // Despite the names, "entering" means the previous point was inside the ring and
-                // "exiting" means the current point is. A passage starts when the ball moves from
+                // A passage starts when the ball moves from
                 // outside to inside while the device lock is clear, and it stores the direction
                 // from the centre to the outside point.
-                if (!passage.Entered && !entering && exiting && Ball.DeviceLock <= 0)
+                if (!passage.Entered && !wasInside && isInside && Ball.DeviceLock <= 0)
                     passage = new MultiplierPassage { Entered = true, Team = Ball.LastTeam, EntryDirection = previous.normalized };
                 if (passage.Entered)
                 {
                     // The passage is dropped if the other team touches the ball, or if a whole
                     // substep stays outside the ring.
-                    if (passage.Team != Ball.LastTeam || (!entering && !exiting)) passage = default;
+                    if (passage.Team != Ball.LastTeam || (!wasInside && !isInside)) passage = default;
                     else
                     {
                         var motion = current - previous;
@@ -1062,12 +1061,12 @@ namespace RalbeLor
                         // to mark ThroughCenter.
                         float t = motion.sqrMagnitude > 0 ? Mathf.Clamp01(-Vector2.Dot(previous, motion) / motion.sqrMagnitude) : 0;
                         passage.ThroughCenter |= (previous + motion * t).sqrMagnitude <= 0.09f;
-                        if (!exiting)
+                        if (!isInside)
                         {
                             // The passage completes only when the ball leaves the ring on the side
                             // opposite its entry, having gone near the centre. A graze in and out
                             // on the same side never counts.
-                            bool completed = entering && passage.ThroughCenter && Vector2.Dot(passage.EntryDirection, current) < 0 && Ball.DeviceLock <= 0;
+                            bool completed = wasInside && passage.ThroughCenter && Vector2.Dot(passage.EntryDirection, current) < 0 && Ball.DeviceLock <= 0;
                             passage = default;
                             if (completed)
                             {
@@ -1282,7 +1281,7 @@ namespace RalbeLor
                 // Keepers start at 20.775 from centre, roles 1-4 at 11.375, and roles 5-8 at
                 // 4.3875 on their own side.
                 p.Position = p.IsKeeper ? new Vector2(0, -attack * 20.775f)
-                    : new Vector2(((p.Role - 1) % 4 - 1.5f) * 13f * 0.3875f, attack * (p.Role <= 4 ? -11.374997f : -4.3875f));
+                    : new Vector2(((p.Role - 1) % 4 - 1.5f) * ArenaRules.HalfWidth * 0.3875f, attack * (p.Role <= 4 ? -11.374997f : -4.3875f));
                 p.Velocity = Vector2.zero; p.Facing = new Vector2(0, attack); p.ThrowDirection = Vector2.zero;
                 p.Action = keepExistingRecovery ? PlayerAction.Injured : PlayerAction.Idle;
                 p.ActionTime = 0;

@@ -24,35 +24,35 @@ namespace RalbeLor
                 sim.Multipliers[1] = away;
                 Contact(sim, team, lastTeam);
                 var expected = new[] { home, away };
-                int opponent = 1 - team, winner = -1;
+                int opponent = 1 - team, changedTeam = -1;
                 // When the crossing team owns the zone, the opponent's level drains first. Its own
                 // level rises only once the opponent is at 0, and never past the cap of 2.
                 if (lastTeam == team)
                 {
-                    if (expected[opponent] > 0) { expected[opponent]--; winner = opponent; }
+                    if (expected[opponent] > 0) { expected[opponent]--; changedTeam = opponent; }
                     else if (expected[team] < 2)
                     {
-                        expected[team]++; winner = team;
+                        expected[team]++; changedTeam = team;
                     }
                 }
                 else if (lastTeam == opponent && expected[team] > 0)
                 {
                     // A crossing by the other team only lowers the zone owner's level. At level 0
                     // nothing happens and no event fires.
-                    expected[team]--; winner = team;
+                    expected[team]--; changedTeam = team;
                 }
                 if (sim.Multipliers[0] != expected[0] || sim.Multipliers[1] != expected[1])
                     errors.Add($"levels: {team}/{lastTeam}/{home}/{away}");
                 // The single event names the team whose level changed, which in a drain is the
                 // opponent and not the crossing team. It always carries 0 points.
-                int gains = 0;
+                int multiplierEvents = 0;
                 foreach (var moveEvent in sim.Events)
                     if (moveEvent.Kind == MatchEventKind.Multiplier)
                     {
-                        gains++;
-                        if (winner < 0 || moveEvent.Team != winner || moveEvent.Points != 0) errors.Add($"event: {team}/{lastTeam}/{home}/{away}");
+                        multiplierEvents++;
+                        if (changedTeam < 0 || moveEvent.Team != changedTeam || moveEvent.Points != 0) errors.Add($"event: {team}/{lastTeam}/{home}/{away}");
                     }
-                if (gains != (winner < 0 ? 0 : 1)) errors.Add($"event count: {team}/{lastTeam}/{home}/{away}");
+                if (multiplierEvents != (changedTeam < 0 ? 0 : 1)) errors.Add($"event count: {team}/{lastTeam}/{home}/{away}");
                 // A zone crossing must never change the score or the ball charge.
                 if (sim.Score[0] != 0 || sim.Score[1] != 0 || sim.Ball.Charge != 0) errors.Add("contact changed score or charge");
             }

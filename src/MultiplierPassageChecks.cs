@@ -28,10 +28,10 @@ namespace RalbeLor
                 sim.Multipliers[1 - zone] = 2;
                 var events = new List<MatchEvent>();
                 Travel(sim, zone, direction, speed, 0f, events, out _, out _);
-                if (sim.Multipliers[1 - zone] != 1 || Count(events) != 1 || !EventFor(events, 1 - zone)) errors.Add($"valid passage: {zone}/{direction}/{speed}");
+                if (sim.Multipliers[1 - zone] != 1 || CountMultiplierEvents(events) != 1 || !HasMultiplierEventFor(events, 1 - zone)) errors.Add($"valid passage: {zone}/{direction}/{speed}");
                 // 18 more ticks after the ball has left must not add a second event.
                 for (int tail = 0; tail < 18; tail++) Tick(sim, events);
-                if (Count(events) != 1) errors.Add($"passage repeated after exit: {zone}/{speed}");
+                if (CountMultiplierEvents(events) != 1) errors.Add($"passage repeated after exit: {zone}/{speed}");
             }
 
             var right = Vector2.right;
@@ -43,7 +43,7 @@ namespace RalbeLor
             // not count.
             Prime(initial, centre, initialEvents);
             for (int frame = 0; frame < 30; frame++) Tick(initial, initialEvents);
-            if (Count(initialEvents) != 0 || initial.Multipliers[1] != 1) errors.Add("initial center placement activated multiplier");
+            if (CountMultiplierEvents(initialEvents) != 0 || initial.Multipliers[1] != 1) errors.Add("initial center placement activated multiplier");
 
             var partial = FreeBall();
             partial.Multipliers[1] = 1;
@@ -57,15 +57,15 @@ namespace RalbeLor
             MoveProjection(partial, centre, right, -0.48f, partialEvents);
             partial.Ball.Velocity = Vector2.zero;
             for (int frame = 0; frame < 24; frame++) Tick(partial, partialEvents);
-            if (Count(partialEvents) != 0 || partial.Multipliers[1] != 1) errors.Add("partial entry activated while stopped");
+            if (CountMultiplierEvents(partialEvents) != 0 || partial.Multipliers[1] != 1) errors.Add("partial entry activated while stopped");
             partial.Ball.Velocity = right * 6f;
             MoveProjection(partial, centre, right, -0.08f, partialEvents);
             partial.Ball.Velocity = Vector2.zero;
             for (int frame = 0; frame < 24; frame++) Tick(partial, partialEvents);
-            if (Count(partialEvents) != 0 || partial.Multipliers[1] != 1) errors.Add("center stop activated multiplier");
+            if (CountMultiplierEvents(partialEvents) != 0 || partial.Multipliers[1] != 1) errors.Add("center stop activated multiplier");
             partial.Ball.Velocity = right * 6f;
             MoveUntilEventOrExit(partial, centre, right, partialEvents);
-            if (partial.Multipliers[1] != 0 || Count(partialEvents) != 1) errors.Add("opposite-side resume did not complete");
+            if (partial.Multipliers[1] != 0 || CountMultiplierEvents(partialEvents) != 1) errors.Add("opposite-side resume did not complete");
 
             var rebound = FreeBall();
             rebound.Multipliers[1] = 1;
@@ -78,7 +78,7 @@ namespace RalbeLor
             // not count.
             rebound.Ball.Velocity = -right * 6f;
             MoveReverseProjection(rebound, centre, right, -0.78f, reboundEvents);
-            if (Count(reboundEvents) != 0 || rebound.Multipliers[1] != 1) errors.Add("same-side rebound activated multiplier");
+            if (CountMultiplierEvents(reboundEvents) != 0 || rebound.Multipliers[1] != 1) errors.Add("same-side rebound activated multiplier");
 
             var graze = FreeBall();
             graze.Multipliers[1] = 1;
@@ -86,7 +86,7 @@ namespace RalbeLor
             // A 0.45 sideways offset passes through the zone but off its centre line, and must not
             // count.
             Travel(graze, 0, right, 6f, 0.45f, grazeEvents, out _, out _);
-            if (Count(grazeEvents) != 0 || graze.Multipliers[1] != 1) errors.Add("outside-center graze activated multiplier");
+            if (CountMultiplierEvents(grazeEvents) != 0 || graze.Multipliers[1] != 1) errors.Add("outside-center graze activated multiplier");
 
             var locked = FreeBall();
             locked.Multipliers[1] = 1;
@@ -95,7 +95,7 @@ namespace RalbeLor
             locked.Ball.DeviceLock = 0.8f;
             var lockedEvents = new List<MatchEvent>();
             Travel(locked, 0, right, 6f, 0f, lockedEvents, out _, out _);
-            if (Count(lockedEvents) != 0 || locked.Multipliers[1] != 1) errors.Add("device lock allowed passage");
+            if (CountMultiplierEvents(lockedEvents) != 0 || locked.Multipliers[1] != 1) errors.Add("device lock allowed passage");
 
             var high = FreeBall();
             high.Multipliers[1] = 1;
@@ -105,7 +105,7 @@ namespace RalbeLor
             var highEvents = new List<MatchEvent>();
             // A real high flight must reach at least 1.4 and must not count.
             Travel(high, 0, right, 6f, 0f, highEvents, out float highPeak, out _);
-            if (highPeak < 1.4f || Count(highEvents) != 0 || high.Multipliers[1] != 1) errors.Add("actual high flight activated multiplier");
+            if (highPeak < 1.4f || CountMultiplierEvents(highEvents) != 0 || high.Multipliers[1] != 1) errors.Add("actual high flight activated multiplier");
 
             var settlingHigh = FreeBall();
             settlingHigh.Multipliers[1] = 1;
@@ -115,7 +115,7 @@ namespace RalbeLor
             settlingHigh.Ball.Height = 1.7f;
             var settlingHighEvents = new List<MatchEvent>();
             Travel(settlingHigh, 0, right, 24f, 0f, settlingHighEvents, out _, out float settlingHighEntry);
-            if (settlingHighEntry < 1.4f || Count(settlingHighEvents) != 0 || settlingHigh.Multipliers[1] != 1) errors.Add("high entry endpoint activated multiplier");
+            if (settlingHighEntry < 1.4f || CountMultiplierEvents(settlingHighEvents) != 0 || settlingHigh.Multipliers[1] != 1) errors.Add("high entry endpoint activated multiplier");
 
             var neutral = FreeBall();
             neutral.Multipliers[1] = 1;
@@ -123,7 +123,7 @@ namespace RalbeLor
             var neutralEvents = new List<MatchEvent>();
             // Passes -1 explicitly, because -2 makes Travel use the zone index.
             Travel(neutral, 0, right, 6f, 0f, neutralEvents, out _, out _, -1);
-            if (Count(neutralEvents) != 0 || neutral.Multipliers[1] != 1) errors.Add("neutral passage activated multiplier");
+            if (CountMultiplierEvents(neutralEvents) != 0 || neutral.Multipliers[1] != 1) errors.Add("neutral passage activated multiplier");
 
             var interrupted = FreeBall();
             interrupted.Multipliers[1] = 1;
@@ -137,7 +137,7 @@ namespace RalbeLor
             MoveProjection(interrupted, centre, right, -0.08f, interruptedEvents);
             interrupted.Ball.LastTeam = 1;
             MoveUntilEventOrExit(interrupted, centre, right, interruptedEvents);
-            if (Count(interruptedEvents) != 0 || interrupted.Multipliers[1] != 1) errors.Add("team change during passage was accepted");
+            if (CountMultiplierEvents(interruptedEvents) != 0 || interrupted.Multipliers[1] != 1) errors.Add("team change during passage was accepted");
 
             var carried = FreeBall();
             carried.Multipliers[1] = 1;
@@ -201,7 +201,7 @@ namespace RalbeLor
             sim.Ball.LastTeam = 0;
             var afterEvents = new List<MatchEvent>();
             MoveProjection(sim, centre, right, 0.95f, afterEvents);
-            if (Count(afterEvents) != 0) errors.Add(kickoff ? "kickoff retained partial passage" : "StartMatch retained partial passage");
+            if (CountMultiplierEvents(afterEvents) != 0) errors.Add(kickoff ? "kickoff retained partial passage" : "StartMatch retained partial passage");
         }
 
         /// <summary>
@@ -306,8 +306,8 @@ namespace RalbeLor
         /// Gathers sim.Events after every tick, so checks can count events over a whole run.
         /// </summary>
         static void Tick(MatchSimulation sim, List<MatchEvent> events) { sim.Tick(Step, default, false); events.AddRange(sim.Events); }
-        static int Count(List<MatchEvent> events) { int count = 0; foreach (var moveEvent in events) if (moveEvent.Kind == MatchEventKind.Multiplier) count++; return count; }
-        static bool EventFor(List<MatchEvent> events, int team) { foreach (var moveEvent in events) if (moveEvent.Kind == MatchEventKind.Multiplier && moveEvent.Team == team && moveEvent.Points == 0) return true; return false; }
-        static bool HasMultiplier(List<MatchEvent> events) { foreach (var moveEvent in events) if (moveEvent.Kind == MatchEventKind.Multiplier) return true; return false; }
+        static int CountMultiplierEvents(List<MatchEvent> events) { int count = 0; foreach (var matchEvent in events) if (matchEvent.Kind == MatchEventKind.Multiplier) count++; return count; }
+        static bool HasMultiplierEventFor(List<MatchEvent> events, int team) { foreach (var matchEvent in events) if (matchEvent.Kind == MatchEventKind.Multiplier && matchEvent.Team == team && matchEvent.Points == 0) return true; return false; }
+        static bool HasMultiplier(List<MatchEvent> events) { foreach (var matchEvent in events) if (matchEvent.Kind == MatchEventKind.Multiplier) return true; return false; }
     }
 }

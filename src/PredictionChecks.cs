@@ -145,8 +145,7 @@ namespace RalbeLor
                 player.Action = PlayerAction.Injured;
                 player.Recovery = 100f;
             }
-            int target = team * 9 + 5;
-            var chaser = sim.Players[target];
+            var chaser = sim.Players[team * 9 + 5];
             chaser.Role = 5;
             chaser.IsKeeper = false;
             chaser.CharacterId = profile;

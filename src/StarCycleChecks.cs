@@ -22,7 +22,6 @@ namespace RalbeLor {
                     for (var cycle = 0; cycle < 2; cycle++)
                         for (var star = 0; star < 5; star++) {
                             Contact(sim, owner, star, owner);
-                            var firstScore = expectedBase;
                             var completion = star == 4;
                             // The fifth star emits a second event that carries the row bonus.
                             var expectedPoints = completion ? 2 : 1;
@@ -33,7 +32,7 @@ namespace RalbeLor {
                                 emittedPoints++;
                                 // The first star event of a tick carries the base award, and any
                                 // later one carries the row bonus of 10 + 5 × multiplier.
-                                var expected = emittedPoints == 1 ? firstScore : 10 + 5 * multiplier;
+                                var expected = emittedPoints == 1 ? expectedBase : 10 + 5 * multiplier;
                                 if (starEvent.Team != owner || starEvent.Points != expected)
                                     failures.Add("star event team/points: " + owner + "/" + multiplier + "/" + cycle + "/" + star);
                             }
@@ -52,12 +51,12 @@ namespace RalbeLor {
                                 if (sim.Stars[owner, expectedStar] != (!completion && expectedStar <= star))
                                     failures.Add("star flags: " + owner + "/" + multiplier + "/" + cycle + "/" + star + "/" + expectedStar);
                         }
-                    var completed = sim.Score[owner];
+                    var completedScore = sim.Score[owner];
                     // The ball still rests on the fifth star, and 24 ticks there must not award it
                     // again.
                     for (var frame = 0; frame < 24; frame++)
                         sim.Tick(FrameTime, new PlayerCommand(), false);
-                    if (sim.Score[owner] != completed || sim.Events.Exists(e => e.Kind == MatchEventKind.Star))
+                    if (sim.Score[owner] != completedScore || sim.Events.Exists(e => e.Kind == MatchEventKind.Star))
                         failures.Add("held completed star repeated: " + owner + "/" + multiplier);
                     ExitDevice(sim);
                     // The completed row was cleared, so re-entering its last star starts a fresh
@@ -65,7 +64,7 @@ namespace RalbeLor {
                     sim.Ball.Position = ArenaRules.StarPosition(owner, 4);
                     sim.Ball.LastTeam = owner;
                     sim.Tick(FrameTime, new PlayerCommand(), false);
-                    if (sim.Score[owner] != completed + expectedBase || !sim.Stars[owner, 4]
+                    if (sim.Score[owner] != completedScore + expectedBase || !sim.Stars[owner, 4]
                         || sim.Events.Count != 1 || sim.Events[0].Kind != MatchEventKind.Star
                         || sim.Events[0].Points != expectedBase)
                         failures.Add("fresh row reentry was not base-only: " + owner + "/" + multiplier);
