@@ -255,7 +255,7 @@ namespace RalbeLor
         }
         void BuildAthletes()
         {
-          athletes=new Athlete[18];
+          athletes=new Athlete[PlayerCount];
           // Indices 0–8 go to team 0 and 9–17 to team 1.
           for(int i=0;i<athletes.Length;i++) athletes[i]=new Athlete(this,i,i<9?0:1);
           selectRing=Group("Selected athlete",transform);

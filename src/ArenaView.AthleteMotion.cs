@@ -109,8 +109,8 @@ namespace RalbeLor
                     // recovery.
                     float tuck = extend * recover;
                     figure.localPosition = new Vector3(0f, -.045f * tuck, .035f * tuck); torso.localRotation = Quaternion.Euler(32f * tuck, 0f, -9f * tuck); torso.localPosition = new Vector3(0f, .86f - .1f * tuck, .1f * tuck); leftArm.localRotation = Quaternion.Euler(-54f * tuck, 0f, -12f * tuck); rightArm.localRotation = Quaternion.Euler(-76f * tuck, 0f, 12f * tuck);
-                    Vector3 leftSole = RestSole(-1) + root.forward * .19f * tuck, rootSole = RestSole(1) + root.forward * -.15f * tuck;
-                    leftPlanted = SolveFoot(leftLeg, leftKnee, leftAnkle, leftSole, true); rightPlanted = SolveFoot(rightLeg, rightKnee, rightAnkle, rootSole, true);
+                    Vector3 leftSole = RestSole(-1) + root.forward * .19f * tuck, rightSole = RestSole(1) + root.forward * -.15f * tuck;
+                    leftPlanted = SolveFoot(leftLeg, leftKnee, leftAnkle, leftSole, true); rightPlanted = SolveFoot(rightLeg, rightKnee, rightAnkle, rightSole, true);
                 }
                 else if (p.Action == PlayerAction.Dive)
                 {
@@ -135,19 +135,19 @@ namespace RalbeLor
                     torso.localRotation = Quaternion.identity; torso.localPosition = new Vector3(0f, .86f, 0f); head.localRotation = Quaternion.identity; leftLeg.localRotation = Quaternion.Euler(-8f * weight, 0f, -7f * weight); rightLeg.localRotation = Quaternion.Euler(12f * weight, 0f, 7f * weight);
                     leftKnee.localRotation = rightKnee.localRotation = Quaternion.Euler(15f * weight, 0f, 0f); leftArm.localRotation = Quaternion.Euler(0f, 0f, -24f * weight); rightArm.localRotation = Quaternion.Euler(0f, 0f, 24f * weight); leftElbow.localRotation = rightElbow.localRotation = Quaternion.Euler(-12f, 0f, 0f);
                     // In the last 0.3 s of a stun, a get-up sequence replaces the lying pose as
-                    // charge runs 0 to 1.
+                    // rise runs 0 to 1.
                     if (p.Action == PlayerAction.Stunned && p.Recovery < .3f)
                     {
-                        float charge = Mathf.Clamp01(1f - p.Recovery / .3f);
-                        // The catch phase spans charge 0.12 to 0.52, and the tuck spans 0.62 to 1.
-                        float catchAmount = Mathf.SmoothStep(0f, 1f, Mathf.Clamp01((charge - .12f) / .4f)), throwTucks = Mathf.SmoothStep(0f, 1f, Mathf.Clamp01((charge - .62f) / .38f));
-                        // Pitch ends at 0 at full charge (-90 + 38 + 52). The knees bend most
+                        float rise = Mathf.Clamp01(1f - p.Recovery / .3f);
+                        // The catch phase spans rise 0.12 to 0.52, and the tuck spans 0.62 to 1.
+                        float catchAmount = Mathf.SmoothStep(0f, 1f, Mathf.Clamp01((rise - .12f) / .4f)), tuck = Mathf.SmoothStep(0f, 1f, Mathf.Clamp01((rise - .62f) / .38f));
+                        // Pitch ends at 0 at full rise (-90 + 38 + 52). The knees bend most
                         // mid-rise.
-                        float adjustedWeight = -90f + 38f * catchAmount + 52f * throwTucks, adjustedKnees = 15f * (1f - charge) + 90f * Mathf.Sin(Mathf.PI * charge);
-                        figure.localRotation = Quaternion.Euler(adjustedWeight, 0f, 0f); figure.localPosition = new Vector3(0f, .22f * (1f - charge), .65f * (1f - charge)); torso.localRotation = Quaternion.Euler(-18f * Mathf.Sin(Mathf.PI * charge), 0f, 0f);
-                        leftLeg.localRotation = Quaternion.Euler(-8f * (1f - catchAmount), 0f, -7f * (1f - charge)); rightLeg.localRotation = Quaternion.Euler(12f * (1f - catchAmount), 0f, 7f * (1f - charge));
-                        leftKnee.localRotation = rightKnee.localRotation = Quaternion.Euler(adjustedKnees, 0f, 0f); leftArm.localRotation = Quaternion.Euler(68f * catchAmount * (1f - throwTucks), 0f, -24f * (1f - charge)); rightArm.localRotation = Quaternion.Euler(68f * catchAmount * (1f - throwTucks), 0f, 24f * (1f - charge));
-                        leftElbow.localRotation = rightElbow.localRotation = Quaternion.Euler(-12f - 18f * catchAmount * (1f - throwTucks) - 8f * throwTucks, 0f, 0f);
+                        float pitch = -90f + 38f * catchAmount + 52f * tuck, kneeBend = 15f * (1f - rise) + 90f * Mathf.Sin(Mathf.PI * rise);
+                        figure.localRotation = Quaternion.Euler(pitch, 0f, 0f); figure.localPosition = new Vector3(0f, .22f * (1f - rise), .65f * (1f - rise)); torso.localRotation = Quaternion.Euler(-18f * Mathf.Sin(Mathf.PI * rise), 0f, 0f);
+                        leftLeg.localRotation = Quaternion.Euler(-8f * (1f - catchAmount), 0f, -7f * (1f - rise)); rightLeg.localRotation = Quaternion.Euler(12f * (1f - catchAmount), 0f, 7f * (1f - rise));
+                        leftKnee.localRotation = rightKnee.localRotation = Quaternion.Euler(kneeBend, 0f, 0f); leftArm.localRotation = Quaternion.Euler(68f * catchAmount * (1f - tuck), 0f, -24f * (1f - rise)); rightArm.localRotation = Quaternion.Euler(68f * catchAmount * (1f - tuck), 0f, 24f * (1f - rise));
+                        leftElbow.localRotation = rightElbow.localRotation = Quaternion.Euler(-12f - 18f * catchAmount * (1f - tuck) - 8f * tuck, 0f, 0f);
                     }
                     // Injured forces its own fixed pose over the weighted one above.
                     if (p.Action == PlayerAction.Injured) { figure.localRotation = Quaternion.Euler(-90f, 0f, 0f); figure.localPosition = new Vector3(0f, .22f, .65f); torso.localRotation = Quaternion.identity; torso.localPosition = new Vector3(0f, .86f, 0f); head.localRotation = Quaternion.identity; leftLeg.localRotation = rightLeg.localRotation = Quaternion.identity; leftKnee.localRotation = rightKnee.localRotation = Quaternion.identity; leftArm.localRotation = Quaternion.Euler(0f, 0f, -12f); rightArm.localRotation = Quaternion.Euler(0f, 0f, 12f); leftElbow.localRotation = rightElbow.localRotation = Quaternion.Euler(-12f, 0f, 0f); }
@@ -173,13 +173,13 @@ namespace RalbeLor
                 {
                     // This exponential blend does not depend on frame rate. At 60 fps the factor
                     // is about 0.41.
-                    float seed = 1f - Mathf.Exp(-dt * 32f);
-                    leftShoulderPose = Quaternion.Slerp(leftShoulderPose, leftArm.localRotation, seed);
-                    rightShoulderPose = Quaternion.Slerp(rightShoulderPose, rightArm.localRotation, seed);
-                    leftElbowPose = Quaternion.Slerp(leftElbowPose, leftElbow.localRotation, seed);
-                    rightElbowPose = Quaternion.Slerp(rightElbowPose, rightElbow.localRotation, seed);
-                    torsoPose = Quaternion.Slerp(torsoPose, torso.localRotation, seed);
-                    torsoPositionPose = Vector3.Lerp(torsoPositionPose, torso.localPosition, seed);
+                    float blend = 1f - Mathf.Exp(-dt * 32f);
+                    leftShoulderPose = Quaternion.Slerp(leftShoulderPose, leftArm.localRotation, blend);
+                    rightShoulderPose = Quaternion.Slerp(rightShoulderPose, rightArm.localRotation, blend);
+                    leftElbowPose = Quaternion.Slerp(leftElbowPose, leftElbow.localRotation, blend);
+                    rightElbowPose = Quaternion.Slerp(rightElbowPose, rightElbow.localRotation, blend);
+                    torsoPose = Quaternion.Slerp(torsoPose, torso.localRotation, blend);
+                    torsoPositionPose = Vector3.Lerp(torsoPositionPose, torso.localPosition, blend);
                 }
                 leftArm.localRotation = leftShoulderPose; rightArm.localRotation = rightShoulderPose;
                 leftElbow.localRotation = leftElbowPose; rightElbow.localRotation = rightElbowPose;

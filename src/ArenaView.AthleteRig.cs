@@ -33,12 +33,12 @@ namespace RalbeLor
                               silhouette == 3 ? 1.13f :
                               silhouette == 0 ? 0.87f :
                               silhouette == 5 ? 0.84f : 0.98f;
-                float width = silhouette == 1 || silhouette == 7 ? 1.07f :
+                float heightScale = silhouette == 1 || silhouette == 7 ? 1.07f :
                               silhouette == 2 ? 0.96f : 1f;
-                figure.localScale = new Vector3(scale, width, scale);
+                figure.localScale = new Vector3(scale, heightScale, scale);
                 // Variant and Team index these arrays directly, so they must be in range.
                 Material trim = view.personalAccent[variant];
-                Material teamLang = view.teamLight[Team];
+                Material teamLight = view.teamLight[Team];
 
                 view.Sphere("Hip socket", figure, new Vector3(0f, 0.66f, 0f), new Vector3(0.34f, 0.19f, 0.24f), view.dark);
                 view.Armor("Floating pelvic shell", figure, new Vector3(0f, 0.655f, 0.08f), new Vector3(0.33f, 0.15f, 0.23f), view.athleteSteel);
@@ -62,13 +62,13 @@ namespace RalbeLor
                         new Vector3(0.15f, 0.09f, 0.09f), variant % 2 == 0 ? trim : view.athleteSteel);
                 }
                 view.Armor("Central keel", torso, new Vector3(0f, 0.2f, 0.257f), new Vector3(0.048f, 0.21f, 0.055f), view.brightSteel);
-                view.Armor("Team identity spine", torso, new Vector3(0f, 0.2f, 0.289f), new Vector3(0.022f, 0.14f, 0.02f), teamLang);
+                view.Armor("Team identity spine", torso, new Vector3(0f, 0.2f, 0.289f), new Vector3(0.022f, 0.14f, 0.02f), teamLight);
                 view.Sphere("Flexible neck seal", torso, new Vector3(0f, 0.45f, 0f), new Vector3(0.15f, 0.13f, 0.15f), view.deep);
 
                 if (silhouette == 2 || silhouette == 3 || silhouette == 6)
                 {
                     view.Armor("Segmented back power pack", torso, new Vector3(0f, 0.15f, -0.2f), new Vector3(0.31f, 0.29f, 0.15f), view.athleteSteel);
-                    view.Armor("Back signal", torso, new Vector3(0f, 0.16f, -0.294f), new Vector3(0.13f, 0.15f, 0.03f), teamLang);
+                    view.Armor("Back signal", torso, new Vector3(0f, 0.16f, -0.294f), new Vector3(0.13f, 0.15f, 0.03f), teamLight);
                 }
 
                 if (silhouette == 4)
@@ -83,7 +83,7 @@ namespace RalbeLor
                     new Vector3(silhouette == 3 ? 0.33f : 0.29f, 0.3f, 0.31f), view.athleteSteel);
                 view.Armor("Brow ridge", head, new Vector3(0f, 0.107f, 0.15f), new Vector3(0.285f, 0.06f, 0.095f), view.brightSteel);
                 view.Armor("Dark faceplate", head, new Vector3(0f, -0.015f, 0.15f), new Vector3(0.26f, 0.15f, 0.08f), view.glass);
-                view.Armor("Luminous visor", head, new Vector3(0f, 0.027f, 0.207f), new Vector3(0.225f, 0.018f, 0.02f), teamLang);
+                view.Armor("Luminous visor", head, new Vector3(0f, 0.027f, 0.207f), new Vector3(0.225f, 0.018f, 0.02f), teamLight);
                 view.Armor("Respirator point", head, new Vector3(0f, -0.095f, 0.182f), new Vector3(0.1f, 0.08f, 0.06f), view.athleteTrim);
                 for (int side = -1; side <= 1; side += 2)
                 {
@@ -130,10 +130,10 @@ namespace RalbeLor
                     view.Armor("Personal chest badge", torso, new Vector3(0.16f, 0.23f, 0.259f), new Vector3(0.065f, 0.095f, 0.018f), trim);
 
                 // Arms and legs need torso to exist already, because arms are parented to it.
-                leftArm = Limb(-1, true, silhouette, variant, trim, teamLang);
-                rightArm = Limb(1, true, silhouette, variant, trim, teamLang);
-                leftLeg = Limb(-1, false, silhouette, variant, trim, teamLang);
-                rightLeg = Limb(1, false, silhouette, variant, trim, teamLang);
+                leftArm = Limb(-1, true, silhouette, variant, trim, teamLight);
+                rightArm = Limb(1, true, silhouette, variant, trim, teamLight);
+                leftLeg = Limb(-1, false, silhouette, variant, trim, teamLight);
+                rightLeg = Limb(1, false, silhouette, variant, trim, teamLight);
 
                 // The detailed model is created at most once per athlete, and only when a catalog
                 // exists and this is a match actor. Later rebuilds only switch its character.
@@ -150,7 +150,7 @@ namespace RalbeLor
             /// Sign is -1 for left and +1 for right. Returns the shoulder or hip group, and also
             /// stores the elbow, knee and ankle groups in fields.
             /// </summary>
-            private Transform Limb(int sign, bool arm, int type, int variant, Material accent, Material team)
+            private Transform Limb(int sign, bool arm, int silhouette, int variant, Material accent, Material teamLight)
             {
                 Transform joint = view.Group(arm ? "Shoulder joint" : "Hip joint", arm ? torso : figure);
                 // Hip height 0.6 equals thigh 0.3 plus shin 0.3, so at rest the ankle sits at
@@ -159,23 +159,23 @@ namespace RalbeLor
                 if (arm)
                 {
                     view.Sphere("Shoulder articulation", joint, Vector3.zero, new Vector3(0.17f, 0.18f, 0.18f), view.dark);
-                    float pauldronSize = type == 2 || type == 3 ? 0.25f :
-                                         type == 5 ? 0.135f : 0.18f;
+                    float pauldronSize = silhouette == 2 || silhouette == 3 ? 0.25f :
+                                         silhouette == 5 ? 0.135f : 0.18f;
                     view.Armor("Layered pauldron", joint, new Vector3(sign * 0.06f, 0.02f, 0.012f),
-                        new Vector3(pauldronSize, type == 2 ? 0.2f : 0.14f, 0.28f), view.teamBody[Team]).localRotation = Quaternion.Euler(0f, 0f, sign * 16f);
+                        new Vector3(pauldronSize, silhouette == 2 ? 0.2f : 0.14f, 0.28f), view.teamBody[Team]).localRotation = Quaternion.Euler(0f, 0f, sign * 16f);
                     view.Armor("Personal pauldron inset", joint, new Vector3(sign * 0.12f, 0.063f, 0.12f), new Vector3(pauldronSize * 0.62f, 0.045f, 0.12f), accent);
-                    if (type == 2 || type == 3 || type == 6)
-                        view.Armor("Outer impact shield", joint, new Vector3(sign * 0.18f, -0.035f, 0.03f), new Vector3(0.1f, 0.19f, 0.24f), type == 3 ? team : view.athleteTrim);
-                    if (type == 4 && sign < 0)
+                    if (silhouette == 2 || silhouette == 3 || silhouette == 6)
+                        view.Armor("Outer impact shield", joint, new Vector3(sign * 0.18f, -0.035f, 0.03f), new Vector3(0.1f, 0.19f, 0.24f), silhouette == 3 ? teamLight : view.athleteTrim);
+                    if (silhouette == 4 && sign < 0)
                         view.Armor("Veteran shoulder trophy", joint, new Vector3(-0.17f, 0.09f, -0.08f), new Vector3(0.11f, 0.19f, 0.17f), accent);
                     view.Armor("Upper arm muscle", joint, new Vector3(sign * 0.035f, -0.16f, 0f), new Vector3(0.15f, 0.25f, 0.17f), view.dark);
                     view.Armor("Bicep shell", joint, new Vector3(sign * 0.035f, -0.15f, 0.09f), new Vector3(0.13f, 0.19f, 0.08f), view.athleteSteel);
                     Transform elbow = view.Group("Elbow articulation", joint);
                     elbow.localPosition = new Vector3(sign * 0.04f, -0.29f, 0f);
                     view.Sphere("Elbow seal", elbow, Vector3.zero, Vector3.one * 0.12f, view.dark);
-                    view.Armor("Tapered forearm vambrace", elbow, new Vector3(0f, -0.09f, 0.035f), new Vector3(type == 1 ? 0.19f : 0.15f, 0.23f, 0.19f), view.athleteSteel);
-                    view.Armor("Forearm vein", elbow, new Vector3(0f, -0.075f, 0.137f), new Vector3(0.035f, 0.15f, 0.025f), team);
-                    if (type == 1 || type == 5)
+                    view.Armor("Tapered forearm vambrace", elbow, new Vector3(0f, -0.09f, 0.035f), new Vector3(silhouette == 1 ? 0.19f : 0.15f, 0.23f, 0.19f), view.athleteSteel);
+                    view.Armor("Forearm vein", elbow, new Vector3(0f, -0.075f, 0.137f), new Vector3(0.035f, 0.15f, 0.025f), teamLight);
+                    if (silhouette == 1 || silhouette == 5)
                         view.Armor("Throwing wrist blade", elbow, new Vector3(sign * 0.11f, -0.16f, 0.04f), new Vector3(0.06f, 0.19f, 0.09f), accent);
                     view.Armor("Five-finger gauntlet", elbow, new Vector3(0f, -0.23f, 0.07f), new Vector3(0.15f, 0.12f, 0.19f), view.athleteTrim);
                     if (sign < 0) leftElbow = elbow; else rightElbow = elbow;
@@ -183,7 +183,7 @@ namespace RalbeLor
                 else
                 {
                     view.Armor("Thigh muscle", joint, new Vector3(0f, -0.12f, 0f), new Vector3(0.18f, 0.32f, 0.22f), view.dark);
-                    view.Armor("Long cuisse", joint, new Vector3(0f, -0.1f, 0.1f), new Vector3(type == 2 ? 0.22f : 0.17f, 0.31f, 0.1f), view.athleteSteel);
+                    view.Armor("Long cuisse", joint, new Vector3(0f, -0.1f, 0.1f), new Vector3(silhouette == 2 ? 0.22f : 0.17f, 0.31f, 0.1f), view.athleteSteel);
                     view.Armor("Cuisse contour", joint, new Vector3(0f, -0.11f, 0.18f), new Vector3(0.045f, 0.21f, 0.023f), variant % 2 == 0 ? accent : view.brightSteel);
                     Transform knee = view.Group("Knee articulation", joint);
                     // If the knee or ankle offset changes, SolveFoot's constants must change with
@@ -234,7 +234,7 @@ namespace RalbeLor
             private Vector3 RestSole(int sign)
             {
                 Vector3 sole = figure.TransformPoint(new Vector3(sign * 0.145f, 0f, 0.105f));
-                sole.y = 0f;
+                sole.y = FloorY;
                 return sole;
             }
             // Two-bone inverse kinematics. SoleOffset measures from the ankle joint, not the foot.
@@ -273,8 +273,7 @@ namespace RalbeLor
                 ankle.localRotation = Quaternion.Inverse(hip.localRotation * knee.localRotation);
                 // Counts as planted only in stance, within reach, and with the sole within 0.015
                 // of the ground.
-                bool planted = stance && reached && Mathf.Abs(ankle.TransformPoint(SoleOffset).y - 0f) < 0.015f;
-                return planted;
+                return stance && reached && Mathf.Abs(ankle.TransformPoint(SoleOffset).y - FloorY) < 0.015f;
             }
             private void UpdateFoot(bool left, float run)
             {
@@ -298,7 +297,7 @@ namespace RalbeLor
                     if (!wasStance)
                     {
                         stanceSole = lastSole;
-                        stanceSole.y = 0f;
+                        stanceSole.y = FloorY;
                     }
                     soleTarget = stanceSole;
                 }
@@ -311,7 +310,7 @@ namespace RalbeLor
                     float travel = Mathf.SmoothStep(-0.18f, 0.18f, swingTime);
                     soleTarget = restSole + root.forward * travel;
                     // The lift peaks at 0.12 * run in mid-swing and is 0 at both ends.
-                    soleTarget.y = 0f + Mathf.Sin(swingTime * Mathf.PI) * 0.12f * run;
+                    soleTarget.y = FloorY + Mathf.Sin(swingTime * Mathf.PI) * 0.12f * run;
                 }
 
                 Transform leg = left ? leftLeg : rightLeg;
@@ -324,7 +323,7 @@ namespace RalbeLor
                 if (stance && !planted)
                 {
                     stanceSole = actualSole;
-                    stanceSole.y = 0f;
+                    stanceSole.y = FloorY;
                 }
                 // The locals are copies, so the foot's state is written back for the next frame.
                 if (left)

@@ -7,13 +7,13 @@ namespace RalbeLor
 {
     public sealed partial class ArenaView : MonoBehaviour
     {
-        readonly Transform[] medicRigs = new Transform[18];
-        readonly Transform[] medicStretchers = new Transform[18];
-        readonly Transform[] medicBeds = new Transform[18];
-        readonly Vector2[] medicOrigins = new Vector2[18];
-        readonly Vector2[] medicFacings = new Vector2[18];
-        readonly Vector3[] medicPatientPositions = new Vector3[18];
-        readonly bool[] medicCaptured = new bool[18];
+        readonly Transform[] medicRigs = new Transform[MedicCount];
+        readonly Transform[] medicStretchers = new Transform[MedicCount];
+        readonly Transform[] medicBeds = new Transform[MedicCount];
+        readonly Vector2[] medicOrigins = new Vector2[MedicCount];
+        readonly Vector2[] medicFacings = new Vector2[MedicCount];
+        readonly Vector3[] medicPatientPositions = new Vector3[MedicCount];
+        readonly bool[] medicCaptured = new bool[MedicCount];
         readonly Transform[] pickupRoots = new Transform[3];
         readonly Transform[,] pickupIcons = new Transform[3, 5];
         readonly Transform[,] pickupDisplays = new Transform[3, 5];
@@ -39,8 +39,8 @@ namespace RalbeLor
         Material[] teamBody = new Material[2];
         Material[] teamLight = new Material[2];
         Material[] personalAccent = new Material[6];
-        readonly Vector2[] previousPlayerPositions = new Vector2[18];
-        readonly Vector2[] previousPlayerFacing = new Vector2[18];
+        readonly Vector2[] previousPlayerPositions = new Vector2[PlayerCount];
+        readonly Vector2[] previousPlayerFacing = new Vector2[PlayerCount];
 
         void BuildCamera()
         {
@@ -439,7 +439,7 @@ namespace RalbeLor
             {
                 this.view = view;
                 // Ids 0–17 are match actors, matching the 18-slot arrays on the view.
-                matchActor = id < 18;
+                matchActor = id < PlayerCount;
                 root = view.Group("Athlete " + id.ToString("00"), view.transform);
                 footprint = view.Sphere("Footprint", root, new Vector3(0f, .015f, 0f), new Vector3(.48f, .01f, .48f), view.shadow);
                 if (matchActor && view.meshyCatalog != null)

@@ -77,7 +77,7 @@ public sealed partial class ArenaView : MonoBehaviour {
             0.22f * wearRepeatScale, 1.46f);
         wornGoalPost.SetColor("_BaseColor", new Color(1.35f, 1.38f, 1.40f));
         HDMaterial.ValidateMaterial(wornGoalPost);
-        Material metallicBright = Lit("Dark machined steel highlights",
+        Material darkMachinedEdge = Lit("Dark machined steel highlights",
             new Color(0.30f, 0.34f, 0.37f), 0.90f, 0.63f);
         Material wallLampHousing = EnclosureSteel(wornWallSteel,
             "Worn steel wall lamp housing", woven,
@@ -115,7 +115,7 @@ public sealed partial class ArenaView : MonoBehaviour {
             wall.localRotation = Quaternion.Euler(0, side < 0 ? 90 : -90, 0);
             BuildIndustrialWall(wall, 29.6f, sideWallArmor, sideLowerWallSteel, hazardPaint,
                 wallLampHousing, wallLampGlass, wornWallSteel, wallBeamSteel, wallJointSteel,
-                metallicBright, wallCyan, wallAmber, lampCyan, lampAmber);
+                darkMachinedEdge, wallCyan, wallAmber, lampCyan, lampAmber);
             IndustrialBox("Machinery service deck", architecture,
                 new Vector3(side * 8.73f, 0.03f, 0),
                 new Vector3(1.45f, 0.06f, 29.8f), secondaryEnclosureSteel);
@@ -127,7 +127,7 @@ public sealed partial class ArenaView : MonoBehaviour {
             wall.localRotation = Quaternion.Euler(0, end > 0 ? 180 : 0, 0);
             BuildIndustrialWall(wall, 18.2f, endWallArmor, endLowerWallSteel, hazardPaint,
                 wallLampHousing, wallLampGlass, wornWallSteel, wallBeamSteel, wallJointSteel,
-                metallicBright, wallCyan, wallAmber, lampCyan, lampAmber);
+                darkMachinedEdge, wallCyan, wallAmber, lampCyan, lampAmber);
             // Only the end wall at negative z is moved to layer 9. The retag must come after
             // BuildIndustrialWall so every generated child, inactive ones included, is caught.
             // GetComponentsInChildren also returns the wall group itself.
@@ -140,10 +140,10 @@ public sealed partial class ArenaView : MonoBehaviour {
                 floorEnclosureSteel);
             // Each goal housing runs from x = 1.173 to 8.25 on its side, leaving a central opening
             // 2 * 1.173 = 2.346 wide. That gives lateralLength = 7.077 and lateralCenter = 4.712.
-            // The rim uprights, crossbar and vent positions are all offsets from oldLateralGap, so
+            // The rim uprights, crossbar and vent positions are all offsets from lateralGap, so
             // change it only as a whole.
-            const float oldLateralGap = 1.1730769f, lateralLength = 8.25f - oldLateralGap;
-            const float lateralCenter = (8.25f + oldLateralGap) / 2;
+            const float lateralGap = 1.1730769f, lateralLength = 8.25f - lateralGap;
+            const float lateralCenter = (8.25f + lateralGap) / 2;
             foreach (float side in new[] { -1f, 1f }) {
                 IndustrialBox("Goal service housing", architecture,
                     new Vector3(side * lateralCenter, 0.65f, end * 15.125f),
@@ -156,10 +156,10 @@ public sealed partial class ArenaView : MonoBehaviour {
                     new Vector3(lateralLength - 0.2f, 0.025f, 0.035f),
                     end < 0 ? cyan : amber);
                 IndustrialBox("Goal outer rim upright", architecture,
-                    new Vector3(side * (oldLateralGap + 0.16f), 0.77f, end * 14.55f),
+                    new Vector3(side * (lateralGap + 0.16f), 0.77f, end * 14.55f),
                     new Vector3(0.22f, 1.46f, 0.1f), wornGoalPost);
                 IndustrialBox("Goal outer rim signal", architecture,
-                    new Vector3(side * (oldLateralGap + 0.16f), 0.77f, end * 14.49f),
+                    new Vector3(side * (lateralGap + 0.16f), 0.77f, end * 14.49f),
                     new Vector3(0.024f, 1.28f, 0.015f), end < 0 ? cyan : amber);
                 IndustrialBox("Goal outer rim cap", architecture,
                     new Vector3(side * lateralCenter, 1.34f, end * 14.55f),
@@ -170,12 +170,12 @@ public sealed partial class ArenaView : MonoBehaviour {
                         new Vector3(lateralLength - 0.34f, 0.075f, 0.055f), metallicDark);
                     IndustrialBox("Goal housing clamp bevel", architecture,
                         new Vector3(side * lateralCenter, railHeight + 0.043f, end * 14.555f),
-                        new Vector3(lateralLength - 0.38f, 0.016f, 0.057f), metallicBright);
+                        new Vector3(lateralLength - 0.38f, 0.016f, 0.057f), darkMachinedEdge);
                 }
                 for (int vent = 0; vent < 2; vent++) {
                     // Vent centres sit at gap + 1.03 and gap + 3.19, between the clamps at gap +
                     // 2.16 and gap + 4.32, which share the 2.16 spacing.
-                    float ventX = side * (oldLateralGap + 1.03f + vent * 2.16f);
+                    float ventX = side * (lateralGap + 1.03f + vent * 2.16f);
                     IndustrialBox("Goal front vent recess", architecture,
                         new Vector3(ventX, 0.73f, end * 14.56f), new Vector3(1.32f, 0.43f, 0.035f), deep);
                     foreach (float frameHeight in new[] { 0.49f, 0.97f }) {
@@ -189,7 +189,7 @@ public sealed partial class ArenaView : MonoBehaviour {
                             new Vector3(0.035f, 0.46f, 0.045f), wornGoalPost);
                         IndustrialBox("Goal clamp fastener", architecture,
                             new Vector3(ventX + frameSide * 0.76f, 1.07f, end * 14.525f),
-                            new Vector3(0.075f, 0.075f, 0.025f), metallicBright);
+                            new Vector3(0.075f, 0.075f, 0.025f), darkMachinedEdge);
                     }
                     for (int blade = 0; blade < 4; blade++) {
                         IndustrialBox("Goal front vent blade", architecture,
@@ -203,7 +203,7 @@ public sealed partial class ArenaView : MonoBehaviour {
                         new Vector3(1.5f, 0.015f, 0.026f), deep);
                 }
                 for (int fastener = 1; fastener <= 2; fastener++) {
-                    float x = side * (oldLateralGap + fastener * 2.16f);
+                    float x = side * (lateralGap + fastener * 2.16f);
                     IndustrialBox("Goal service vertical clamp", architecture,
                         new Vector3(x, 0.65f, end * 14.53f), new Vector3(0.14f, 1.24f, 0.1f), wornGoalPost);
                     IndustrialBox("Goal service top strap", architecture,
@@ -215,7 +215,7 @@ public sealed partial class ArenaView : MonoBehaviour {
                             new Vector3(0.12f, 0.012f, 0.12f), deep);
                         IndustrialBox("Goal top bolt cap", architecture,
                             new Vector3(x, 1.321f, end * bolt),
-                            new Vector3(0.055f, 0.008f, 0.055f), metallicBright);
+                            new Vector3(0.055f, 0.008f, 0.055f), darkMachinedEdge);
                     }
                     foreach (float clampLift in new[] { 0.2f, 1.1f }) {
                         IndustrialBox("Goal service clamp bolt socket", architecture,
@@ -223,17 +223,17 @@ public sealed partial class ArenaView : MonoBehaviour {
                             new Vector3(0.13f, 0.13f, 0.014f), deep);
                         IndustrialBox("Goal service clamp bolt", architecture,
                             new Vector3(x, clampLift, end * 14.465f),
-                            new Vector3(0.065f, 0.065f, 0.025f), metallicBright);
+                            new Vector3(0.065f, 0.065f, 0.025f), darkMachinedEdge);
                     }
                 }
             }
             // The crossbar spans the central opening plus 0.27 on each side. Its signal spans to
             // the rim-upright centres at ±(gap + 0.16).
             IndustrialBox("Goal outer rim crossbar", architecture, new Vector3(0, 1.51f, end * 14.55f),
-                new Vector3((oldLateralGap + 0.27f) * 2, 0.11f, 0.1f), metallicDark);
+                new Vector3((lateralGap + 0.27f) * 2, 0.11f, 0.1f), metallicDark);
             IndustrialBox("Goal outer crossbar signal", architecture,
                 new Vector3(0, 1.51f, end * 14.49f),
-                new Vector3((oldLateralGap + 0.16f) * 2, 0.024f, 0.015f), end < 0 ? cyan : amber);
+                new Vector3((lateralGap + 0.16f) * 2, 0.024f, 0.015f), end < 0 ? cyan : amber);
         }
         // Guides are centred at 0.038 with 0.004 thickness, so they sit from 0.036 to 0.040, above
         // the plate tops at 0.029.
@@ -244,10 +244,10 @@ public sealed partial class ArenaView : MonoBehaviour {
                 new Vector3(0.037f, 0.004f, 28.3f), edge);
         }
         for (int end = -1; end <= 1; end += 2) {
-            float accent = 11.6f;
+            float goalAreaGuideZ = 11.6f;
             // Colour follows the end: cyan at negative z and amber at positive z, the same as that
             // end's goal signals.
-            IndustrialBox("Goal area guide", architecture, new Vector3(0, 0.038f, end * accent),
+            IndustrialBox("Goal area guide", architecture, new Vector3(0, 0.038f, end * goalAreaGuideZ),
                 new Vector3(15.55f, 0.004f, 0.048f), end < 0 ? cyan : amber);
             IndustrialBox("White end court guide", architecture, new Vector3(0, 0.038f, end * 14.13f),
                 new Vector3(15.55f, 0.004f, 0.037f), edge);
@@ -281,12 +281,12 @@ public sealed partial class ArenaView : MonoBehaviour {
         // so the side and end guides at 7.8 and 14.13 fall on it.
         for (int z = -6; z <= 6; z++) {
             for (int x = -3; x <= 3; x++) {
-                Vector3 plate0 = new Vector3(x * 2.25f, 0.018f, z * 2.2f);
-                IndustrialBox("Machined court plate", architecture, plate0, new Vector3(2.224f, 0.022f, 2.174f),
+                Vector3 plateCenter = new Vector3(x * 2.25f, 0.018f, z * 2.2f);
+                IndustrialBox("Machined court plate", architecture, plateCenter, new Vector3(2.224f, 0.022f, 2.174f),
                     variants[(z + x * 3 + 15) % variants.Length]);
                 foreach (int xs in new[] { -1, 1 }) {
                     foreach (int zs in new[] { -1, 1 }) {
-                        Vector3 fastener = plate0 + new Vector3(xs * 1.03f, 0.014f, zs * 1f);
+                        Vector3 fastener = plateCenter + new Vector3(xs * 1.03f, 0.014f, zs * 1f);
                         IndustrialBox("Recessed court bolt", architecture, fastener, new Vector3(0.062f, 0.006f, 0.062f), deep);
                         IndustrialBox("Court bolt cap", architecture, fastener + Vector3.up * 0.003f,
                             new Vector3(0.027f, 0.003f, 0.027f), brightSteel);
@@ -376,12 +376,12 @@ public sealed partial class ArenaView : MonoBehaviour {
 // A single recessed numeral gives scale continuity with the others.
                 Transform numeral = Group("Arena identification", wall);
                 numeral.localPosition = new Vector3(x, 4.02f, 0.015f);
-                TextMesh id = new GameObject("Arena 09 marking").AddComponent<TextMesh>();
-                id.transform.SetParent(numeral, false); id.text = "09"; id.fontSize = 96; id.characterSize = 0.047f;
-                id.anchor = TextAnchor.MiddleCenter; id.color = new Color(0.64f, 0.67f, 0.68f);
+                TextMesh marking = new GameObject("Arena 09 marking").AddComponent<TextMesh>();
+                marking.transform.SetParent(numeral, false); marking.text = "09"; marking.fontSize = 96; marking.characterSize = 0.047f;
+                marking.anchor = TextAnchor.MiddleCenter; marking.color = new Color(0.64f, 0.67f, 0.68f);
                 // A TextMesh reads correctly from its -Z side, so a half turn makes the numerals
                 // read from the court side of the wall.
-                id.transform.localRotation = Quaternion.Euler(0, 180, 0);
+                marking.transform.localRotation = Quaternion.Euler(0, 180, 0);
             }
         }
     // Eye-level accent rail and a lower, warmer rail. They only illuminate nearby
@@ -400,9 +400,9 @@ public sealed partial class ArenaView : MonoBehaviour {
         IndustrialBox("Wall lamp machined upper rim", wall, new Vector3(x, y + height * 0.5f - 0.03f, 0.45f), new Vector3(0.3f, 0.035f, 0.025f), rim);
         IndustrialBox("Wall lamp machined lower rim", wall, new Vector3(x, y - height * 0.5f + 0.03f, 0.45f), new Vector3(0.3f, 0.035f, 0.025f), rim);
         IndustrialBox(colorName + " wall lamp lens", wall, new Vector3(x, y, 0.451f), new Vector3(0.085f, height - 0.26f, 0.012f), lens);
-        foreach (int trim in new[] { -1, 1 }) {
-            IndustrialBox("Wall lamp machined side rim", wall, new Vector3(x + trim * 0.132f, y, 0.45f), new Vector3(0.035f, height - 0.07f, 0.025f), rim);
-            IndustrialBox("Wall lamp mounting lug", wall, new Vector3(x + trim * 0.205f, y, 0.34f), new Vector3(0.07f, 0.14f, 0.1f), rim);
+        foreach (int rimSide in new[] { -1, 1 }) {
+            IndustrialBox("Wall lamp machined side rim", wall, new Vector3(x + rimSide * 0.132f, y, 0.45f), new Vector3(0.035f, height - 0.07f, 0.025f), rim);
+            IndustrialBox("Wall lamp mounting lug", wall, new Vector3(x + rimSide * 0.205f, y, 0.34f), new Vector3(0.07f, 0.14f, 0.1f), rim);
         }
     }
     public int ActiveMedicCount {
@@ -412,18 +412,18 @@ public sealed partial class ArenaView : MonoBehaviour {
     public Vector3 MedicPatientPosition(int playerId) {
         // Ids outside 0 to 17 return Vector3.zero, which is the same as a real patient at the
         // origin.
-        if (playerId < 0 || playerId >= 18) return Vector3.zero;
+        if (playerId < 0 || playerId >= PlayerCount) return Vector3.zero;
         return medicPatientPositions[playerId];
     }
 
     void ResetMedics() {
         // Rigs not yet built are skipped by ?., so this may run before BuildMedics.
-        for (int i = 0; i < 18; i++) { medicCaptured[i] = false; medicRigs[i]?.gameObject.SetActive(false); }
+        for (int i = 0; i < MedicCount; i++) { medicCaptured[i] = false; medicRigs[i]?.gameObject.SetActive(false); }
     }
 
     void BuildMedics() {
         // The count of 18 must match the bounds used in MedicPatientPosition and ResetMedics.
-        for (int i = 0; i < 18; i++) {
+        for (int i = 0; i < MedicCount; i++) {
             Transform rig = Group("Medical extraction rig", transform); medicRigs[i] = rig;
             Transform stretcher = Group("Hover stretcher", rig);
             stretcher.localPosition = new Vector3(0, -0.11f, 0);

@@ -50,16 +50,16 @@ namespace RalbeLor
 			}
 
 			var ballState = simulation.Ball;
-			var ball2 = ballState.Position;
+			var ballPosition = ballState.Position;
 			var height = ballState.Height;
 			// Ball smoothing only runs while the owner is unchanged; a catch or release starts
 			// from the new state instead of sliding from the old one.
 			if (hasPreviousStep && ballState.Owner == previousBallOwner)
 			{
-				var movedDistance = ball2 - previousBallPosition;
+				var movedDistance = ballPosition - previousBallPosition;
 				if (movedDistance.sqrMagnitude < 4f)
 				{
-					ball2 = Vector2.Lerp(previousBallPosition, ball2, alpha);
+					ballPosition = Vector2.Lerp(previousBallPosition, ballPosition, alpha);
 					height = Mathf.Lerp(previousBallHeight, height, alpha);
 				}
 			}
@@ -69,7 +69,7 @@ namespace RalbeLor
 				ballCore.GetComponent<Renderer>().sharedMaterial = chargeVisual ? chargedBallSteel : ballSteel;
 			}
 			// The ball never sits below 0.23. The 0.22 offset is undone on the carried path.
-			var ballTarget = At(ball2, Mathf.Max(0.23f, height + 0.22f));
+			var ballTarget = At(ballPosition, Mathf.Max(0.23f, height + 0.22f));
 			if (ballState.Owner >= 0)
 			{
 				var carrier = players[ballState.Owner];
@@ -81,7 +81,7 @@ namespace RalbeLor
 					? Mathf.Min(Mathf.Clamp01(carrier.ActionTime / 0.04f), Mathf.Clamp01(carrier.Recovery / 0.08f))
 					: 1f;
 				ballTarget = Vector3.Lerp(ballTarget, handPosition, handTransition);
-				ball2 = new Vector2(ballTarget.x, ballTarget.z);
+				ballPosition = new Vector2(ballTarget.x, ballTarget.z);
 				height = ballTarget.y - 0.22f;
 			}
 			// One code per carrier and hand: owner*3 plus 0 for the dive/catch hand, 1 for the
@@ -171,9 +171,9 @@ namespace RalbeLor
 
 			// Wider views leave less room to pan, never under 1 unit. Example: orthographicSize 8
 			// and aspect 1.5 give 13 - 12 + 0.25 = 1.25.
-			float cameraP = Mathf.Max(1f, 13f - GameCamera.orthographicSize * GameCamera.aspect + 0.25f);
-			var cameraGoal = showcase ? Vector3.zero : new Vector3(Mathf.Clamp(ball2.x, -cameraP, cameraP), 0f,
-				Mathf.Clamp(ball2.y, -21.2f, 21.2f));
+			float cameraPanLimit = Mathf.Max(1f, ArenaRules.HalfWidth - GameCamera.orthographicSize * GameCamera.aspect + 0.25f);
+			var cameraGoal = showcase ? Vector3.zero : new Vector3(Mathf.Clamp(ballPosition.x, -cameraPanLimit, cameraPanLimit), 0f,
+				Mathf.Clamp(ballPosition.y, -21.2f, 21.2f));
 			// Exponential follow that does not depend on frame rate: at 60 fps each frame closes
 			// about 12.5% of the gap. Zero dt snaps.
 			cameraTarget = Vector3.Lerp(cameraTarget, cameraGoal, dt <= 0f ? 1f : 1f - Mathf.Exp(-8f * dt));
@@ -195,7 +195,7 @@ namespace RalbeLor
 		{
 			if (bursts == null) return;
 			if (evt.Kind == MatchEventKind.Goal) CheerMeshyCrowd();
-			var burstColor = evt.Kind == MatchEventKind.Goal || evt.Kind == MatchEventKind.Coin ? gold : evt.Kind == MatchEventKind.Heal ? pickupGreen :
+			var burstMaterial = evt.Kind == MatchEventKind.Goal || evt.Kind == MatchEventKind.Coin ? gold : evt.Kind == MatchEventKind.Heal ? pickupGreen :
 				evt.Kind == MatchEventKind.Injury || evt.Kind == MatchEventKind.Tackle ? amber : cyan;
 			int count = evt.Kind == MatchEventKind.Goal ? 16 : 7;
 			// Each particle takes the first idle burst. Once every burst is active, the remaining
@@ -204,7 +204,7 @@ namespace RalbeLor
 				for (int j = 0; j < bursts.Length; j++)
 					if (!bursts[j].Active)
 					{
-						bursts[j].Launch(At(evt.Position, 0.28f), burstColor, evt.Kind == MatchEventKind.Goal ? 3.1f : 1.8f);
+						bursts[j].Launch(At(evt.Position, 0.28f), burstMaterial, evt.Kind == MatchEventKind.Goal ? 3.1f : 1.8f);
 						break;
 					}
 		}

@@ -129,17 +129,17 @@ public sealed partial class ArenaView : MonoBehaviour {
      // lean is (0..8 − 4) × .018, giving −.072..+.072. height is .76 + (0..8) × .022, giving
      // .76..0.936.
      float lean=(identity*17%9-4)*.018f,height=.76f+identity*11%9*.022f;
-     // face is the skin builder, and faceBuilder is the hair and detail builder.
-     CrowdMeshBuilder cloth=builders[identity%clothing.Length],leg=trouserBuilder,face=builders[4+identity%skin.Length];
+     // skinBuilder is the skin builder, and faceBuilder is the hair and detail builder.
+     CrowdMeshBuilder cloth=builders[identity%clothing.Length],leg=trouserBuilder,skinBuilder=builders[4+identity%skin.Length];
      Vector3 shoulder=new Vector3(x+side*lean,y+.38f,z),head=new Vector3(x+side*(lean+.025f),y+.82f*height,z);
      cloth.AddEllipsoid(shoulder,Quaternion.identity,new Vector3(.28f,.19f,.31f));cloth.AddBone(shoulder,head,.3f,.32f);
      // turn spans −6..+6 degrees and is mirrored by side, so both stands turn alike toward the
      // field.
-     float trim=.34f+identity%4*.018f,depth=.39f+identity%3*.025f,turn=side*((identity%5-2)*3);
-     cloth.AddEllipsoid(new Vector3(head.x,y+.75f*height,z),Quaternion.Euler(0,turn,0),new Vector3(trim,.64f*height,depth));
+     float torsoWidth=.34f+identity%4*.018f,depth=.39f+identity%3*.025f,turn=side*((identity%5-2)*3);
+     cloth.AddEllipsoid(new Vector3(head.x,y+.75f*height,z),Quaternion.Euler(0,turn,0),new Vector3(torsoWidth,.64f*height,depth));
      var skull=new Vector3(head.x-side*(.012f+identity%3*.012f),y+(1.14f+identity%3*.018f)*height,z);
-     face.AddEllipsoid(skull,Quaternion.identity,new Vector3(.205f+identity%3*.012f,(.27f+identity%3*.014f)*height,.21f+identity%2*.015f));
-     face.AddEllipsoid(new Vector3(skull.x-side*.116f,skull.y+.005f,skull.z),Quaternion.identity,new Vector3(.045f,.042f,.04f));
+     skinBuilder.AddEllipsoid(skull,Quaternion.identity,new Vector3(.205f+identity%3*.012f,(.27f+identity%3*.014f)*height,.21f+identity%2*.015f));
+     skinBuilder.AddEllipsoid(new Vector3(skull.x-side*.116f,skull.y+.005f,skull.z),Quaternion.identity,new Vector3(.045f,.042f,.04f));
      int hairStyle=identity%4;
      var hair=hairStyle<2?new Vector3(skull.x+side*.018f,skull.y+.105f*height,skull.z):new Vector3(skull.x+side*.07f,skull.y+.025f*height,skull.z);
      var hairSize=hairStyle<2?new Vector3(.22f,(hairStyle==0?.15f:.12f)*height,hairStyle==0?.22f:.19f):new Vector3(.18f,.24f*height,hairStyle==2?.2f:.17f);
@@ -155,8 +155,8 @@ public sealed partial class ArenaView : MonoBehaviour {
        if(identity%12==0&&arm==identity/12%2){elbow=root+new Vector3(-side*.035f,.23f*height,sign*.035f);hand=elbow+new Vector3(-side*.025f,.25f*height,sign*.02f);}
        else if(identity%12==4||identity%12==5){elbow=root+new Vector3(-side*.09f,-.17f*height,sign*.035f);hand=new Vector3(elbow.x-side*.13f,y+.35f,z+sign*(.035f+(identity+arm)%3*.02f));}
        else{elbow=root+new Vector3(-side*(.08f+identity%2*.025f),-.18f*height,sign*.025f);float spread=identity%12<4?.15f+(identity+arm)%3*.035f:.19f+(identity+arm)%2*.035f;hand=new Vector3(elbow.x-side*(.1f+identity%3*.025f),y+.35f+identity%2*.025f,z+sign*spread);}
-       cloth.AddBone(root,elbow,.12f,.105f);face.AddBone(elbow,hand,.074f,.068f);
-       face.AddEllipsoid(elbow,Quaternion.identity,new Vector3(.079f,.079f,.079f));
+       cloth.AddBone(root,elbow,.12f,.105f);skinBuilder.AddBone(elbow,hand,.074f,.068f);
+       skinBuilder.AddEllipsoid(elbow,Quaternion.identity,new Vector3(.079f,.079f,.079f));
      }
      for(int foot=0;foot<2;foot++){
        float sign=foot==0?-1:1;Vector3 hip=new Vector3(shoulder.x,y+.31f,z+sign*.16f),knee=new Vector3(shoulder.x-side*.28f,y+.27f,z+sign*.18f),heel=new Vector3(knee.x-side*.015f,y+.055f,z+sign*.19f);
@@ -220,8 +220,8 @@ public sealed partial class ArenaView : MonoBehaviour {
    if(rosterPreview==null){
      // Preview athletes use ids 18 and up, with the first 24 on team 0 and the rest on team 1.
      // They are built once and reused on later calls.
-     rosterPreview=new Athlete[48];rosterPreviewStates=new PlayerState[48];
-     for(int i=0;i<48;i++){
+     rosterPreview=new Athlete[CharacterRoster.Count];rosterPreviewStates=new PlayerState[CharacterRoster.Count];
+     for(int i=0;i<CharacterRoster.Count;i++){
        rosterPreview[i]=new Athlete(this,18+i,i<24?0:1);
        rosterPreviewStates[i]=new PlayerState{Id=i,CharacterId=i};
      }
@@ -271,7 +271,7 @@ public sealed partial class ArenaView : MonoBehaviour {
  public void CaptureSimulationStep(MatchSimulation simulation) {
   if(simulation==null)return;
   // Only the first 18 players are kept as the previous step.
-  for(int i=0;i<18&&i<simulation.Players.Length;i++) {previousPlayerPositions[i]=simulation.Players[i].Position;previousPlayerFacing[i]=simulation.Players[i].Facing;}
+  for(int i=0;i<PlayerCount&&i<simulation.Players.Length;i++) {previousPlayerPositions[i]=simulation.Players[i].Position;previousPlayerFacing[i]=simulation.Players[i].Facing;}
   previousBallPosition=simulation.Ball.Position;previousBallHeight=simulation.Ball.Height;previousBallOwner=simulation.Ball.Owner;hasPreviousStep=true;
  }
 }}

@@ -15,10 +15,10 @@ float showTime, trailClock; Vector3 lastBallTrailHead; bool ballTrailVisible, sh
 Vector2 previousBallPosition; float previousBallHeight; int previousBallOwner; bool hasPreviousStep;
 MeshyMatchCatalog meshyCatalog; MeshyCrowdCatalog meshyCrowdCatalog;
 /// <summary>
-/// sign is -1 or 1 and picks the end. The negative end uses cyan. y is the goal mouth's z position,
-/// and back is the rear frame's z position.
+/// sign is -1 or 1 and picks the end. The negative end uses cyan. mouthZ is the goal mouth's z position,
+/// and backZ is the rear frame's z position.
 /// </summary>
-void BuildPremiumGoal(Transform arena, int sign){ Material teamLight=sign<0?cyan:amber; float y=sign*14.6f; float back=sign*15.62f;
+void BuildPremiumGoal(Transform arena, int sign){ Material teamLight=sign<0?cyan:amber; float mouthZ=sign*14.6f; float backZ=sign*15.62f;
 Box("Goal recessed foundation",arena,new Vector3(0,-0.035f,sign*15.12f),new Vector3(3.22f,.16f,1.4f),dark);
 Box("Goal floor throat",arena,new Vector3(0,.052f,sign*14.77f),new Vector3(2.42f,.035f,.22f),trim);
 Box("Goal threshold chrome",arena,new Vector3(0,.076f,sign*14.68f),new Vector3(2.4f,.012f,.035f),brightSteel);
@@ -26,22 +26,22 @@ for(int side=-1;side<=1;side+=2){ float x=side*1.29f;
  Box("Goal side chassis",arena,new Vector3(side*1.44f,.52f,sign*15.12f),new Vector3(.18f,1.04f,1.26f),deep);
  Box("Goal side armor",arena,new Vector3(side*1.52f,.54f,sign*15.12f),new Vector3(.07f,.85f,1.08f),metal);
  Box("Goal side signal recess",arena,new Vector3(side*1.565f,.62f,sign*14.87f),new Vector3(.015f,.54f,.46f),teamLight);
- GoalTube("Rounded chrome upright",arena,new Vector3(x,.08f,y),new Vector3(x,1.36f,y),.12f,brightSteel);
- GoalTube("Rear structural upright",arena,new Vector3(x,.08f,back),new Vector3(x,1.28f,back),.075f,metal);
- GoalTube("Roof return rail",arena,new Vector3(x,1.36f,y),new Vector3(x,1.28f,back),.07f,metal);
- Box("Foot anchor",arena,new Vector3(x,.105f,y),new Vector3(.25f,.11f,.28f),trim);
- Box("Anchor steel cap",arena,new Vector3(x,.17f,y),new Vector3(.15f,.025f,.16f),metal);
+ GoalTube("Rounded chrome upright",arena,new Vector3(x,.08f,mouthZ),new Vector3(x,1.36f,mouthZ),.12f,brightSteel);
+ GoalTube("Rear structural upright",arena,new Vector3(x,.08f,backZ),new Vector3(x,1.28f,backZ),.075f,metal);
+ GoalTube("Roof return rail",arena,new Vector3(x,1.36f,mouthZ),new Vector3(x,1.28f,backZ),.07f,metal);
+ Box("Foot anchor",arena,new Vector3(x,.105f,mouthZ),new Vector3(.25f,.11f,.28f),trim);
+ Box("Anchor steel cap",arena,new Vector3(x,.17f,mouthZ),new Vector3(.15f,.025f,.16f),metal);
  for(int d=0;d<2;d++) Box("Goal side net post",arena,new Vector3(side*1.265f,.68f,sign*(14.9f+d*.5f)),new Vector3(.012f,1.18f,.012f),trim);
- for(int h=1;h<5;h++) Bar("Goal side net strand",arena,new Vector3(side*1.265f,h*.25f,sign*14.79f),new Vector3(side*1.265f,h*.25f,back),.012f,metal);
+ for(int h=1;h<5;h++) Bar("Goal side net strand",arena,new Vector3(side*1.265f,h*.25f,sign*14.79f),new Vector3(side*1.265f,h*.25f,backZ),.012f,metal);
  for(int b=0;b<3;b++) Box("Side housing fastener",arena,new Vector3(side*1.568f,.24f+b*.31f,sign*15.48f),new Vector3(.012f,.045f,.045f),brightSteel); }
-GoalTube("Rounded chrome crossbar",arena,new Vector3(-1.29f,1.36f,y),new Vector3(1.29f,1.36f,y),.12f,brightSteel);
-GoalTube("Rear roof crossbar",arena,new Vector3(-1.29f,1.28f,back),new Vector3(1.29f,1.28f,back),.07f,metal);
-for(int side=-1;side<=1;side+=2){ var knuckle=Sphere("Chrome corner joint",arena,new Vector3(side*1.29f,1.36f,y),Vector3.one*.13f,brightSteel); fixedGeometry.Add(knuckle.gameObject); }
-Box("Signal in crossbar recess",arena,new Vector3(0,1.435f,y),new Vector3(2.1f,.014f,.045f),teamLight);
-Box("Rear goal plinth",arena,new Vector3(0,.09f,back),new Vector3(2.65f,.17f,.2f),dark);
+GoalTube("Rounded chrome crossbar",arena,new Vector3(-1.29f,1.36f,mouthZ),new Vector3(1.29f,1.36f,mouthZ),.12f,brightSteel);
+GoalTube("Rear roof crossbar",arena,new Vector3(-1.29f,1.28f,backZ),new Vector3(1.29f,1.28f,backZ),.07f,metal);
+for(int side=-1;side<=1;side+=2){ var knuckle=Sphere("Chrome corner joint",arena,new Vector3(side*1.29f,1.36f,mouthZ),Vector3.one*.13f,brightSteel); fixedGeometry.Add(knuckle.gameObject); }
+Box("Signal in crossbar recess",arena,new Vector3(0,1.435f,mouthZ),new Vector3(2.1f,.014f,.045f),teamLight);
+Box("Rear goal plinth",arena,new Vector3(0,.09f,backZ),new Vector3(2.65f,.17f,.2f),dark);
 // Continuous rear and roof net.
-for(int i=-5;i<=5;i++){float x=i*.22f;Bar("Rear net vertical",arena,new Vector3(x,.15f,back-sign*.035f),new Vector3(x,1.25f,back-sign*.035f),.012f,metal);Bar("Roof net longitudinal",arena,new Vector3(x,1.31f,sign*14.79f),new Vector3(x,1.25f,back-sign*.035f),.011f,trim);}
-for(int i=1;i<6;i++)Bar("Rear net horizontal",arena,new Vector3(-1.2f,i*.21f,back-sign*.035f),new Vector3(1.2f,i*.21f,back-sign*.035f),.012f,metal);
+for(int i=-5;i<=5;i++){float x=i*.22f;Bar("Rear net vertical",arena,new Vector3(x,.15f,backZ-sign*.035f),new Vector3(x,1.25f,backZ-sign*.035f),.012f,metal);Bar("Roof net longitudinal",arena,new Vector3(x,1.31f,sign*14.79f),new Vector3(x,1.25f,backZ-sign*.035f),.011f,trim);}
+for(int i=1;i<6;i++)Bar("Rear net horizontal",arena,new Vector3(-1.2f,i*.21f,backZ-sign*.035f),new Vector3(1.2f,i*.21f,backZ-sign*.035f),.012f,metal);
 for(int i=0;i<3;i++)Bar("Roof net transverse",arena,new Vector3(-1.2f,1.31f-i*.02f,sign*(14.91f+i*.28f)),new Vector3(1.2f,1.31f-i*.02f,sign*(14.91f+i*.28f)),.011f,trim);
 }
 void BuildArenaPerimeter(Transform arena){
@@ -101,7 +101,7 @@ void InitializeIndustrialMesh(){industrialPanelMesh=Object.Instantiate(bevelMesh
 // Flips any triangle whose face normal points toward the origin, so every face winds outward; this
 // holds only while the mesh stays convex around its centre. UVs then project along the dominant
 // normal axis: a top vertex at (.496, .5, -.2) maps to (.996, .3).
-industrialPanelMesh.vertices=v;var t=industrialPanelMesh.triangles;for(int i=0;i<t.Length;i+=3){var a=v[t[i]];var b=v[t[i+1]];var c=v[t[i+2]];if(Vector3.Dot(Vector3.Cross(b-a,c-a),(a+b+c)/3)<0){int k=t[i+1];t[i+1]=t[i+2];t[i+2]=k;}}industrialPanelMesh.triangles=t;industrialPanelMesh.RecalculateNormals();industrialPanelMesh.RecalculateBounds();var n=industrialPanelMesh.normals;var uv=new Vector2[v.Length];for(int i=0;i<v.Length;i++){var p=n[i];var P=v[i];uv[i]=Mathf.Abs(p.y)>.7f?new Vector2(P.x+.5f,P.z+.5f):Mathf.Abs(p.x)>.7f?new Vector2(P.z+.5f,P.y+.5f):new Vector2(P.x+.5f,P.y+.5f);}
+industrialPanelMesh.vertices=v;var t=industrialPanelMesh.triangles;for(int i=0;i<t.Length;i+=3){var a=v[t[i]];var b=v[t[i+1]];var c=v[t[i+2]];if(Vector3.Dot(Vector3.Cross(b-a,c-a),(a+b+c)/3)<0){int k=t[i+1];t[i+1]=t[i+2];t[i+2]=k;}}industrialPanelMesh.triangles=t;industrialPanelMesh.RecalculateNormals();industrialPanelMesh.RecalculateBounds();var n=industrialPanelMesh.normals;var uv=new Vector2[v.Length];for(int i=0;i<v.Length;i++){var normal=n[i];var position=v[i];uv[i]=Mathf.Abs(normal.y)>.7f?new Vector2(position.x+.5f,position.z+.5f):Mathf.Abs(normal.x)>.7f?new Vector2(position.z+.5f,position.y+.5f):new Vector2(position.x+.5f,position.y+.5f);}
 industrialPanelMesh.uv=uv;industrialPanelMesh.RecalculateTangents();
 // Goal housing: only tiny end bevels, with top UVs rescaled by the actual
 // extents so its brushed grain remains isotropic.

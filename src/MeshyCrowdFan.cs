@@ -103,14 +103,14 @@ SetLeg(leftThigh,leftShin,leftFoot,leftThighRest,leftShinRest,0,0);
 SetLeg(rightThigh,rightShin,rightFoot,rightThighRest,rightShinRest,0,0);
 float bodyClearance=SampleSeatBody(skins,sample);
 float soleBeforeTransform=(SampleSole(leftFoot,skins,sample)+SampleSole(rightFoot,skins,sample))*0.5f;
-float requiredScale=bodyClearance-soleBeforeTransform;
+float measuredSpan=bodyClearance-soleBeforeTransform;
 if(float.IsInfinity(bodyClearance)||float.IsInfinity(soleBeforeTransform)||
-   requiredScale<0.2f)throw new InvalidOperationException("Invalid crowd seat-to-sole span: "+SourceName+" body="+
+   measuredSpan<0.2f)throw new InvalidOperationException("Invalid crowd seat-to-sole span: "+SourceName+" body="+
    bodyClearance+" sole="+soleBeforeTransform+" pelvis="+pelvis.position.y);
 // Target span from seat body to sole is 0.0575 + 0.43 - 0.01 = 0.4775. A measured span of 0.55 at
 // multiplier 1 gives scale 0.868. Dividing by the old multiplier at the next line undoes the
 // previous pass before applying the new one. The clamp bounds the total multiplier, not each step.
-float scale=Mathf.Clamp(sp.ScaleMultiplier*(SeatCenter.y+0.0575f-FootSupportY-0.01f)/requiredScale,0.8f,1.2f);
+float scale=Mathf.Clamp(sp.ScaleMultiplier*(SeatCenter.y+0.0575f-FootSupportY-0.01f)/measuredSpan,0.8f,1.2f);
 transform.localScale*=scale/sp.ScaleMultiplier;sp.ScaleMultiplier=scale;SeatedScaleMultiplier=scale;
 // Positional clearance changes the bent legs. Relevel after each scale
 // estimate; three passes keeps seat clearance convergent for scaled rigs.
@@ -158,7 +158,7 @@ return new Vector4(left.x,left.y,right.x,right.y);
 private float SampleSeatBody(SkinnedMeshRenderer[] skins,Mesh sample){
 // Only the body footprint over the seat, in a band below the pelvis, counts,
 // so the soles do not define the body-clearance solution.
-float top=float.PositiveInfinity;
+float lowest=float.PositiveInfinity;
 for(int renderer=0;renderer<skins.Length;renderer++){
 skins[renderer].BakeMesh(sample,true);
 foreach(Vector3 local in sample.vertices){
@@ -166,51 +166,51 @@ Vector3 point=skins[renderer].transform.TransformPoint(local),relative=point-Sea
 float along=Vector3.Dot(relative,transform.forward),across=Vector3.Dot(relative,transform.right);
 // The footprint is 0.59 m along by 0.67 m across the seat. The band reaches 0.36 m times the scale
 // multiplier below the pelvis. Returns +infinity when nothing qualifies.
-if(Mathf.Abs(along)<0.295f&&Mathf.Abs(across)<0.335f&&point.y<pelvis.position.y&&point.y>pelvis.position.y-0.36f*SeatedScaleMultiplier)top=Mathf.Min(top,point.y);
+if(Mathf.Abs(along)<0.295f&&Mathf.Abs(across)<0.335f&&point.y<pelvis.position.y&&point.y>pelvis.position.y-0.36f*SeatedScaleMultiplier)lowest=Mathf.Min(lowest,point.y);
 }
 }
-return top;
+return lowest;
 }
 private Vector2 SolveLeg(Transform thigh,Transform shin,Transform foot,Quaternion thighRest,Quaternion shinRest,SkinnedMeshRenderer[] skins,Mesh sample){
 // The step target is 1 cm above the support plane. thighDown weights down against a unit forward,
 // so 0.13 pitches the thigh about 7.4 degrees and 1 pitches it 45 degrees. shinForward is degrees
 // from vertical.
-float step=FootSupportY+0.01f,downBit=0.13f,forwardBit=0;
+float step=FootSupportY+0.01f,thighDown=0.13f,shinForward=0;
 // Start from the calibrated thigh pitch, then bisect toward the step.
-SetLeg(thigh,shin,foot,thighRest,shinRest,downBit,forwardBit);
-var solution=SampleSole(foot,skins,sample);
-if(float.IsInfinity(solution))throw new InvalidOperationException("No skinned crowd shoe surface: "+SourceName);
-if(solution<step){
+SetLeg(thigh,shin,foot,thighRest,shinRest,thighDown,shinForward);
+var soleY=SampleSole(foot,skins,sample);
+if(float.IsInfinity(soleY))throw new InvalidOperationException("No skinned crowd shoe surface: "+SourceName);
+if(soleY<step){
 // The sole is below the step: lift the thigh first, and if a level thigh
 // is still too low, pitch the shin forward instead.
-downBit=0;SetLeg(thigh,shin,foot,thighRest,shinRest,downBit,forwardBit);
+thighDown=0;SetLeg(thigh,shin,foot,thighRest,shinRest,thighDown,shinForward);
 if(SampleSole(foot,skins,sample)>=step){
 float lower=0,upper=0.13f;
 // Eight halvings of 0.13 resolve thighDown to about 0.0005. Keeping the lower bound leaves the
 // sole at or above the step.
-for(int i=0;i<8;i++){downBit=(lower+upper)*0.5f;SetLeg(thigh,shin,foot,thighRest,shinRest,downBit,forwardBit);
-if(SampleSole(foot,skins,sample)>step)lower=downBit;else upper=downBit;}
-downBit=lower;
+for(int i=0;i<8;i++){thighDown=(lower+upper)*0.5f;SetLeg(thigh,shin,foot,thighRest,shinRest,thighDown,shinForward);
+if(SampleSole(foot,skins,sample)>step)lower=thighDown;else upper=thighDown;}
+thighDown=lower;
 }else{
 float lower=0,upper=29.5f;
-for(int i=0;i<8;i++){forwardBit=(lower+upper)*0.5f;SetLeg(thigh,shin,foot,thighRest,shinRest,downBit,forwardBit);
-if(SampleSole(foot,skins,sample)<step)lower=forwardBit;else upper=forwardBit;}
+for(int i=0;i<8;i++){shinForward=(lower+upper)*0.5f;SetLeg(thigh,shin,foot,thighRest,shinRest,thighDown,shinForward);
+if(SampleSole(foot,skins,sample)<step)lower=shinForward;else upper=shinForward;}
 // 29.5 degrees over eight halvings gives about 0.12 degree steps. The upper bound is the side
 // where the sole reached the step.
-forwardBit=upper;
+shinForward=upper;
 }
 }
 else{
 // The sole is still above the step: pitch the thigh further down until it
 // reaches the step.
 float lower=0.13f,upper=1;
-for(int i=0;i<8;i++){downBit=(lower+upper)*0.5f;SetLeg(thigh,shin,foot,thighRest,shinRest,downBit,forwardBit);
-if(SampleSole(foot,skins,sample)>step)lower=downBit;else upper=downBit;}
+for(int i=0;i<8;i++){thighDown=(lower+upper)*0.5f;SetLeg(thigh,shin,foot,thighRest,shinRest,thighDown,shinForward);
+if(SampleSole(foot,skins,sample)>step)lower=thighDown;else upper=thighDown;}
 // Keeps the bound where the sole no longer sits above the step, so the shoe rests on it.
-downBit=upper;
+thighDown=upper;
 }
-SetLeg(thigh,shin,foot,thighRest,shinRest,downBit,forwardBit);
-return new Vector2(downBit,forwardBit);
+SetLeg(thigh,shin,foot,thighRest,shinRest,thighDown,shinForward);
+return new Vector2(thighDown,shinForward);
 }
 private void SetLeg(Transform thigh,Transform shin,Transform foot,Quaternion thighRest,Quaternion shinRest,float thighDown,float shinForward){
 // Resetting to rest first makes each call absolute, so the repeated bisection calls do not
@@ -301,10 +301,10 @@ Quaternion oldL=leftShoulder.localRotation,oldR=rightShoulder.localRotation,oldL
 float t=(clock-fanIndex*1.31f)*7.5f+(fanIndex/4)*0.35f+(fanIndex%4)*0.08f;
 // Cosine gives slow close/open dwell and is mirrored about time zero,
 // so the synchronized pair has no discontinuity.
-float time=Mathf.Clamp01(((1-Mathf.Cos(t))*0.5f-0.04f)/0.96f);
-// At time 0 the hand origins sit apart by both palm depths plus 6 mm, and never less than 3.5 cm.
+float opening=Mathf.Clamp01(((1-Mathf.Cos(t))*0.5f-0.04f)/0.96f);
+// At opening 0 the hand origins sit apart by both palm depths plus 6 mm, and never less than 3.5 cm.
 // They open by up to 26 cm more.
-float gap=Mathf.Max(0.035f,LeftPalmDepth+RightPalmDepth+0.006f)+0.26f*time;
+float gap=Mathf.Max(0.035f,LeftPalmDepth+RightPalmDepth+0.006f)+0.26f*opening;
 Vector3 targetCenter=chest.position+transform.forward*0.28f+Vector3.up*0.18f;
 Vector3 leftTarget=targetCenter+transform.right*(leftAnatomicalSide*gap*0.5f),rightTarget=targetCenter-transform.right*(leftAnatomicalSide*gap*0.5f);
 // IK keeps the left/right palm planes beside the centreline in front of

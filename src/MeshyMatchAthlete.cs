@@ -161,7 +161,7 @@ public sealed class MeshyMatchAthlete : MonoBehaviour {
 	public static int ResolveSourceIndex(int characterId) {
 		for (int i = 0; i < InitialSquad.Length; i++) if (InitialSquad[i] == characterId) return i;
 		// Ids outside 0 to 47 that are not in InitialSquad have no source.
-		if (characterId < 0 || characterId >= 48) return -1;
+		if (characterId < 0 || characterId >= CharacterRoster.Count) return -1;
 		var p = CharacterRoster.Get(characterId);
 		// Silhouette must be 0 to 7. Variant 2 of silhouette 0 uses the last slot.
 		return p.Silhouette == 0 && p.Variant == 2 ? 8 : SilhouetteSource[p.Silhouette];
@@ -368,7 +368,7 @@ public sealed class MeshyMatchAthlete : MonoBehaviour {
 		poseRoot.localPosition = figure.localPosition;
 		poseRoot.localRotation = figure.localRotation;
 		// Plain locomotion without the ball keeps the clip's arm swing.
-		bool normalPose = !locomotion || player.HasBall;
+		bool alignArmsToProxy = !locomotion || player.HasBall;
 		Align(spine, neck, proxyTorso.up);
 		if (locomotion && player.HasBall && spine != null) {
 			// A carried ball rides the chest; both arms converge on it from their
@@ -376,7 +376,7 @@ public sealed class MeshyMatchAthlete : MonoBehaviour {
 			Vector3 carry = spine.position + transform.forward * 0.30f + Vector3.up * 0.025f;
 			AimArm(leftUpperArm, leftLowerArm, leftHand, carry - transform.right * 0.20f, -1f);
 			AimArm(rightUpperArm, rightLowerArm, rightHand, carry + transform.right * 0.20f, 1f);
-		} else if (normalPose) {
+		} else if (alignArmsToProxy) {
 			Align(leftUpperArm, leftLowerArm, proxyLeftElbow.position - proxyLeftArm.position);
 			Align(leftLowerArm, leftHand, proxyLeftElbow.TransformPoint(new Vector3(0f, -0.23f, 0.07f)) - proxyLeftElbow.position);
 			Align(rightUpperArm, rightLowerArm, proxyRightElbow.position - proxyRightArm.position);
@@ -460,8 +460,8 @@ public sealed class MeshyMatchAthlete : MonoBehaviour {
 		// Circle-circle intersection places the knee; measured bone lengths are preserved.
 		float axial = (upperLength * upperLength + distance * distance - lowerLength * lowerLength) / (2f * distance);
 		float radial = Mathf.Sqrt(Mathf.Max(0f, upperLength * upperLength - axial * axial));
-		Vector3 knee_ = hip.position + targetAxis * axial + bend * radial;
-		Align(hip, knee, knee_ - hip.position);
+		Vector3 kneeTarget = hip.position + targetAxis * axial + bend * radial;
+		Align(hip, knee, kneeTarget - hip.position);
 		// Uses the knee position after the hip rotation moved it.
 		Align(knee, foot, ankle - knee.position);
 		// Set last because rotating the parents above also turns the foot.
