@@ -41,10 +41,10 @@ namespace RalbeLor
             // height is 335 + the second button's height + 26.
             float textHeight = Mathf.Max(92f, Mathf.Ceil(body.preferredHeight));
             body.rectTransform.sizeDelta = new Vector2(520f, textHeight);
-            float first = 24f + 88f + textHeight + 20f;
-            firstButton.anchoredPosition = new Vector2(40f, -first);
-            secondButton.anchoredPosition = new Vector2(40f, -(first + 72f));
-            panel.sizeDelta = new Vector2(600f, first + 72f + secondButton.rect.height + 26f);
+            float firstButtonTop = 24f + 88f + textHeight + 20f;
+            firstButton.anchoredPosition = new Vector2(40f, -firstButtonTop);
+            secondButton.anchoredPosition = new Vector2(40f, -(firstButtonTop + 72f));
+            panel.sizeDelta = new Vector2(600f, firstButtonTop + 72f + secondButton.rect.height + 26f);
         }
     }
 }

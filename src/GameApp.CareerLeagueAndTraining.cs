@@ -23,11 +23,10 @@ namespace RalbeLor
             RectTransform portrait=CareerBox(playerPanel,"Portrait Frame",36f,32f,418f,334f); portrait.GetComponent<Image>().color=new Color(0.018f,0.035f,0.047f);
             selectedPortrait=Portrait(portrait,"Selected Training Portrait",new Vector2(56f,-14f),new Vector2(306f,306f));
             squadDetail=ChromeLabel(playerPanel,"",new Vector2(36f,-382f),new Vector2(418f,36f),30);
-            Text role=Label(playerPanel,"",new Vector2(36f,-430f),new Vector2(418f,36f),16,CareerMuted,FontStyle.Bold);
+            trainingRoleTrait=Label(playerPanel,"",new Vector2(36f,-430f),new Vector2(418f,36f),16,CareerMuted,FontStyle.Bold);
             // Moving the name label to the last sibling draws it above everything else in the
             // panel.
             squadDetail.name="Selected Player Name"; squadDetail.transform.SetSiblingIndex(playerPanel.childCount-1);
-            trainingRoleTrait=role;
             Label(playerPanel,"LEISTUNG  /  EFFEKTIV ZU BASIS 100",new Vector2(36f,-476f),new Vector2(418f,22f),15,CareerMuted,FontStyle.Bold);
             string[] statNames={"TEMPO","WURF","AUFPRALL"};
             for(int i=0;i<3;i++) {
@@ -162,8 +161,8 @@ namespace RalbeLor
             careerBalance.text=career.Coins+" MÜNZEN";
             for(int i=0;i<9;i++)
             {
-                SquadMember member=career.Data.Squad[i];CharacterProfile roster=CharacterRoster.Get(member.CharacterId);
-                squadLabels[i].text=(i==selectedSquad?"◆  ":"")+roster.Name+"  ·  "+(i==0?"TOR":"FELD");
+                SquadMember member=career.Data.Squad[i];CharacterProfile memberProfile=CharacterRoster.Get(member.CharacterId);
+                squadLabels[i].text=(i==selectedSquad?"◆  ":"")+memberProfile.Name+"  ·  "+(i==0?"TOR":"FELD");
                 squadButtons[i].GetComponent<Image>().color=i==selectedSquad?new Color(.045f,.24f,.30f):new Color(.035f,.08f,.11f);
                 SetPortrait(squadPortraits[i],member.CharacterId);
             }

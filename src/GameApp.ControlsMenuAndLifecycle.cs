@@ -314,7 +314,7 @@ public sealed partial class GameApp : MonoBehaviour
         {
             qaMenu=false;menu.SetActive(false);hud.SetActive(false);arena.ShowRosterPreview();arena.RenderRosterPreview(0,0);
             Label(canvas.transform,"RALBELOR  ·  48 CHARAKTERE / 8 RÜSTUNGSFORMEN",new Vector2(80,-30),new Vector2(1700,50),30,Color.white,FontStyle.Bold);
-            for(int i=0;i<48;i++)
+            for(int i=0;i<CharacterRoster.Count;i++)
             {
                 // Grid of 6 columns by 8 rows centred on the origin. For example, i=0 maps to
                 // (-6.125, -0.06, -8.4) and i=47 to (6.125, -0.06, 8.4).

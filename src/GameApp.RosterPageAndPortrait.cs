@@ -117,8 +117,8 @@ namespace RalbeLor
         // Raycasts are turned off on the frame and the picture so the portrait never intercepts
         // clicks meant for elements beneath it.
         image.raycastTarget=false;
-        var data=FullRect("Selected Athlete Portrait",frame);
-        selectedAthletePortrait=data.gameObject.AddComponent<RawImage>();
+        var picture=FullRect("Selected Athlete Portrait",frame);
+        selectedAthletePortrait=picture.gameObject.AddComponent<RawImage>();
         selectedAthletePortrait.texture=trainingPortraitAtlas;
         selectedAthletePortrait.material=trainingPortraitMaterial;
         selectedAthletePortrait.raycastTarget=false;

@@ -27,7 +27,7 @@ namespace RalbeLor
             if (qaOriginalPreview) { UpdateOriginalScenario(dt); frameDiagnostics?.EndFrame(); UpdateQA(); return; }
             if (qaTacklePreview) { UpdateTackleScenario(dt); frameDiagnostics?.EndFrame(); UpdateQA(); return; }
             if (qaMedicPreview) { UpdateMedicScenario(dt); frameDiagnostics?.EndFrame(); UpdateQA(); return; }
-            if (qaBallPreview) { simulation.Ball.Charge = realTime < 8 ? (byte)0 : (byte)1; arena.RenderBallPreview(simulation, dt); frameDiagnostics?.EndFrame(); UpdateQA(); return; }
+            if (qaBallPreview) { simulation.Ball.Charge = realTime < 8 ? 0 : 1; arena.RenderBallPreview(simulation, dt); frameDiagnostics?.EndFrame(); UpdateQA(); return; }
             if (qaRoster) { arena.RenderRosterPreview(realTime, dt); frameDiagnostics?.EndFrame(); UpdateQA(); return; }
             if (qaArenaPreview)
             {
@@ -52,7 +52,7 @@ namespace RalbeLor
                 }
                 PlayerState player = simulation.Players[simulation.ActivePlayer];
                 player.Position = new Vector2(0, -2.5f);
-                player.Health = 65; player.Armor = 40;
+                player.Health = 65; player.Armor = ArenaRules.ArmorCapacity;
                 simulation.Ball.Position = new Vector2(0, 3); simulation.Ball.Owner = -1;
                 arena.RenderPickupPreview(simulation, dt);
                 UpdateHUD(dt); frameDiagnostics?.EndFrame(); UpdateQA(); return;
@@ -66,14 +66,14 @@ namespace RalbeLor
                 player.Health = realTime<8 ? 100 : realTime<15 ? 40 : realTime<22 ? 0 : 60;
                 player.Energy = realTime<8 ? 100 : realTime<22 ? 35 : 65;
                 player.Action = realTime>=15 && realTime<22 ? PlayerAction.Injured : PlayerAction.Idle;
-                player.Recovery = player.Action == PlayerAction.Injured ? 12 : 0;
+                player.Recovery = player.Action == PlayerAction.Injured ? ArenaRules.InjuryRecoverySeconds : 0;
                 simulation.Ball.Position = Vector2.zero; simulation.Ball.Owner = -1;
                 arena.Render(simulation, dt, 1); UpdateHUD(dt); frameDiagnostics?.EndFrame(); UpdateQA(); return;
             }
             PadInput pad = qaSkipPad ? new PadInput() : ReadPad();
             frameDiagnostics?.EndInput();
             bool bindingBusy = UpdateBindingCapture(pad);
-            bool actionHeld = KeyboardHeld(KeyboardAction.Action) || (pad.Buttons & 4096) != 0;
+            bool actionHeld = KeyboardHeld(KeyboardAction.Action) || (pad.Buttons & PadButtons.Primary) != 0;
             // While suppressed, the action reads as not held until the button is released once. A
             // hold that began outside the match therefore produces no press.
             if (suppressMatchAction)
@@ -114,13 +114,13 @@ namespace RalbeLor
             if (playing)
             {
                 accumulator += dt;
-                while (accumulator >= 1f / 60f)
+                while (accumulator >= SimulationStep)
                 {
                     // The pre-step state is captured so Render can interpolate between it and the
                     // new state. The blend factor is accumulator × 60, so 0.008 s left over gives
                     // 0.48.
                     arena.CaptureSimulationStep(simulation);
-                    simulation.Tick(1f / 60f, qaTimedEffects ? TimedEffectsQACommand() : qaPractice ? PracticeQACommand() : new PlayerCommand
+                    simulation.Tick(SimulationStep, qaTimedEffects ? TimedEffectsQACommand() : qaPractice ? PracticeQACommand() : new PlayerCommand
                     {
                         Move = move,
                         Pressed = pressQueued,
@@ -133,7 +133,7 @@ namespace RalbeLor
                     // Clearing here means only the first step of a multi-step frame sees the press
                     // or release.
                     pressQueued = releaseQueued = false;
-                    accumulator -= 1f / 60f;
+                    accumulator -= SimulationStep;
                     foreach (MatchEvent evt in simulation.Events)
                     {
                         arena.HandleEvent(evt);

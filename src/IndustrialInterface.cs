@@ -19,9 +19,9 @@ namespace RalbeLor {
                 // for the HUD texts it styles.
                 foreach (Shadow shadow in text.GetComponents<Shadow>()) shadow.enabled = false;
                 // Marks cyan-coloured text, which stays bold when its size is 21 or less.
-                bool spark = text.color.r < 0.40f && text.color.g > 0.72f && text.color.b > 0.75f;
+                bool isCyanText = text.color.r < 0.40f && text.color.g > 0.72f && text.color.b > 0.75f;
                 Button button = text.GetComponentInParent<Button>(true);
-                if (button != null || (text.fontSize <= 21 && !spark)) text.fontStyle = FontStyle.Normal;
+                if (button != null || (text.fontSize <= 21 && !isCyanText)) text.fontStyle = FontStyle.Normal;
                 // Labels on buttons with a RawImage sit in a strip at the bottom of the button;
                 // other button labels fill the button inset by 24 by 6. For non-button cyan text,
                 // the else branch moves its y down to -30 if the text sits on an Image outside
@@ -48,7 +48,7 @@ namespace RalbeLor {
                         rect.offsetMax = new Vector2(-24, -6);
                         text.alignment = TextAnchor.MiddleCenter;
                     }
-                } else if (spark && text.transform.parent.GetComponent<Image>() != null && !text.transform.IsChildOf(canvasRoot.Find("HUD")) && text.rectTransform.anchoredPosition.y > -30f)
+                } else if (isCyanText && text.transform.parent.GetComponent<Image>() != null && !text.transform.IsChildOf(canvasRoot.Find("HUD")) && text.rectTransform.anchoredPosition.y > -30f)
                     text.rectTransform.anchoredPosition = new Vector2(text.rectTransform.anchoredPosition.x, -30);
             }
             // Matching is by exact object name, so a renamed object keeps its old look.
@@ -75,16 +75,16 @@ namespace RalbeLor {
                 energy.pivot = new Vector2(0, 0);
                 energy.anchoredPosition = new Vector2(32,32);
                 energy.sizeDelta = new Vector2(638, 238);
-                int y = 0;
+                int row = 0;
                 // Only active texts are listed. The offset table has four rows, so a fifth active
                 // text throws. Title tops land at -24, -90, -144 and -188.
                 foreach (Text title in energy.GetComponentsInChildren<Text>()) {
-                    title.rectTransform.anchoredPosition = new Vector2(196, -24 - new[] { 0, 66, 120, 164 }[y]);
-                    title.rectTransform.sizeDelta = new Vector2(418, y == 0 ? 54 : 26);
-                    title.fontSize = y == 0 ? 26 : 20;
-                    if (y == 0) title.color = new Color(0.12f,0.9f,1f,1f);
-                    StyleHudText(title, y == 3 ? new Color(1f,0.65f,0.18f) : new Color(0.06f,0.65f,0.8f));
-                    y++;
+                    title.rectTransform.anchoredPosition = new Vector2(196, -24 - new[] { 0, 66, 120, 164 }[row]);
+                    title.rectTransform.sizeDelta = new Vector2(418, row == 0 ? 54 : 26);
+                    title.fontSize = row == 0 ? 26 : 20;
+                    if (row == 0) title.color = new Color(0.12f,0.9f,1f,1f);
+                    StyleHudText(title, row == 3 ? new Color(1f,0.65f,0.18f) : new Color(0.06f,0.65f,0.8f));
+                    row++;
                 }
                 // Both bars must exist, and each one's first child is treated as its fill image.
                 foreach (string barName in new[] { "Health Bar", "Energy Bar" }) {
@@ -174,18 +174,18 @@ namespace RalbeLor {
                     // Indexes 4 and up get an orange glow, the rest cyan.
                     StyleHudText(text, i >= 4 ? new Color(1f,0.5f,0.08f) : new Color(0.04f,0.72f,0.9f));
                 }
-                Transform bottomHud = score.parent;
-                (bottomHud.Find("Event Backdrop") as RectTransform)
+                Transform hud = score.parent;
+                (hud.Find("Event Backdrop") as RectTransform)
                     .anchoredPosition = new Vector2(0,-162);
-                foreach (Text item in bottomHud.GetComponentsInChildren<Text>(true)) {
-                    if (item.transform.parent != bottomHud || item == helpLabel) continue;
+                foreach (Text item in hud.GetComponentsInChildren<Text>(true)) {
+                    if (item.transform.parent != hud || item == helpLabel) continue;
                     // Exact comparison, so only direct HUD texts placed at exactly -157 move down,
                     // to -170.
                     if (item.rectTransform.anchoredPosition.y == -157)
                         item.rectTransform.anchoredPosition =
                             new Vector2(item.rectTransform.anchoredPosition.x, -170);
                 }
-                RectTransform teamEffect = bottomHud.Find("Team effect") as RectTransform;
+                RectTransform teamEffect = hud.Find("Team effect") as RectTransform;
                 teamEffect.anchorMin = teamEffect.anchorMax = new Vector2(1,0);
                 teamEffect.pivot = new Vector2(1,0);
                 teamEffect.anchoredPosition = new Vector2(-32,32);

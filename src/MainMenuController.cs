@@ -151,8 +151,7 @@ namespace RalbeLor
             Vector2 size = ((RectTransform)transform).rect.size;
             RectTransform rim = new GameObject("Focus rim", typeof(RectTransform), typeof(RawImage))
                 .GetComponent<RectTransform>();
-            RectTransform parent = (RectTransform)transform;
-            rim.SetParent(parent, false);
+            rim.SetParent(transform, false);
             rim.pivot = rim.anchorMin = rim.anchorMax = new Vector2(0f, 1f);
             rim.anchoredPosition = new Vector2(-20f, 20f);
             rim.sizeDelta = size + new Vector2(40f, 40f);
