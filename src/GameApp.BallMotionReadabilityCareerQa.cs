@@ -14,7 +14,7 @@ namespace RalbeLor
             simulation.StartMatch(1);
             // Up to 240 ticks of 1/60 s, four simulated seconds, are allowed to reach Playing. The
             // first check records whether it got there.
-            for (int attempt = 0; attempt < 240 && simulation.Phase != MatchPhase.Playing; attempt++) simulation.Tick(1f / 60f, default(PlayerCommand), false);
+            for (int attempt = 0; attempt < 240 && simulation.Phase != MatchPhase.Playing; attempt++) simulation.Tick(SimulationStep, default(PlayerCommand), false);
             // The teams are parked at x = -8 and x = 8, spaced by role, well clear of the ball at
             // the origin.
             foreach (PlayerState player in simulation.Players) { player.Position = new Vector2(player.Team == 0 ? -8f : 8f, (player.Role - 4) * 4f); player.Velocity = Vector2.zero; player.Facing = Vector2.up; player.HasBall = false; player.Action = PlayerAction.Idle; }

@@ -584,7 +584,7 @@ namespace RalbeLor
                     "League scenario, free match and practice leave isolated career and wallet unchanged");
                 // This is the counter value before the final start. Stage 19 counts a pause only
                 // if this entry has grown since then.
-                clubTacticsFinalGoalStart = eventCounts[4];
+                clubTacticsFinalGoalStart = eventCounts[(int)MatchEventKind.Goal];
                 StartPlayableMatch(true);
                 ClubTacticsCheck(leagueMatch && simulation.ClubTactic(0) == 0 &&
                     simulation.ClubTactic(1) == (career.NextPlayerFixture().Home == 0 ? career.NextPlayerFixture().Away : career.NextPlayerFixture().Home),
@@ -598,7 +598,7 @@ namespace RalbeLor
             if (clubTacticsStage == 19 && realTime >= clubTacticsNextAction)
             {
                 bool goalObserved = simulation.Phase == MatchPhase.GoalPause &&
-                    eventCounts[4] > clubTacticsFinalGoalStart &&
+                    eventCounts[(int)MatchEventKind.Goal] > clubTacticsFinalGoalStart &&
                     simulation.Score[0] + simulation.Score[1] > 0;
                 ClubTacticsCheck((simulation.Phase == MatchPhase.Playing || goalObserved) && simulation.ElapsedSeconds > 0f &&
                     simulation.RemainingSeconds < 90f && simulation.RemainingSeconds > 84f,

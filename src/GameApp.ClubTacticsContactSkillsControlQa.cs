@@ -90,7 +90,7 @@ namespace RalbeLor
                 simulation.Players[2].SpeedTraining;
             // A dot above 0.999 allows about 2.6 degrees of error, and the speed must match within
             // 0.02.
-            bool blue = blueVelocity.x < 0f && blueVelocity.y < 0f &&
+            bool bluePursuit = blueVelocity.x < 0f && blueVelocity.y < 0f &&
                 Vector2.Dot(blueVelocity.normalized, blueToCarrier) > 0.999f &&
                 Mathf.Abs(blueVelocity.magnitude - blueExpectedMagnitude) < 0.02f;
             // homeGoalSign is -1, so amber must be moving toward negative y.
@@ -108,7 +108,7 @@ namespace RalbeLor
                 clubTacticsFirstAmberDirection = amberVelocity.normalized;
                 clubTacticsHasFirstAmberDirection = true;
             }
-            ClubTacticsCheck(blue && amberPursuit && amberDifferent &&
+            ClubTacticsCheck(bluePursuit && amberPursuit && amberDifferent &&
                     IsFinite(blueVelocity) && IsFinite(amberVelocity),
                 "Actual 60 Hz secondary velocities show blue pursuit and club " +
                     clubTacticsClub + " amber support");
@@ -353,19 +353,19 @@ namespace RalbeLor
             }
             // Cases 0 and 1 send player 5 at player 14, and cases 2 and 3 the reverse. Odd cases
             // give the attacker character 30, even cases character 0.
-            bool defenderCarries = contactSkillIndex >= 2;
-            bool defendingWithBase = contactSkillIndex % 2 == 1;
-            PlayerState attacker = simulation.Players[defenderCarries ? 14 : 5];
-            PlayerState target = simulation.Players[defenderCarries ? 5 : 14];
-            attacker.CharacterId = defendingWithBase ? 30 : 0;
+            bool amberAttacks = contactSkillIndex >= 2;
+            bool strongAttacker = contactSkillIndex % 2 == 1;
+            PlayerState attacker = simulation.Players[amberAttacks ? 14 : 5];
+            PlayerState target = simulation.Players[amberAttacks ? 5 : 14];
+            attacker.CharacterId = strongAttacker ? 30 : 0;
             // The attacker starts 1 unit below the target, facing it.
             attacker.Position = new Vector2(0f, -2.7f);
             attacker.Facing = Vector2.up;
             // From case 2 on, the attacker is already dashing upward at 11 units per second with
             // 0.28 recovery. Earlier cases start idle.
-            attacker.Action = defenderCarries ? PlayerAction.Slide : PlayerAction.Idle;
-            attacker.Recovery = defenderCarries ? 0.28f : 0f;
-            attacker.Velocity = defenderCarries ? Vector2.up * 11f : Vector2.zero;
+            attacker.Action = amberAttacks ? PlayerAction.Slide : PlayerAction.Idle;
+            attacker.Recovery = amberAttacks ? 0.28f : 0f;
+            attacker.Velocity = amberAttacks ? Vector2.up * 11f : Vector2.zero;
             target.CharacterId = 36;
             target.Position = new Vector2(0f, -1.7f);
             target.Facing = Vector2.down;
@@ -426,13 +426,13 @@ namespace RalbeLor
                 contactSkillTicks++;
                 simulationSteps++;
                 PlayerState target = simulation.Players[item.target];
-                foreach (MatchEvent item2 in simulation.Events)
+                foreach (MatchEvent matchEvent in simulation.Events)
                 {
-                    arena.HandleEvent(item2);
-                    sound.Play(item2);
-                    ShowEvent(item2);
+                    arena.HandleEvent(matchEvent);
+                    sound.Play(matchEvent);
+                    ShowEvent(matchEvent);
                     // Only tackles by the attacker's team count.
-                    if (item2.Kind != MatchEventKind.Tackle || item2.Team != item.team) { continue; }
+                    if (matchEvent.Kind != MatchEventKind.Tackle || matchEvent.Team != item.team) { continue; }
                     item.hits++;
                     item.ownerAtContact = simulation.Ball.Owner;
                     item.healthAtContact = target.Health;
@@ -563,7 +563,7 @@ namespace RalbeLor
             if (controlConsistencyStage == 0)
             {
                 SelectMenuButton(MenuButton(menu, "STEUERUNG"));
-                RouteMenuInput(new PadInput { Buttons = 1 << 12,
+                RouteMenuInput(new PadInput { Buttons = PadButtons.Primary,
                     PrimaryPressed = true }, false, false, false,
                     SimulationStep);
                 ControlConsistencyCheck(help.activeSelf && menu.activeSelf,
@@ -573,7 +573,7 @@ namespace RalbeLor
             else if (controlConsistencyStage == 1)
             {
                 SelectMenuButton(MenuButton(help, "VERSTANDEN"));
-                RouteMenuInput(new PadInput { Buttons = 1 << 12,
+                RouteMenuInput(new PadInput { Buttons = PadButtons.Primary,
                     PrimaryPressed = true }, false, false, false,
                     SimulationStep);
                 ControlConsistencyCheck(!help.activeSelf && menu.activeSelf,
@@ -583,7 +583,7 @@ namespace RalbeLor
             else if (controlConsistencyStage == 2)
             {
                 SelectMenuButton(practiceEntryButton);
-                RouteMenuInput(new PadInput { Buttons = 1 << 12,
+                RouteMenuInput(new PadInput { Buttons = PadButtons.Primary,
                     PrimaryPressed = true }, false, false, false,
                     SimulationStep);
                 ControlConsistencyCheck(simulation.Practice &&
@@ -600,7 +600,7 @@ namespace RalbeLor
             }
             else if (controlConsistencyStage == 4)
             {
-                RouteMenuInput(new PadInput { Buttons = 1 << 4,
+                RouteMenuInput(new PadInput { Buttons = PadButtons.Start,
                     StartPressed = true }, false, false, false,
                     SimulationStep);
                 // Step count and remaining time are taken right after pausing. The next stage runs
@@ -623,7 +623,7 @@ namespace RalbeLor
                 ControlConsistencyCheck(voiceStopped,
                     "Arena voices stop after pause");
                 SelectMenuButton(MenuButton(pause, "WEITERSPIELEN"));
-                RouteMenuInput(new PadInput { Buttons = 1 << 12,
+                RouteMenuInput(new PadInput { Buttons = PadButtons.Primary,
                     PrimaryPressed = true }, false, false, false,
                     SimulationStep);
                 ControlConsistencyCheck(!paused && simulation.Practice &&
@@ -633,14 +633,14 @@ namespace RalbeLor
             }
             else if (controlConsistencyStage == 6)
             {
-                RouteMenuInput(new PadInput { Buttons = 1 << 4,
+                RouteMenuInput(new PadInput { Buttons = PadButtons.Start,
                         StartPressed = true }, false, false, false,
                     SimulationStep);
                 ControlConsistencyCheck(paused && pause.activeSelf,
                     "Practice restart button is visible before submit");
                 // The restart action is reached through the Button that holds practiceResetText.
                 SelectMenuButton(practiceResetText.GetComponentInParent<Button>());
-                RouteMenuInput(new PadInput { Buttons = 1 << 12,
+                RouteMenuInput(new PadInput { Buttons = PadButtons.Primary,
                     PrimaryPressed = true }, false, false, false,
                     SimulationStep);
                 // The new ball must go to player 1.
@@ -656,7 +656,7 @@ namespace RalbeLor
                         simulation.Coins[0] == 0 && simulation.Coins[1] == 0 &&
                         wallet.Balance == controlConsistencyWallet,
                     "Practice restart awards no coins and leaves wallet unchanged");
-                RouteMenuInput(new PadInput { Buttons = 1 << 4,
+                RouteMenuInput(new PadInput { Buttons = PadButtons.Start,
                         StartPressed = true }, false, false, false,
                     SimulationStep);
                 ControlConsistencyCheck(paused && pause.activeSelf,
@@ -666,7 +666,7 @@ namespace RalbeLor
             else if (controlConsistencyStage == 8)
             {
                 SelectMenuButton(MenuButton(pause, "HAUPTMENÜ"));
-                RouteMenuInput(new PadInput { Buttons = 1 << 12,
+                RouteMenuInput(new PadInput { Buttons = PadButtons.Primary,
                     PrimaryPressed = true }, false, false, false,
                     SimulationStep);
                 ControlConsistencyCheck(menu.activeSelf && !pause.activeSelf,
@@ -676,7 +676,7 @@ namespace RalbeLor
             else if (controlConsistencyStage == 9)
             {
                 SelectMenuButton(MenuButton(menu, "FREIES MATCH"));
-                RouteMenuInput(new PadInput { Buttons = 1 << 12,
+                RouteMenuInput(new PadInput { Buttons = PadButtons.Primary,
                     PrimaryPressed = true }, false, false, false,
                     SimulationStep);
                 ControlConsistencyCheck(!simulation.Practice && hud.activeSelf &&

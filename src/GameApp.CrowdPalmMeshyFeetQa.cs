@@ -50,10 +50,9 @@ namespace RalbeLor
             Vector3 center = Vector3.zero;
             foreach (Vector3 point in points) center += point;
             center /= points.Count;
-            Vector3 outward = center;
             // Returns -1 when the centroid is at or below the origin's height, as it does for
             // fewer than 3 points.
-            if (Vector3.Dot(outward, Vector3.up) <= 0f) return -1f;
+            if (Vector3.Dot(center, Vector3.up) <= 0f) return -1f;
             Vector3 axis = Vector3.up, xx = Vector3.zero, yy = Vector3.zero, zz = Vector3.zero;
             foreach (Vector3 point in points)
             {
@@ -197,16 +196,16 @@ namespace RalbeLor
                 }
                 MeshyMatchCatalog.Entry entry = catalog.Entries[i]; identity.name = entry.Name;
                 // Use a disabled source-model instance, never a scene placeholder.
-                GameObject temp = new GameObject("QA neutral sole source"); GameObject instance = UnityEngine.Object.Instantiate(entry.Model, temp.transform);
+                GameObject holder = new GameObject("QA neutral sole source"); GameObject instance = UnityEngine.Object.Instantiate(entry.Model, holder.transform);
                 Renderer[] allRenderers = instance.GetComponentsInChildren<Renderer>(true); SkinnedMeshRenderer[] renderers = instance.GetComponentsInChildren<SkinnedMeshRenderer>(); Animator animator = instance.GetComponent<Animator>();
                 foreach (Renderer item in allRenderers) item.enabled = false;
                 if (animator != null) { animator.runtimeAnimatorController = null; animator.applyRootMotion = false; animator.enabled = false; }
-                if (allRenderers.Length == 0 || renderers.Length == 0 || animator == null || !animator.isHuman) { identity.failureReason = "neutralRendererOrHumanoidMissing"; identity.feet[0].failureReason = identity.feet[1].failureReason = identity.failureReason; DestroyImmediate(temp); continue; }
+                if (allRenderers.Length == 0 || renderers.Length == 0 || animator == null || !animator.isHuman) { identity.failureReason = "neutralRendererOrHumanoidMissing"; identity.feet[0].failureReason = identity.feet[1].failureReason = identity.failureReason; DestroyImmediate(holder); continue; }
                 Bounds bounds = allRenderers[0].bounds; for (int j=1;j<allRenderers.Length;j++) bounds.Encapsulate(allRenderers[j].bounds);
                 // Scales the model to the catalog height and lifts its lowest point to the
                 // holder's height. For example, height 1.8 with bounds 0.9 tall gives scale 2, and
                 // bounds.min.y of -0.1 lifts it by 0.2. The 0.01 floor avoids division by zero.
-                float scale = entry.Height*1f/Mathf.Max(.01f,bounds.size.y); instance.transform.localScale *= scale; instance.transform.localPosition += Vector3.up*(-(bounds.min.y-temp.transform.position.y)*scale);
+                float scale = entry.Height/Mathf.Max(.01f,bounds.size.y); instance.transform.localScale *= scale; instance.transform.localPosition += Vector3.up*(-(bounds.min.y-holder.transform.position.y)*scale);
                 Transform[] feet = { animator.GetBoneTransform(HumanBodyBones.LeftFoot), animator.GetBoneTransform(HumanBodyBones.RightFoot) };
                 List<NeutralBootVertex>[] points = { new List<NeutralBootVertex>(), new List<NeutralBootVertex>() };
                 identity.rendererVertexCounts = new int[renderers.Length]; identity.rendererNames = new string[renderers.Length]; Mesh neutralBake = new Mesh(); List<Vector3> neutralVertices = new List<Vector3>(24000);
@@ -228,14 +227,14 @@ namespace RalbeLor
                             // feet is kept for both. SampleSkinnedBoot applies the same filter.
                             if (delta.sqrMagnitude>.23f*.23f || delta.y>.08f) continue;
                             if (feet[1-side]!=null && (p-feet[1-side].position).sqrMagnitude<delta.sqrMagnitude) continue;
-                            points[side].Add(new NeutralBootVertex(ri, vi, p, Vector3.Dot(delta, temp.transform.forward)));
+                            points[side].Add(new NeutralBootVertex(ri, vi, p, Vector3.Dot(delta, holder.transform.forward)));
                         }
                     }
                 }
                 DestroyImmediate(neutralBake);
                 for (int side=0; side<2; side++) identity.feet[side]=SelectNeutralSole(points[side],side==0?"left":"right");
                 identity.calibrated=identity.feet[0].calibrated&&identity.feet[1].calibrated; if (!identity.calibrated) identity.failureReason="oneOrBothFootSelectionsFailed";
-                DestroyImmediate(temp);
+                DestroyImmediate(holder);
             }
             feetReport.soleIdentities = feetSoleIdentities;
         }

@@ -97,7 +97,7 @@ namespace RalbeLor
             else if (fieldReviewStage == 1 && realTime >= 10f)
             {
                 FieldReviewCheck(ReviewPointVisible(simulation.Players[1].Position), "North east extended play space remains visible");
-                FieldReviewCheck(ReviewPointVisible(new Vector2(0f, 23.4f)), "North goal remains visible");
+                FieldReviewCheck(ReviewPointVisible(new Vector2(0f, ArenaRules.HalfLength)), "North goal remains visible");
                 FieldReviewCapture("field-north-east");
                 ReviewBallAt(new Vector2(-12.4f, -21.4f));
                 fieldReviewStage++;
@@ -105,7 +105,7 @@ namespace RalbeLor
             else if (fieldReviewStage == 2 && realTime >= 14f)
             {
                 FieldReviewCheck(ReviewPointVisible(simulation.Players[1].Position), "South west extended play space remains visible");
-                FieldReviewCheck(ReviewPointVisible(new Vector2(0f, -23.4f)), "South goal remains visible");
+                FieldReviewCheck(ReviewPointVisible(new Vector2(0f, -ArenaRules.HalfLength)), "South goal remains visible");
                 FieldReviewCapture("field-south-west");
                 ReviewBallAt(new Vector2(12.4f, 0f));
                 fieldReviewStage++;
@@ -121,12 +121,12 @@ namespace RalbeLor
             {
                 // The goal lines sit at y = ±23.4. Their span, 46.8, is the length written to the
                 // report.
-                FieldReviewCheck(ReviewPointVisible(new Vector2(0f, 23.4f)) &&
-                                 ReviewPointVisible(new Vector2(0f, -23.4f)),
+                FieldReviewCheck(ReviewPointVisible(new Vector2(0f, ArenaRules.HalfLength)) &&
+                                 ReviewPointVisible(new Vector2(0f, -ArenaRules.HalfLength)),
                     "Showcase overview contains both expanded goals");
                 FieldReviewCapture("field-overview");
-                fieldReviewReport.width = 26f;
-                fieldReviewReport.length = 46.8f;
+                fieldReviewReport.width = 2 * ArenaRules.HalfWidth;
+                fieldReviewReport.length = 2 * ArenaRules.HalfLength;
                 fieldReviewReport.written = true;
                 File.WriteAllText(Path.Combine(captureDirectory, "field-report.json"), JsonUtility.ToJson(fieldReviewReport, true));
                 fieldReviewStage++;
@@ -309,9 +309,9 @@ namespace RalbeLor
             simulation.StartMatch(1);
             // This runs up to 240 ticks (4 s at 60 Hz) waiting for the Playing phase. If the phase
             // never arrives, setup continues anyway.
-            for (int i = 0; i < 240 && simulation.Phase != MatchPhase.Playing; i++) simulation.Tick(1f / 60f, default, false);
-            bool redCarrier = keeperShotCase < 2;
-            int carrierId = redCarrier ? 5 : 14, keeperId = redCarrier ? 9 : 0;
+            for (int i = 0; i < 240 && simulation.Phase != MatchPhase.Playing; i++) simulation.Tick(SimulationStep, default, false);
+            bool blueCarrier = keeperShotCase < 2;
+            int carrierId = blueCarrier ? 5 : 14, keeperId = blueCarrier ? 9 : 0;
             foreach (PlayerState player in simulation.Players)
             {
                 // Everyone else is parked at x = ±10 with y = (Role - 4) * 4, so role 0 sits at
@@ -325,18 +325,18 @@ namespace RalbeLor
             // Cases 0 and 1 attack the +y goal with player 5 against keeper 9. Cases 2 and 3
             // attack the -y goal with player 14 against keeper 0. Case 1 shifts the carrier 1.2
             // sideways, and case 3 shifts the keeper 0.75 the other way.
-            carrier.Position = new Vector2(keeperShotCase == 1 ? 1.2f : 0f, redCarrier ? 17.4f : -17.4f);
-            carrier.Facing = redCarrier ? Vector2.up : Vector2.down;
+            carrier.Position = new Vector2(keeperShotCase == 1 ? 1.2f : 0f, blueCarrier ? 17.4f : -17.4f);
+            carrier.Facing = blueCarrier ? Vector2.up : Vector2.down;
             carrier.Action = PlayerAction.Idle; carrier.Recovery = 0f; carrier.HasBall = true;
             PlayerState keeper = simulation.Players[keeperId];
             // The keeper stands 3.375 units beyond the carrier, at 20.775 versus 17.4.
-            keeper.Position = new Vector2(keeperShotCase == 3 ? -0.75f : 0f, redCarrier ? 20.775f : -20.775f);
-            keeper.Facing = redCarrier ? Vector2.down : Vector2.up; keeper.Action = PlayerAction.Idle; keeper.Recovery = 0f;
+            keeper.Position = new Vector2(keeperShotCase == 3 ? -0.75f : 0f, blueCarrier ? 20.775f : -20.775f);
+            keeper.Facing = blueCarrier ? Vector2.down : Vector2.up; keeper.Action = PlayerAction.Idle; keeper.Recovery = 0f;
             MeshyCheck(keeper.IsKeeper && keeper.Team != carrier.Team, "opposing keeper identity lost");
-            if (!redCarrier)
+            if (!blueCarrier)
             {
-                PlayerState red = simulation.Players[5];
-                red.Position = new Vector2(-10f, 0f); red.Action = PlayerAction.Idle; red.Recovery = 10f;
+                PlayerState selectedBlue = simulation.Players[5];
+                selectedBlue.Position = new Vector2(-10f, 0f); selectedBlue.Action = PlayerAction.Idle; selectedBlue.Recovery = 10f;
             }
             // The ball starts 0.43 ahead of the carrier along its facing, at hand height 1.05,
             // with all locks cleared so the first tick can release it.
@@ -379,7 +379,7 @@ namespace RalbeLor
             arena.CaptureSimulationStep(simulation);
             // Cases 0 and 1 press once on the first step, then hold while moving up. Cases 2 and 3
             // press on every step with no hold and no movement.
-            simulation.Tick(1f / 60f, new PlayerCommand
+            simulation.Tick(SimulationStep, new PlayerCommand
             {
                 Pressed = keeperShotCase < 2 ? keeperShotStep == 0 : true,
                 Held = keeperShotCase < 2,
@@ -398,7 +398,7 @@ namespace RalbeLor
                 if (evt.Kind == MatchEventKind.Goal) report.goals++;
                 arena.HandleEvent(evt);
             }
-            arena.Render(simulation, 1f / 60f, 1f); UpdateHUD(1f / 60f);
+            arena.Render(simulation, SimulationStep, 1f); UpdateHUD(SimulationStep);
             Camera camera = arena.GameCamera;
             var sample = new KeeperShotSample
             {
@@ -444,16 +444,16 @@ namespace RalbeLor
         private void FinishKeeperShotsQA()
         {
             MeshyCheck(keeperShotsReport.cases.Count == 4 && keeperShotStep == 180, "incomplete keeper shots fixture");
-            int redKeeperCatches = 0;
+            int casesWithKeeperCatch = 0;
             foreach (KeeperShotCase report in keeperShotsReport.cases)
             {
                 MeshyCheck(report.throws > 0, "missing actual initial throw " + report.index);
                 MeshyCheck(!report.highRelease, "keeper shot did not release flat " + report.index);
                 // This counts cases with at least one keeper catch, not total catches. Two of the
                 // four cases must produce one.
-                if (report.keeperCatches > 0) redKeeperCatches++;
+                if (report.keeperCatches > 0) casesWithKeeperCatch++;
             }
-            MeshyCheck(redKeeperCatches >= 2, "fewer than two genuine opposing keeper catches");
+            MeshyCheck(casesWithKeeperCatch >= 2, "fewer than two genuine opposing keeper catches");
             keeperShotsReport.complete = keeperShotsReport.cases.Count == 4 && keeperShotStep == 180;
             keeperShotsReport.failures = meshyReport.failures;
             WriteKeeperShotsReport();
@@ -512,10 +512,10 @@ namespace RalbeLor
 
         private void CheckLeagueStrengthSummary()
         {
-            LeagueFixture fixture = career.NextPlayerFixture(), visible = fixture;
+            LeagueFixture fixture = career.NextPlayerFixture();
             // Club 0 is the player's side, so the opponent is whichever slot of the fixture is not
             // 0.
-            int opponent = visible.Home == 0 ? visible.Away : visible.Home;
+            int opponent = fixture.Home == 0 ? fixture.Away : fixture.Home;
             // The summary shows each training level times two as a percentage, matching the 0.02
             // per level that ApplyTo is checked against below. For example, level 3 reads "+6%"
             // and trains at 1.06.
@@ -526,13 +526,13 @@ namespace RalbeLor
             // text. The summary must come out as exactly three lines.
             string plain = System.Text.RegularExpressions.Regex.Replace(roundSummary.text, "<[^>]*>", "");
             string[] lines = plain.Split('\n');
-            string location = visible.Home == 0 ? "Heimspiel" : "Auswärtsspiel";
+            string location = fixture.Home == 0 ? "Heimspiel" : "Auswärtsspiel";
             string[] labels = { "Einstieg", "Normal", "Hart" };
-            string friendly = "TEMPO +" + expected[0] + "% · WURF +" + expected[1] + "% · AUFPRALL +" + expected[2] + "%";
+            string expectedTrainingLine = "TEMPO +" + expected[0] + "% · WURF +" + expected[1] + "% · AUFPRALL +" + expected[2] + "%";
             // labels is indexed by difficulty, so this check assumes difficulty stays within 0 to
             // 2.
             LeagueOverviewCheck(lines.Length == 3 && lines[0].Contains(location) && lines[0].Contains(labels[difficulty]) &&
-                lines[0].Contains("GEGNERBONI NUR IN DER LIGA") && lines[1].Trim() == friendly &&
+                lines[0].Contains("GEGNERBONI NUR IN DER LIGA") && lines[1].Trim() == expectedTrainingLine &&
                 lines[2] == "TAKTIK: " + MatchSimulation.ClubTacticName(opponent),
                 "Next fixture summary displays home/away, difficulty, league-only bonuses, training values and fixture explanation");
             // Only the first color tag is read. It may carry 6 or 8 hex digits. Each RGB channel
@@ -541,9 +541,9 @@ namespace RalbeLor
             bool cyan = colorMatch.Success && ColorUtility.TryParseHtmlString(colorMatch.Groups[1].Value, out Color color) &&
                 Mathf.Abs(color.r - CareerAccent.r) < .02f && Mathf.Abs(color.g - CareerAccent.g) < .02f && Mathf.Abs(color.b - CareerAccent.b) < .02f;
             // The training line must appear exactly as size-21, bold, then a 6-digit color, nested
-            // in that order. friendly is escaped because "+" and "." are regex metacharacters.
+            // in that order. expectedTrainingLine is escaped because "+" and "." are regex metacharacters.
             bool trainingLine = System.Text.RegularExpressions.Regex.IsMatch(roundSummary.text,
-                "<size=21><b><color=#[0-9A-Fa-f]{6}>" + System.Text.RegularExpressions.Regex.Escape(friendly) + "</color></b></size>");
+                "<size=21><b><color=#[0-9A-Fa-f]{6}>" + System.Text.RegularExpressions.Regex.Escape(expectedTrainingLine) + "</color></b></size>");
             LeagueOverviewCheck(trainingLine && cyan, "Opponent training line uses cyan, bold, size-21 rich text");
             Canvas.ForceUpdateCanvases();
             RectTransform summary = roundSummary.rectTransform, start = leagueStartButton.GetComponent<RectTransform>();

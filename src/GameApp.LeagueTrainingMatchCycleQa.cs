@@ -15,12 +15,12 @@ namespace RalbeLor
             bool strengthsApplied=simulation.Difficulty==difficulty;
             for(int playerRole=0;playerRole<9;playerRole++){
                 // Opponents occupy player indices 9 to 17, one per role.
-                PlayerState teammate=simulation.Players[playerRole+9];
+                PlayerState opponent=simulation.Players[playerRole+9];
                 // Expected multiplier is 1 plus 0.02 per training level, so level 3 gives 1.06;
                 // the 0.0001 tolerance absorbs float rounding.
-                strengthsApplied&=Mathf.Abs(teammate.SpeedTraining-(1+career.OpponentTrainingLevel(opponentClub,TrainingKind.Speed)*0.02f))<0.0001f;
-                strengthsApplied&=Mathf.Abs(teammate.ThrowTraining-(1+career.OpponentTrainingLevel(opponentClub,TrainingKind.Throw)*0.02f))<0.0001f;
-                strengthsApplied&=Mathf.Abs(teammate.ImpactTraining-(1+career.OpponentTrainingLevel(opponentClub,TrainingKind.Impact)*0.02f))<0.0001f;
+                strengthsApplied&=Mathf.Abs(opponent.SpeedTraining-(1+career.OpponentTrainingLevel(opponentClub,TrainingKind.Speed)*0.02f))<0.0001f;
+                strengthsApplied&=Mathf.Abs(opponent.ThrowTraining-(1+career.OpponentTrainingLevel(opponentClub,TrainingKind.Throw)*0.02f))<0.0001f;
+                strengthsApplied&=Mathf.Abs(opponent.ImpactTraining-(1+career.OpponentTrainingLevel(opponentClub,TrainingKind.Impact)*0.02f))<0.0001f;
             }
             LeagueOverviewCheck(strengthsApplied,"Started league match applies displayed bonuses to all nine opponent players independently of difficulty "+simulation.Difficulty);
         }
@@ -40,10 +40,10 @@ namespace RalbeLor
                 LeagueOverviewCheck(career.CompleteRound(fixtureIndex,34,26,out feedback),"Career API completes synthetic 34:26 fixture: "+feedback);
                 OpenCareer(false);
                 LeagueFixture fixture=career.Data.Fixtures[fixtureIndex];
-                LeagueStanding position=Array.Find(career.Standings(),item=>item.Club==0);
+                LeagueStanding ownStanding=Array.Find(career.Standings(),item=>item.Club==0);
                 // Club 0 wins 34:26 whether it plays home or away, so the stored scores are
                 // swapped by side and the win must give three points.
-                LeagueOverviewCheck(career.Data.Round==1&&fixture.Played&&fixture.HomeScore==(fixture.Home==0?34:26)&&fixture.AwayScore==(fixture.Home==0?26:34)&&position.Wins==1&&position.Points==3,"Played fixture score and three-point win appear in league model");
+                LeagueOverviewCheck(career.Data.Round==1&&fixture.Played&&fixture.HomeScore==(fixture.Home==0?34:26)&&fixture.AwayScore==(fixture.Home==0?26:34)&&ownStanding.Wins==1&&ownStanding.Points==3,"Played fixture score and three-point win appear in league model");
                 leagueOverviewStage=3;
             }else if(leagueOverviewStage==3&&realTime>=6){
                 CaptureLeagueOverview("roundSummary");
@@ -139,9 +139,9 @@ namespace RalbeLor
         void PrepareLeagueTrainingQA(){qaMenu=false;leagueTrainingReload=HasArgument("-qaLeagueTrainingReload");leagueTrainingSave=Argument("-leagueCareerPath",Path.Combine(captureDirectory,"career.json"));if(!leagueTrainingReload&&File.Exists(leagueTrainingSave))throw new InvalidOperationException("Fresh isolated league-training save required.");career=new CareerProgress(leagueTrainingSave,0);wallet=new CoinWallet(career);walletStartBalance=career.Coins;if(!leagueTrainingReload)career.AddCoins(30);ShowMenu();}
         void LeagueTrainingCheck(bool success,string name){if(success){leagueTrainingReport.passed++;Debug.Log("STEEL_LEAGUE_TRAINING_OK "+name);}else{leagueTrainingReport.failed++;Debug.LogError("STEEL_LEAGUE_TRAINING_FAILED "+name);}}
         /// <summary>
-        /// Compares all nine opponents, indices 9 to 17; power is checked against ThrowTraining.
+        /// Compares all nine opponents, indices 9 to 17; throwing is checked against ThrowTraining.
         /// </summary>
-        bool AmberTrainingMatches(float speed,float power,float impact){for(int current=9;current<18;current++)if(Mathf.Abs(simulation.Players[current].SpeedTraining-speed)>0.0001f||Mathf.Abs(simulation.Players[current].ThrowTraining-power)>0.0001f||Mathf.Abs(simulation.Players[current].ImpactTraining-impact)>0.0001f)return false;return true;}
+        bool AmberTrainingMatches(float speed,float throwing,float impact){for(int current=9;current<18;current++)if(Mathf.Abs(simulation.Players[current].SpeedTraining-speed)>0.0001f||Mathf.Abs(simulation.Players[current].ThrowTraining-throwing)>0.0001f||Mathf.Abs(simulation.Players[current].ImpactTraining-impact)>0.0001f)return false;return true;}
         /// <summary>
         /// One level in each of the three stats gives 1.02 for player 1.
         /// </summary>
@@ -265,7 +265,7 @@ namespace RalbeLor
         }
         void StartMedicContacts()
         {
-            simulation.StartMatch(1);simulation.Tick(1f/60f,default(PlayerCommand),false);
+            simulation.StartMatch(1);simulation.Tick(SimulationStep,default(PlayerCommand),false);
             // Everyone is stunned for 30 and spread out, x at ±7 and y from -12 in 2.5 steps, so
             // only the two staged pairs can touch.
             foreach(PlayerState player in simulation.Players){player.Action=PlayerAction.Stunned;player.Recovery=30;player.Position=new Vector2(player.Team==0?-7:7,-12+player.Role*2.5f);player.Velocity=Vector2.zero;player.HasBall=false;}
@@ -280,7 +280,7 @@ namespace RalbeLor
                 target.Position=tackler.Position+Vector2.right*0.45f;target.Action=PlayerAction.Slide;target.Recovery=0.34f;
             }
             // Two ticks were run in this setup, so two steps are counted.
-            simulation.Tick(1f/60f,default(PlayerCommand),false);simulationSteps+=2;
+            simulation.Tick(SimulationStep,default(PlayerCommand),false);simulationSteps+=2;
             // Injuries from the contacts are counted, and every event is also played and shown as
             // in a normal match.
             foreach(MatchEvent ev in simulation.Events){if(ev.Kind==MatchEventKind.Injury)medicReport.contactInjuries++;eventCounts[(int)ev.Kind]++;sound.Play(ev);ShowEvent(ev);}

@@ -43,18 +43,18 @@ namespace RalbeLor
                     // The simulation runs at half real speed in fixed 1/60 s steps; leftover time
                     // carries over in accumulator, so a 1/30 s frame gives exactly one step.
                     accumulator += dt * 0.5f;
-                    while (accumulator >= 1 / 60f)
+                    while (accumulator >= SimulationStep)
                     {
                         arena.CaptureSimulationStep(simulation);
                         var wasPlaying = simulation.Phase == MatchPhase.Playing;
-                        simulation.Tick(1 / 60f, new PlayerCommand(), false);
+                        simulation.Tick(SimulationStep, new PlayerCommand(), false);
                         simulationSteps++;
                         // The phase is read before the tick, so the step that ends play still
                         // counts and steps outside Playing never advance medicClock.
                         if (wasPlaying)
-                            medicClock += 1 / 60f;
+                            medicClock += SimulationStep;
                         foreach (var gameEvent in simulation.Events) eventCounts[(int)gameEvent.Kind]++;
-                        accumulator -= 1 / 60f;
+                        accumulator -= SimulationStep;
                     }
                 }
             }
@@ -381,7 +381,7 @@ namespace RalbeLor
             BeginMatch();
             // One tick moves the match out of its starting phase so the crowd is checked in its
             // Playing pose.
-            simulation.Tick(1 / 60f, new PlayerCommand(), false);
+            simulation.Tick(SimulationStep, new PlayerCommand(), false);
             CrowdCheck(simulation.Phase == MatchPhase.Playing, "crowd QA did not enter Playing");
             Directory.CreateDirectory(captureDirectory);
             hud.SetActive(false);
@@ -462,8 +462,8 @@ namespace RalbeLor
                 var seated = fan.LegPose;
                 // The angle between the thigh and its horizontal projection is the thigh's tilt
                 // from level, so a level thigh gives 0.
-                var leftKnee = Vector3.Angle(Vector3.ProjectOnPlane(fan.LeftKneePosition - fan.LeftThighPosition, Vector3.up), fan.LeftKneePosition - fan.LeftThighPosition);
-                var rightKnee = Vector3.Angle(Vector3.ProjectOnPlane(fan.RightKneePosition - fan.RightThighPosition, Vector3.up), fan.RightKneePosition - fan.RightThighPosition);
+                var leftThighTilt = Vector3.Angle(Vector3.ProjectOnPlane(fan.LeftKneePosition - fan.LeftThighPosition, Vector3.up), fan.LeftKneePosition - fan.LeftThighPosition);
+                var rightThighTilt = Vector3.Angle(Vector3.ProjectOnPlane(fan.RightKneePosition - fan.RightThighPosition, Vector3.up), fan.RightKneePosition - fan.RightThighPosition);
                 // Angle at the knee between thigh and shin: about 90 for a seated leg, 180 for a
                 // straight one; 80 to 140 counts as seated.
                 var leftBend = Vector3.Angle(fan.LeftThighPosition - fan.LeftKneePosition, fan.LeftFootPosition - fan.LeftKneePosition);
@@ -475,7 +475,7 @@ namespace RalbeLor
                     source = fan.SourceName, scaleMultiplier = fan.SeatedScaleMultiplier,
                     leftThighDegrees = Mathf.Atan(seated.x) * Mathf.Rad2Deg, rightThighDegrees = Mathf.Atan(seated.z) * Mathf.Rad2Deg,
                     leftShinForwardDegrees = seated.y, rightShinForwardDegrees = seated.w,
-                    leftActualThighDegrees = leftKnee, rightActualThighDegrees = rightKnee,
+                    leftActualThighDegrees = leftThighTilt, rightActualThighDegrees = rightThighTilt,
                     leftKneeBendDegrees = leftBend, rightKneeBendDegrees = rightBend,
                     leftActualShinDegrees = leftShin, rightActualShinDegrees = rightShin,
                     hipSeatGap = hip, leftSoleDeckGap = float.IsInfinity(left) ? 999 : left - fan.FootSupportY,
@@ -485,7 +485,7 @@ namespace RalbeLor
                 // LegPose x and z are thigh slopes (rise over run), so the limit of 1 caps the
                 // thigh at 45 degrees; y and w are already shin angles in degrees.
                 CrowdCheck(seated.y <= 30 && seated.w <= 30 && seated.x <= 1 && seated.z <= 1, "crowd legs exceed seated angle range " + i);
-                CrowdCheck(leftKnee <= 40 && rightKnee <= 40 && leftShin <= 30 && rightShin <= 30
+                CrowdCheck(leftThighTilt <= 40 && rightThighTilt <= 40 && leftShin <= 30 && rightShin <= 30
                     && leftBend >= 80 && leftBend <= 140 && rightBend >= 80 && rightBend <= 140,
                     "actual hip-knee-ankle pose is not seated " + i);
             }

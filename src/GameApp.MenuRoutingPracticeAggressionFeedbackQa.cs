@@ -48,8 +48,7 @@ namespace RalbeLor {
                 // A new direction moves at once. A held direction repeats every 0.22 s, so holding
                 // Down for 0.5 s moves at 0, 0.22 and 0.44 s.
                 if (direction != menuNavigationDirection || menuNavigationTime <= 0.0f) {
-                    AxisEventData data = new AxisEventData(EventSystem.current) { moveVector = move, moveDir = direction };
-                    ExecuteEvents.Execute(focused.gameObject, data, ExecuteEvents.moveHandler);
+                    ExecuteEvents.Execute(focused.gameObject, new AxisEventData(EventSystem.current) { moveVector = move, moveDir = direction }, ExecuteEvents.moveHandler);
                     menuNavigationTime = 0.22f;
                     menuNavigationDirection = direction;
                     // The move handler changes the selection, so focus is resolved again before
@@ -166,8 +165,8 @@ namespace RalbeLor {
             string pause = BindingKeyName(keyboardBindings.Get(KeyboardAction.Pause));
             // Only the exact W/S/A/D set collapses to the short label. Any rebinding lists all
             // four keys.
-            bool arrowDefaults = keyboardBindings.Get(KeyboardAction.Up) == KeyCode.W && keyboardBindings.Get(KeyboardAction.Down) == KeyCode.S && keyboardBindings.Get(KeyboardAction.Left) == KeyCode.A && keyboardBindings.Get(KeyboardAction.Right) == KeyCode.D;
-            string movement = arrowDefaults ? "WASD / PFEILE / STICK" :
+            bool wasdDefaults = keyboardBindings.Get(KeyboardAction.Up) == KeyCode.W && keyboardBindings.Get(KeyboardAction.Down) == KeyCode.S && keyboardBindings.Get(KeyboardAction.Left) == KeyCode.A && keyboardBindings.Get(KeyboardAction.Right) == KeyCode.D;
+            string movement = wasdDefaults ? "WASD / PFEILE / STICK" :
                 BindingKeyName(keyboardBindings.Get(KeyboardAction.Up)) + " / " + BindingKeyName(keyboardBindings.Get(KeyboardAction.Down)) + " / " + BindingKeyName(keyboardBindings.Get(KeyboardAction.Left)) + " / " + BindingKeyName(keyboardBindings.Get(KeyboardAction.Right)) + " / STICK";
             practiceHelpText.text = practice ? action + " / A  WURF / FANG   " + reset + " / Y  NEUER BALL   " + pause + " / START  PAUSE" : movement + "  BEWEGEN   " + action + " / A  TACKLE / WURF   " + pause + " / START  PAUSE";
         }
@@ -192,7 +191,7 @@ namespace RalbeLor {
             // The seed 810 plus the case number gives each case a repeatable match.
             simulation = new MatchSimulation(810 + aggressionCase);
             simulation.StartMatch(1);
-            simulation.Tick(1/60f, default, true);
+            simulation.Tick(SimulationStep, default, true);
             foreach (PlayerState each in simulation.Players) {
                 // Everyone else is parked on their own side, injured with full recovery, so only
                 // the arranged players act.
@@ -224,7 +223,7 @@ namespace RalbeLor {
                 var item = aggressionReport.cases[aggressionCase]; var actor = simulation.Players[item.actor]; var target = simulation.Players[item.target];
                 PlayerAction before = actor.Action;
                 arena.CaptureSimulationStep(simulation);
-                simulation.Tick(1/60f, default, true);
+                simulation.Tick(SimulationStep, default, true);
                 aggressionTicks++; simulationSteps++;
                 if (aggressionTicks == 1) {
                     item.firstVelocity = actor.Velocity;
@@ -243,7 +242,7 @@ namespace RalbeLor {
                     if (ev.Kind==MatchEventKind.Tackle && ev.Team==item.team) { item.contacts++; item.contactTick = aggressionTicks; item.healthAtContact = target.Health; actor.Action=PlayerAction.Stunned; actor.Recovery=100; actor.Velocity=Vector2.zero; if (item.contacts==1) StartCoroutine(CaptureAggression("contact")); }
                 }
                 item.samples.Add(new AggressionSample{tick=aggressionTicks,actor=actor.Position,target=target.Position,action=actor.Action.ToString(),health=target.Health,ball=simulation.Ball.Position});
-                arena.Render(simulation, 1/60f, 1); UpdateHUD(1/60f);
+                arena.Render(simulation, SimulationStep, 1); UpdateHUD(SimulationStep);
                 if (aggressionTicks == 30) StartCoroutine(CaptureAggression("choice"));
                 if (aggressionTicks == 240) {
                     // An offensive case needs exactly one contact and at least one slide start. A
@@ -305,7 +304,7 @@ namespace RalbeLor {
         void StartArenaFeedbackCase(int index) {
             arenaFeedbackIndex = index;
             simulation.StartMatch(1);
-            simulation.Tick(1/60f, default, false);
+            simulation.Tick(SimulationStep, default, false);
             foreach (PlayerState player in simulation.Players) { player.Position = new Vector2(player.Team == 0 ? -10 : 10, (player.Role - 4) * 3); player.Action = PlayerAction.Injured; player.Recovery = 100; player.Velocity = Vector2.zero; player.HasBall = false; }
             BallState ball = simulation.Ball; ball.Owner = -1; ball.Position = Vector2.zero; ball.Velocity = Vector2.zero; ball.Height = .16f; ball.High = false; ball.Charge=0; ball.PickupLock=0; ball.DeviceLock=0;
             ArenaFeedbackCase item = NewArenaFeedbackCase(index); arenaFeedbackReport.cases.Add(item);
@@ -324,7 +323,7 @@ namespace RalbeLor {
             }
             // Dome cases advance two frames, moving the ball 15 × 2/60 = 0.5 units from its start
             // 0.9 short of the dome. Charger and star cases advance one frame.
-            simulation.Tick(index < 12 ? 2/60f : 1/60f, default, false);
+            simulation.Tick(index < 12 ? 2 * SimulationStep : SimulationStep, default, false);
             arena.ResetInterpolation(simulation);
             foreach (MatchEvent ev in simulation.Events) {
                 arena.HandleEvent(ev); sound.Play(ev); CaptureFeedbackAudio(item);
@@ -349,12 +348,12 @@ namespace RalbeLor {
             if (arenaFeedbackIndex < 12) {
                 // This uses the same team formula as the setup. Expected points are 2 plus the
                 // multiplier, so index 7 expects team 0 "DOME +3".
-                int dome = arenaFeedbackIndex / 3 % 2, expectedPoints = 2 + arenaFeedbackIndex % 3;
-                kind = "Dome"; clip = "star"; team = dome; points = expectedPoints;
-                expected = ArenaFeedbackTeam(dome) + "  ·  DOME +" + expectedPoints;
+                int domeTeam = arenaFeedbackIndex / 3 % 2, expectedPoints = 2 + arenaFeedbackIndex % 3;
+                kind = "Dome"; clip = "star"; team = domeTeam; points = expectedPoints;
+                expected = ArenaFeedbackTeam(domeTeam) + "  ·  DOME +" + expectedPoints;
                 // The ball must come back with negative x velocity after the dome, and dome
                 // scoring must not leave a charge.
-                if (item.score0 != (dome == 0 ? expectedPoints : 0) || item.score1 != (dome == 1 ? expectedPoints : 0) || item.charge != 0 || item.velocity.x >= 0) ArenaFeedbackFail("dome score/charge/bounce " + item.id);
+                if (item.score0 != (domeTeam == 0 ? expectedPoints : 0) || item.score1 != (domeTeam == 1 ? expectedPoints : 0) || item.charge != 0 || item.velocity.x >= 0) ArenaFeedbackFail("dome score/charge/bounce " + item.id);
             } else if (arenaFeedbackIndex < 16) {
                 kind = "Charge"; clip = "charge"; expected = "ELEKTROBALL"; team = (arenaFeedbackIndex - 12) % 2; points = 0;
                 if (item.charge != 1 || item.score0 != 0 || item.score1 != 0) ArenaFeedbackFail("charger state " + item.id);

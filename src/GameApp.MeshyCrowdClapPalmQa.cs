@@ -47,7 +47,7 @@ namespace RalbeLor
                 simulation.Ball.Height = 0.16f;
                 simulation.Ball.High = false;
                 simulation.Ball.PickupLock = 1f;
-                simulation.Tick(1f / 60f, default(PlayerCommand), false);
+                simulation.Tick(SimulationStep, default(PlayerCommand), false);
                 crowdReport.goalPauseObserved = simulation.Phase == MatchPhase.GoalPause;
                 // Only goal events are forwarded to the arena.
                 foreach (MatchEvent pending in simulation.Events)

@@ -65,14 +65,13 @@ namespace RalbeLor
                     // 0.2, the heel ends at -0.025 and the toe starts at 0.125.
                     float heelLimit=Mathf.Lerp(rear,front,0.25f),toeStart=Mathf.Lerp(rear,front,0.75f);
                     foreach(BootVertex v in diagnosticBootPoints[side]){
-                        BootVertex extremum=v;
-                        float depth=Vector3.Dot(extremum.point-ankle.position,actor.transform.forward);
+                        float depth=Vector3.Dot(v.point-ankle.position,actor.transform.forward);
                         // This matches by exact height, so it finds a vertex only when the minimum
                         // came from these same points. If several vertices share that height, the
                         // last one wins.
-                        if(extremum.point.y==minimum[side])footSample.soleMinimum=extremum.ToExtremum();
-                        if(depth<=heelLimit){footSample.heelCount++;if(extremum.point.y==heel[side])footSample.heelMinimum=extremum.ToExtremum();}
-                        if(depth>=toeStart){footSample.toeCount++;if(extremum.point.y==toe[side])footSample.toeMinimum=extremum.ToExtremum();}
+                        if(v.point.y==minimum[side])footSample.soleMinimum=v.ToExtremum();
+                        if(depth<=heelLimit){footSample.heelCount++;if(v.point.y==heel[side])footSample.heelMinimum=v.ToExtremum();}
+                        if(depth>=toeStart){footSample.toeCount++;if(v.point.y==toe[side])footSample.toeMinimum=v.ToExtremum();}
                     }
                     // An infinite heel or toe height means that region had no vertex, so no
                     // difference is recorded and the maximum stays at 0 for this side.
@@ -100,18 +99,18 @@ namespace RalbeLor
                 sample.rear=Mathf.Min(sample.rear,depth);sample.front=Mathf.Max(sample.front,depth);
                 // The three tracked vertices fill fixed slots and stay null when absent. Their
                 // slot order matches the marker colours green, red and cyan.
-                if(point.renderer=="char1"&&point.vertexIndex==11519)sample.tracked[0]=point;
-                if(point.renderer=="char1"&&point.vertexIndex==11426)sample.tracked[1]=point;
-                if(point.renderer=="char1"&&point.vertexIndex==11520)sample.tracked[2]=point;
+                if(point.renderer=="char1"&&point.vertexIndex==SenaTrackedVertices[0])sample.tracked[0]=point;
+                if(point.renderer=="char1"&&point.vertexIndex==SenaTrackedVertices[1])sample.tracked[1]=point;
+                if(point.renderer=="char1"&&point.vertexIndex==SenaTrackedVertices[2])sample.tracked[2]=point;
             }
             sample.cutoff=Mathf.Lerp(sample.rear,sample.front,0.25f);
             for(int band=0;band<sample.bands.Length;band++){
                 // This builds ten bands, each 0.005 deep, centred on the cutoff. Band 0 covers
                 // [cutoff-0.025, cutoff-0.02), band 5 starts at the cutoff, and band 9 ends at
                 // cutoff+0.025.
-                var stage=new MeshyBoundaryBand{startDepth=sample.cutoff+(band-5)*0.005f,endDepth=sample.cutoff+(band-4)*0.005f};
-                foreach(MeshyBoundaryPoint point in sample.points)if(!(point.depth<stage.startDepth)&&!(point.depth>=stage.endDepth)){if(stage.count==0||point.worldPosition.y<stage.minimumY)stage.minimumY=point.worldPosition.y;stage.count++;if(point.worldPosition.y<=0.025f)stage.lowCount++;}
-                sample.bands[band]=stage;
+                var bandSample=new MeshyBoundaryBand{startDepth=sample.cutoff+(band-5)*0.005f,endDepth=sample.cutoff+(band-4)*0.005f};
+                foreach(MeshyBoundaryPoint point in sample.points)if(!(point.depth<bandSample.startDepth)&&!(point.depth>=bandSample.endDepth)){if(bandSample.count==0||point.worldPosition.y<bandSample.minimumY)bandSample.minimumY=point.worldPosition.y;bandSample.count++;if(point.worldPosition.y<=0.025f)bandSample.lowCount++;}
+                sample.bands[band]=bandSample;
             }
             feetBoundarySamples[team]=sample;
         }
@@ -314,7 +313,7 @@ namespace RalbeLor
             BeginMatch();
             // One 60 Hz tick moves the match into Playing before the check and before any mode is
             // prepared.
-            simulation.Tick(1f/60f,default(PlayerCommand),false);
+            simulation.Tick(SimulationStep,default(PlayerCommand),false);
             MeshyCheck(simulation.Phase==MatchPhase.Playing,"fixture did not enter Playing phase");
             Directory.CreateDirectory(captureDirectory);
             hud.SetActive(false);

@@ -201,10 +201,10 @@ namespace RalbeLor
                 UpdateMeshySurfaceGpuQA();
                 return;
             }
-            const int stages = 19;
+            const int lastFullStage = 19;
             // Stage limits. Full mode runs stages 0-19, pilot mode 0-3 and roster mode 0-17,
             // counted on next = surfaceStage + 1.
-            if (surfaceStage >= (surfaceRosterMode ? 17 : surfacePilotMode ? 3 : stages) && !surfaceCapturePending)
+            if (surfaceStage >= (surfaceRosterMode ? 17 : surfacePilotMode ? 3 : lastFullStage) && !surfaceCapturePending)
                 return;
             // A stage starts only after the previous capture has finished and its 1.3 s gap set in
             // CaptureSurfaceStage has passed.

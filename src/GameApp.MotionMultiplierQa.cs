@@ -30,7 +30,7 @@ namespace RalbeLor
                 accumulator += dt;
                 // Fixed 60 Hz steps: a slow Update runs several, and leftover time stays in the
                 // accumulator. The run stops at 2100 steps, 35 s of simulated time.
-                while (accumulator >= 1f / 60f && motionFrame < 2100)
+                while (accumulator >= SimulationStep && motionFrame < 2100)
                 {
                     // From frame 660 the run splits into 180-frame recovery windows. For example,
                     // frame 1020 gives index 2 at window frame 0. With the 2100-frame cap that
@@ -75,7 +75,7 @@ namespace RalbeLor
                         // Runs before Tick, so the arena is handed the state from before this
                         // step.
                         arena.CaptureSimulationStep(simulation);
-                        simulation.Tick(1f / 60f, new PlayerCommand { Move = move, Pressed = press });
+                        simulation.Tick(SimulationStep, new PlayerCommand { Move = move, Pressed = press });
                         simulationSteps++;
                         foreach (MatchEvent matchEvent in simulation.Events)
                         {
@@ -86,7 +86,7 @@ namespace RalbeLor
                             if (matchEvent.Kind == MatchEventKind.Throw) motionReport.throws++;
                         }
                     }
-                    arena.Render(simulation, pause ? 0f : 1f / 60f, 1f);
+                    arena.Render(simulation, pause ? 0f : SimulationStep, 1f);
                     Vector3 motion = arena.SampleAthleteMotion(1);
                     SampleMotionFeet(recoveryIndex);
                     if (float.IsNaN(motion.x) || float.IsNaN(motion.y) || float.IsNaN(motion.z)
@@ -155,7 +155,7 @@ namespace RalbeLor
                     if (motionFrame == 510) motionReport.resetHeading = motion.z;
 
                     motionFrame++;
-                    accumulator -= 1f / 60f;
+                    accumulator -= SimulationStep;
                 }
             }
 
@@ -303,7 +303,7 @@ namespace RalbeLor
             else if (step.hold)
             {
                 // Hold runs 20 idle ticks without moving the ball; the levels must not change.
-                for (int tick = 0; tick < 20; tick++) simulation.Tick(1f / 60f, default);
+                for (int tick = 0; tick < 20; tick++) simulation.Tick(SimulationStep, default);
             }
             else
             {
@@ -321,7 +321,7 @@ namespace RalbeLor
                 simulation.Ball.PickupLock = 2f;
                 for (int tick = 0; tick < 30; tick++)
                 {
-                    simulation.Tick(1f / 60f, default);
+                    simulation.Tick(SimulationStep, default);
                     if (simulation.Ball.Position.y - center.y >= 0.65f) break;
                 }
                 simulation.Ball.Velocity = Vector2.zero;
@@ -346,9 +346,8 @@ namespace RalbeLor
                 events = new List<MultiplierContestEvent>()
             };
             int observedEvents = 0;
-            foreach (MatchEvent source in simulation.Events)
+            foreach (MatchEvent matchEvent in simulation.Events)
             {
-                MatchEvent matchEvent = source;
                 arena.HandleEvent(matchEvent);
                 sound.Play(matchEvent);
                 ShowEvent(matchEvent);
@@ -400,7 +399,7 @@ namespace RalbeLor
             simulation.Ball.Height = 0.16f;
             simulation.Ball.High = false;
             simulation.Ball.PickupLock = 2f;
-            for (int tick = 0; tick < 20; tick++) simulation.Tick(1f / 60f, default);
+            for (int tick = 0; tick < 20; tick++) simulation.Tick(SimulationStep, default);
         }
 
         /// <summary>
@@ -498,7 +497,7 @@ namespace RalbeLor
         private void StartPassageCase(int index)
         {
             simulation.StartMatch(1);
-            simulation.Tick(1f / 60f, default);
+            simulation.Tick(SimulationStep, default);
             foreach (PlayerState player in simulation.Players)
             {
                 player.Position = new Vector2(player.Team == 0 ? -10f : 10f, (player.Role - 4) * 3f);
@@ -549,7 +548,7 @@ namespace RalbeLor
                 passer.HasBall = true;
                 simulation.Ball.Owner = passer.Id;
                 simulation.Ball.Velocity = Vector2.zero;
-                simulation.Tick(1f / 60f, default);
+                simulation.Tick(SimulationStep, default);
             }
             // Only cases 0-2 expect a change. Case 1 drains team 0 from 1 to 0, and cases 0 and 2
             // drain team 1 from 1 to 0, so case 0 goes 0/1 to 0/0. Cases 3-5 keep their start
@@ -595,7 +594,7 @@ namespace RalbeLor
                 }
                 arena.CaptureSimulationStep(simulation);
                 PlayerCommand command = new PlayerCommand { Pressed = passageIndex == 0 && passageTick == 0, Move = passageIndex == 0 && passageTick == 0 ? Vector2.up : Vector2.zero };
-                simulation.Tick(1f / 60f, command);
+                simulation.Tick(SimulationStep, command);
                 passageTick++;
                 simulationSteps++;
                 foreach (MatchEvent matchEvent in simulation.Events)

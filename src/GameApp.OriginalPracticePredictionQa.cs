@@ -8,13 +8,13 @@ namespace RalbeLor {
 public sealed partial class GameApp : MonoBehaviour {
  void PrepareOriginalScenario() {
   simulation.StartMatch(1);
-  simulation.Tick(1/60f,new PlayerCommand(),false);
+  simulation.Tick(SimulationStep,new PlayerCommand(),false);
   // Every athlete is parked in a column at x = ±7 and stunned, so that only the chosen actor acts.
   foreach(PlayerState p in simulation.Players){p.Position=new Vector2(p.Team==0?-7:7,-10+p.Role*2.5f);p.Action=PlayerAction.Stunned;p.Recovery=100;p.Velocity=Vector2.zero;p.HasBall=false;}
   originalActor=originalSlot<3?5:originalSlot==5?1:0;originalOrigin=originalSlot<3?Vector2.zero:originalSlot==5?new Vector2(-3,-5):new Vector2(0,-15.375f);var actor=simulation.Players[originalActor];actor.Position=originalOrigin;actor.Action=PlayerAction.Idle;actor.Recovery=0;actor.Facing=Vector2.left;
   // PickupLock 100 keeps the ball from being picked up during the settling tick below. Slots 3 and
   // 4 clear it afterwards so the catch can happen.
-  simulation.Ball.Owner=originalSlot<3?originalActor:-1;actor.HasBall=originalSlot<3;simulation.Ball.Position=actor.Position;simulation.Ball.Velocity=Vector2.zero;simulation.Ball.Height=originalSlot<3?1:0.16f;simulation.Ball.PickupLock=100;simulation.Tick(1/60f,new PlayerCommand(),false);
+  simulation.Ball.Owner=originalSlot<3?originalActor:-1;actor.HasBall=originalSlot<3;simulation.Ball.Position=actor.Position;simulation.Ball.Velocity=Vector2.zero;simulation.Ball.Height=originalSlot<3?1:0.16f;simulation.Ball.PickupLock=100;simulation.Tick(SimulationStep,new PlayerCommand(),false);
   if(originalSlot<3)actor.Velocity=Vector2.left*2;
   else if(originalSlot==5){simulation.Ball.Position=new Vector2(0,-5);simulation.Ball.Velocity=Vector2.up*15;}
   else if(originalSlot<5){float side=originalSlot==3?1:-1;simulation.Ball.Position=actor.Position+new Vector2(side*1.1f,1.1f);simulation.Ball.Velocity=Vector2.down*15;simulation.Ball.PickupLock=0;}
@@ -24,7 +24,7 @@ public sealed partial class GameApp : MonoBehaviour {
   var move=originalSlot==2?Vector2.one:originalSlot==4?Vector2.left:originalSlot==5?Vector2.zero:originalSlot==6?Vector2.up:Vector2.right;
   // Slot 5 is the only tick run with the last flag set. simulationSteps counts the three ticks run
   // in this method.
-  simulation.Tick(1/60f,new PlayerCommand{Move=move,Pressed=originalSlot<5,Held=originalSlot<3},originalSlot==5);simulationSteps+=3;
+  simulation.Tick(SimulationStep,new PlayerCommand{Move=move,Pressed=originalSlot<5,Held=originalSlot<3},originalSlot==5);simulationSteps+=3;
   // Slot 5 passes on this single tick alone: the actor's upward speed must exceed 0.8 with no move
   // input.
   originalLedBall=originalSlot==5&&actor.Velocity.y>0.8f;originalStayedInArea=true;
@@ -40,11 +40,11 @@ public sealed partial class GameApp : MonoBehaviour {
    float recordAt=originalSlot==6?1.75f:0.30f;
    if(originalStepTime<recordAt){
    accumulator+=dt;
-   while(accumulator>=1/60f&&originalStepTime<recordAt){
+   while(accumulator>=SimulationStep&&originalStepTime<recordAt){
     arena.CaptureSimulationStep(simulation);
     // Slot 6 moves up for the first 0.75 s (45 steps) and then turns right.
     Vector2 move=originalSlot<3?Vector2.up:originalSlot==6?(originalStepTime<0.75f?Vector2.up:Vector2.right):Vector2.zero;
-    simulation.Tick(1/60f,new PlayerCommand{Move=move,Held=originalSlot==1},originalSlot==5);simulationSteps++;originalFrames++;originalStepTime+=1/60f;accumulator-=1/60f;
+    simulation.Tick(SimulationStep,new PlayerCommand{Move=move,Held=originalSlot==1},originalSlot==5);simulationSteps++;originalFrames++;originalStepTime+=SimulationStep;accumulator-=SimulationStep;
     if(originalSlot<3&&originalReleaseFrame==0&&simulation.Ball.Owner<0)originalReleaseFrame=originalFrames;
     // &= makes one step outside the box a permanent failure. The bounds hold the start point (0,
     // -15.375).
@@ -307,7 +307,7 @@ public sealed partial class GameApp : MonoBehaviour {
    // 240 frames long.
    if(testCase.catchTick<0){
     arena.CaptureSimulationStep(simulation);
-    simulation.Tick(1/60f,new PlayerCommand(),true);simulationSteps++;
+    simulation.Tick(SimulationStep,new PlayerCommand(),true);simulationSteps++;
     if(predictionTicks==0)testCase.firstVelocity=actor.Velocity;
     foreach(MatchEvent e in simulation.Events){
      arena.HandleEvent(e);sound.Play(e);ShowEvent(e);
@@ -322,7 +322,7 @@ public sealed partial class GameApp : MonoBehaviour {
                                               action=actor.Action.ToString(),owner=simulation.Ball.Owner});
    }
    predictionTicks++;
-   arena.Render(simulation,1/60f,1);UpdateHUD(1/60f);
+   arena.Render(simulation,SimulationStep,1);UpdateHUD(SimulationStep);
    if(predictionTicks==12)StartCoroutine(CapturePrediction("approach"));
    if(predictionTicks==240&&testCase.profile==24){
     PredictionCase comparison=predictionReport.cases[predictionCase-1];
@@ -371,11 +371,11 @@ public sealed partial class GameApp : MonoBehaviour {
    throw new InvalidOperationException("Roster QA career save must be directly inside captureDirectory.");
   CareerData initial=career.Data;
   // Requires a fresh save: season 1, round 0, zero coins, no save error, and no fixture played.
-  bool planted=initial.Season==1&&initial.Round==0&&career.Coins==0&&string.IsNullOrEmpty(career.SaveError);
-  foreach(LeagueFixture fixture in initial.Fixtures)planted&=!fixture.Played;
-  RosterToolsCheck(planted,"Isolated roster test save begins at season one, round zero and zero coins");
+  bool freshSave=initial.Season==1&&initial.Round==0&&career.Coins==0&&string.IsNullOrEmpty(career.SaveError);
+  foreach(LeagueFixture fixture in initial.Fixtures)freshSave&=!fixture.Played;
+  RosterToolsCheck(freshSave,"Isolated roster test save begins at season one, round zero and zero coins");
   // The check is recorded before throwing, so the report shows why the run stopped.
-  if(!planted)throw new InvalidOperationException("Fresh isolated roster QA career required.");
+  if(!freshSave)throw new InvalidOperationException("Fresh isolated roster QA career required.");
   // Hash and wallet are taken before the 200-coin grant. walletStartBalance is read after it.
   rosterToolsInitialHash=RosterToolsFileHash(rosterToolsSavePath);rosterToolsInitialWallet=wallet.Balance;
   career.AddCoins(200);

@@ -116,7 +116,7 @@ namespace RalbeLor
             if (step.hold)
             {
                 bool unwanted = false;
-                for (int i = 0; i < 24; i++) { simulation.Tick(0.016666668f, default, false); foreach (MatchEvent evt in simulation.Events) unwanted |= evt.Kind == MatchEventKind.Star; }
+                for (int i = 0; i < 24; i++) { simulation.Tick(SimulationStep, default, false); foreach (MatchEvent evt in simulation.Events) unwanted |= evt.Kind == MatchEventKind.Star; }
                 if (simulation.Score[0] != score0 || simulation.Score[1] != score1 || unwanted) StarCycleFail(step.id + " repeated while held");
             }
             else
@@ -125,7 +125,7 @@ namespace RalbeLor
                 // fresh rather than staying on the previous star.
                 StarCycleExitDevice();
                 simulation.Ball.Position = ArenaRules.StarPosition(step.owner, step.star); simulation.Ball.Velocity = Vector2.zero; simulation.Ball.Height = .16f; simulation.Ball.High = false;
-                simulation.Ball.LastTeam = step.team; simulation.Ball.PickupLock = 2f; simulation.Tick(0.016666668f, default, false);
+                simulation.Ball.LastTeam = step.team; simulation.Ball.PickupLock = 2f; simulation.Tick(SimulationStep, default, false);
                 // Expected points scale with the team multiplier as 2 × (1 + 0.5 × m) per star,
                 // and filling the fifth star adds 10 × (1 + 0.5 × m). With m = 2 for team 0 that
                 // gives 4 and then 20; with m = 1 for team 1 it gives 3 and then 15. The opponent
@@ -135,7 +135,7 @@ namespace RalbeLor
                 else if (step.team != step.owner && before[step.star]) expected.Add(-Mathf.Min(2, step.owner == 0 ? score0 : score1));
             }
             StarCycleCase item = new StarCycleCase { id = step.id, phase = simulation.Phase.ToString(), team = step.team, score0 = simulation.Score[0], score1 = simulation.Score[1], hud = eventText.text, stars0 = StarCycleFlags(0), stars1 = StarCycleFlags(1), events = new List<StarCycleEvent>() };
-            int changes = 0; foreach (MatchEvent source in simulation.Events) { MatchEvent evt = source; arena.HandleEvent(evt); sound.Play(evt); ShowEvent(evt); item.events.Add(new StarCycleEvent { kind = evt.Kind.ToString(), team = evt.Team, points = evt.Points }); if (evt.Kind == MatchEventKind.Star) { if (changes >= expected.Count || evt.Points != expected[changes] || evt.Team != step.owner) StarCycleFail(step.id + " event team/points"); changes++; } }
+            int changes = 0; foreach (MatchEvent evt in simulation.Events) { arena.HandleEvent(evt); sound.Play(evt); ShowEvent(evt); item.events.Add(new StarCycleEvent { kind = evt.Kind.ToString(), team = evt.Team, points = evt.Points }); if (evt.Kind == MatchEventKind.Star) { if (changes >= expected.Count || evt.Points != expected[changes] || evt.Team != step.owner) StarCycleFail(step.id + " event team/points"); changes++; } }
             if (changes != expected.Count) StarCycleFail(step.id + " event count");
             int e0 = score0, e1 = score1; foreach (int points in expected) { if (step.owner == 0) e0 += points; else e1 += points; }
             if (item.score0 != e0 || item.score1 != e1) StarCycleFail(step.id + " score");
@@ -157,7 +157,7 @@ namespace RalbeLor
         private void StarCycleExitDevice()
         {
             simulation.Ball.Position = Vector2.zero; simulation.Ball.Velocity = Vector2.zero; simulation.Ball.Height = .16f; simulation.Ball.High = false; simulation.Ball.PickupLock = 2f;
-            for (int i = 0; i < 20; i++) simulation.Tick(0.016666668f, default, false);
+            for (int i = 0; i < 20; i++) simulation.Tick(SimulationStep, default, false);
         }
         private bool[] StarCycleFlags(int team) { bool[] values = new bool[5]; for (int i = 0; i < 5; i++) values[i] = simulation.Stars[team, i]; return values; }
         private bool[] ReadStarCycleVisuals()
@@ -209,7 +209,7 @@ namespace RalbeLor
             simulation.StartMatch(1);
             // This is capped at 240 ticks, 4 s, so a stuck phase fails the check below instead of
             // hanging.
-            for (int safety = 0; safety < 240 && simulation.Phase != MatchPhase.Playing; safety++) simulation.Tick(0.016666668f, default, false);
+            for (int safety = 0; safety < 240 && simulation.Phase != MatchPhase.Playing; safety++) simulation.Tick(SimulationStep, default, false);
             MeshyCheck(simulation.Phase == MatchPhase.Playing, "tackle fixture did not enter Playing");
             foreach (PlayerState player in simulation.Players)
             {
@@ -259,17 +259,17 @@ namespace RalbeLor
             arena.CaptureSimulationStep(simulation);
             // Forward movement and the press happen only on the first tick; the rest of the case
             // runs on its own.
-            simulation.Tick(0.016666668f, new PlayerCommand { Pressed = tackleStep == 0, Move = tackleStep == 0 ? Vector2.up : Vector2.zero }, false); simulationSteps++;
+            simulation.Tick(SimulationStep, new PlayerCommand { Pressed = tackleStep == 0, Move = tackleStep == 0 ? Vector2.up : Vector2.zero }, false); simulationSteps++;
             tackleStep++;
             foreach (MatchEvent evt in simulation.Events)
             {
-                MatchEvent item = evt; test.events.Add(new TackleEvent { step = tackleStep, kind = item.Kind.ToString(), team = item.Team, position = item.Position, owner = simulation.Ball.Owner });
+                test.events.Add(new TackleEvent { step = tackleStep, kind = evt.Kind.ToString(), team = evt.Team, position = evt.Position, owner = simulation.Ball.Owner });
                 // A tackle counts only when it is a team 0 event, the defender is stunned and its
                 // health is below the starting value.
-                if (item.Kind == MatchEventKind.Tackle && item.Team == 0 && target.Action == PlayerAction.Stunned && target.Health < test.initialHealth) test.genuineHits++;
-                arena.HandleEvent(item);
+                if (evt.Kind == MatchEventKind.Tackle && evt.Team == 0 && target.Action == PlayerAction.Stunned && target.Health < test.initialHealth) test.genuineHits++;
+                arena.HandleEvent(evt);
             }
-            arena.Render(simulation, 0.016666668f, 1f); UpdateHUD(0.016666668f);
+            arena.Render(simulation, SimulationStep, 1f); UpdateHUD(SimulationStep);
             RecordTackleSample(test);
             if (test.genuineHits > 0 && !test.contactCaptured) { test.contactCaptured = true; CaptureTackle("contact"); }
             if (target.Action == PlayerAction.Stunned)
@@ -338,7 +338,7 @@ namespace RalbeLor
 
         private void PrepareTackleScenario()
         {
-            simulation.StartMatch(1); simulation.Tick(0.016666668f, default, false);
+            simulation.StartMatch(1); simulation.Tick(SimulationStep, default, false);
             foreach (PlayerState player in simulation.Players) { player.Position = new Vector2(player.Team == 0 ? -7 : 7, -14f + player.Role * 3f); player.Action = PlayerAction.Idle; player.Recovery = 100f; player.Velocity = Vector2.zero; player.HasBall = false; }
             // The profile is slot × 6 below slot 8, else 47 (slot 3 gives 18). Slot 0 uses limitY
             // −18.775, others 0. The attacker starts 2 units below that line, with player 10 on
@@ -346,12 +346,12 @@ namespace RalbeLor
             PlayerState attacker = simulation.Players[tackleSlot]; attacker.CharacterId = tackleSlot < 8 ? tackleSlot * 6 : 47; float limitY = tackleSlot == 0 ? -18.775f : 0f; attacker.Position = new Vector2(0f, limitY - 2f); attacker.Action = PlayerAction.Idle; attacker.Recovery = 0f; attacker.Facing = Vector2.down;
             PlayerState oppositeBack = simulation.Players[10]; oppositeBack.Position = new Vector2(0f, limitY); tackleOpponentStart = oppositeBack.Position; oppositeBack.Health = 100f;
             simulation.Ball.Owner = -1; simulation.Ball.Position = attacker.Position; simulation.Ball.Velocity = Vector2.zero; simulation.Ball.PickupLock = 100f;
-            simulation.Tick(0.016666668f, default, false);
+            simulation.Tick(SimulationStep, default, false);
             if (simulation.ActivePlayer != tackleSlot) Debug.LogError("STEEL_TACKLE_FAIL actor selection");
             simulation.Ball.Position = new Vector2(7f, 10f);
             arena.ResetInterpolation(simulation); arena.CaptureSimulationStep(simulation);
             // Three is added because this method ticks three times.
-            simulation.Tick(0.016666668f, new PlayerCommand { Pressed = true, Held = true }, false); simulationSteps += 3;
+            simulation.Tick(SimulationStep, new PlayerCommand { Pressed = true, Held = true }, false); simulationSteps += 3;
             // With no ball, a pressed and held command from a standing attacker must start a
             // Slide.
             if (simulation.ActivePlayer != tackleSlot || attacker.Action != PlayerAction.Slide) Debug.LogError("STEEL_TACKLE_FAIL standing command did not start selected actor");

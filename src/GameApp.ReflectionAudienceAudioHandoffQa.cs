@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System;
 using System.IO;
 using UnityEngine;
-using HDFrame = UnityEngine.Rendering.HighDefinition.FrameSettingsField;
 using HD = UnityEngine.Rendering.HighDefinition;
 
 namespace RalbeLor
@@ -29,7 +28,7 @@ namespace RalbeLor
             foreach (var item in reflectionAthleteLayers)
                 item.Key.gameObject.layer = item.Value;
             arena.GameCamera.GetComponent<HD.HDAdditionalCameraData>()
-                .renderingPathCustomFrameSettings.SetEnabled(HDFrame.SSR, originalCameraSsr);
+                .renderingPathCustomFrameSettings.SetEnabled(HD.FrameSettingsField.SSR, originalCameraSsr);
         }
 
         private void UpdateArenaReflectionQA(float dt)
@@ -56,7 +55,7 @@ namespace RalbeLor
                     foreach (var item in reflectionAthleteLayers)
                         item.Key.gameObject.layer = 10;
                     if (stage == 1 || stage == 3) arena.GameCamera.GetComponent<HD.HDAdditionalCameraData>()
-                        .renderingPathCustomFrameSettings.SetEnabled(HDFrame.SSR, false);
+                        .renderingPathCustomFrameSettings.SetEnabled(HD.FrameSettingsField.SSR, false);
                     // Athlete stages form a two by two grid: stages 1 and 3 turn camera SSR off,
                     // stages 2 and 3 drop layer 10 from the planar probe, and stage 0 keeps both
                     // paths.
@@ -116,7 +115,7 @@ namespace RalbeLor
                 athleteLayerVisible = (arena.GameCamera.cullingMask &
                     (1 << 10)) != 0,
                 cameraSsrOverride = data.renderingPathCustomFrameSettings
-                    .IsEnabled(HDFrame.SSR)});
+                    .IsEnabled(HD.FrameSettingsField.SSR)});
             ScreenCapture.CaptureScreenshot(Path.Combine(captureDirectory,
                 "reflection-" + (reflectionAthletes ? AthleteReflectionStates[stage]
                     : ReflectionStates[stage]) + ".png"));
@@ -365,7 +364,7 @@ namespace RalbeLor
             // Ticks at most 240 fixed 1/60 s steps, about 4 seconds, to get past kickoff into
             // play.
             for (int i = 0; i < 240 && simulation.Phase != MatchPhase.Playing; i++)
-                simulation.Tick(0.0166666675f, default);
+                simulation.Tick(SimulationStep, default);
             int scenario = handoffChain ? 20 + handoffCase : HasArgument("-qaBallHandoffPilot") ?
                 (new[] { 0, 6, 10, 18, 19 })[handoffCase] : handoffCase;
             // Scenarios 9 to 17 are played by team 1. Scenario 18 uses source 6 and scenario 19
@@ -390,17 +389,17 @@ namespace RalbeLor
                 player.Health = 100; player.HasBall = false; player.IsKeeper = false;
                 player.CharacterId = handoffOriginalIds[player.Id];
             }
-            var c = simulation.Players[carrier];
-            c.Position = carrierPos; c.CharacterId = HandoffSources[source];
-            c.Action = PlayerAction.Idle; c.Recovery = 0;
+            var carrierPlayer = simulation.Players[carrier];
+            carrierPlayer.Position = carrierPos; carrierPlayer.CharacterId = HandoffSources[source];
+            carrierPlayer.Action = PlayerAction.Idle; carrierPlayer.Recovery = 0;
             // Scenario 19 starts with a loose high ball 0.7 behind the carrier rising at 8 per
             // second, testing a jumping air catch. Other scenarios start with the ball held 0.43
             // ahead.
-            c.HasBall = scenario != 19;
-            var r = simulation.Players[receiver];
-            r.Position = carrierPos + direction * 3;
-            r.Action = PlayerAction.Idle; r.Recovery = handoffChain ? 0 : 10;
-            if (handoffChain) r.CharacterId = HandoffSources[source];
+            carrierPlayer.HasBall = scenario != 19;
+            var receiverPlayer = simulation.Players[receiver];
+            receiverPlayer.Position = carrierPos + direction * 3;
+            receiverPlayer.Action = PlayerAction.Idle; receiverPlayer.Recovery = handoffChain ? 0 : 10;
+            if (handoffChain) receiverPlayer.CharacterId = HandoffSources[source];
             if (team == 1)
             {
                 simulation.Players[5].Position = carrierPos + Vector2.right * 8;
@@ -421,8 +420,8 @@ namespace RalbeLor
             // first sample's deltas start from this pose.
             handoffSettleUntil = realTime + 1f; handoffPreviousBall = handoffBall.position;
             handoffPreviousOwner = simulation.Ball.Owner; handoffPreviousSelection = simulation.ActivePlayer;
-            handoffPreviousAction = (int)c.Action;
-            handoffReport.cases.Add(new HandoffCase { scenario = scenario, source = HandoffSources[source], team = team, receiver = receiver, receiverTeam = r.Team });
+            handoffPreviousAction = (int)carrierPlayer.Action;
+            handoffReport.cases.Add(new HandoffCase { scenario = scenario, source = HandoffSources[source], team = team, receiver = receiver, receiverTeam = receiverPlayer.Team });
         }
         /// <summary>
         /// The first 3 s render freely; then cases run one at a time, settling first and then
@@ -453,9 +452,9 @@ namespace RalbeLor
             var previousPosition = simulation.Ball.Position; float previousHeight = simulation.Ball.Height;
             int previousOwner = simulation.Ball.Owner;
             arena.CaptureSimulationStep(simulation);
-            // 0.0166666675f is 1/60 as a float. Pressing on step 0 starts the throw, and chain
+            // Pressing on step 0 starts the throw, and chain
             // cases stop moving after step 7.
-            simulation.Tick(0.0166666675f, new PlayerCommand { Pressed = handoffStep == 0 || jump, Held = handoffChain || record.scenario == 18,
+            simulation.Tick(SimulationStep, new PlayerCommand { Pressed = handoffStep == 0 || jump, Held = handoffChain || record.scenario == 18,
                 Move = handoffChain && handoffStep >= 7 || record.scenario == 19 ? Vector2.zero : direction });
             simulationSteps++;
             foreach (var item in simulation.Events)
@@ -465,7 +464,7 @@ namespace RalbeLor
                 arena.HandleEvent(item);
             }
             float renderAlpha = HasArgument("-qaBallHandoffHalfAlpha") ? .5f : 1f;
-            arena.Render(simulation, 1f / 60f, renderAlpha); UpdateHUD(1f / 60f);
+            arena.Render(simulation, SimulationStep, renderAlpha); UpdateHUD(SimulationStep);
             handoffStep++;
             var rendered = simulation.Ball.Position; float renderedHeight = simulation.Ball.Height;
             // The expected ball interpolates by renderAlpha only while the owner is unchanged and

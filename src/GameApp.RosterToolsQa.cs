@@ -92,14 +92,14 @@ namespace RalbeLor
                 // Slot 2 is selected first so that the offer and the exchange replace that member.
                 rosterButtons[2].onClick.Invoke(); rosterOfferNextButton.onClick.Invoke(); rosterToolsOfferId = rosterOfferId;
                 rosterToolsExchangeCost = career.ExchangeCost(2, rosterToolsOfferId);
-                SquadMember currentKeeper = career.Member(2);
+                SquadMember outgoing = career.Member(2);
                 // An eligible offer has a positive price, a valid ID, silhouette other than 3, and
                 // is not the current holder of slot 2. The loop below also requires that it is in
                 // none of the twelve slots.
-                bool returnedEligible = rosterToolsExchangeCost > 0 && rosterToolsOfferId >= 0 && rosterToolsOfferId != currentKeeper.CharacterId && CharacterRoster.Get(rosterToolsOfferId).Silhouette != 3;
+                bool returnedEligible = rosterToolsExchangeCost > 0 && rosterToolsOfferId >= 0 && rosterToolsOfferId != outgoing.CharacterId && CharacterRoster.Get(rosterToolsOfferId).Silhouette != 3;
                 for (int member = 0; member < 12; member++) returnedEligible &= career.Member(member).CharacterId != rosterToolsOfferId;
                 RosterToolsCheck(returnedEligible && rosterExchangeButton.interactable, "Next-offer button returns eligible unowned field player with affordable positive price");
-                RosterToolsCheck(rosterOfferText.text.Contains(CharacterRoster.Get(rosterToolsOfferId).Name) && rosterOfferText.text.Contains("TRAINING 0/5") && rosterOfferText.text.Contains(CharacterRoster.Get(currentKeeper.CharacterId).Name), "Transfer offer names incoming athlete, zero training and outgoing athlete");
+                RosterToolsCheck(rosterOfferText.text.Contains(CharacterRoster.Get(rosterToolsOfferId).Name) && rosterOfferText.text.Contains("TRAINING 0/5") && rosterOfferText.text.Contains(CharacterRoster.Get(outgoing.CharacterId).Name), "Transfer offer names incoming athlete, zero training and outgoing athlete");
                 CheckRosterLayout("roster-offer");
                 rosterToolsStage = 10; rosterToolsNextAction = realTime + 0.65f; return;
             }

@@ -244,13 +244,13 @@ namespace RalbeLor
         /// RestoreSurfaceMaterials. An athlete's skins share one team material, so its base colour
         /// map and tiling become the unlit map.
         /// </summary>
-        void SetSurfaceUnlit(int actor)
+        void SetSurfaceUnlit(int actorId)
         {
             RestoreSurfaceMaterials();
-            MeshyMatchAthlete target;
-            if (!arena.TryGetMeshyActor(actor, out target))
+            MeshyMatchAthlete actor;
+            if (!arena.TryGetMeshyActor(actorId, out actor))
             {
-                SurfaceFail("missing unlit actor " + actor);
+                SurfaceFail("missing unlit actor " + actorId);
                 return;
             }
             if (surfaceUnlit == null)
@@ -260,7 +260,7 @@ namespace RalbeLor
                 if (surfaceUnlit.HasProperty("_UnlitColor"))
                     surfaceUnlit.SetColor("_UnlitColor", Color.white);
             }
-            surfaceSelectedRenderers = target.VisualRoot.GetComponentsInChildren<SkinnedMeshRenderer>(true);
+            surfaceSelectedRenderers = actor.VisualRoot.GetComponentsInChildren<SkinnedMeshRenderer>(true);
             surfaceOriginalMaterials = new Material[surfaceSelectedRenderers.Length];
             for (int i = 0; i < surfaceSelectedRenderers.Length; i++)
             {
@@ -476,7 +476,7 @@ namespace RalbeLor
             // Ticks until the match is in play (one tick after the ready phase), so no later
             // kickoff resets the staged positions.
             for (int i = 0; i < 240 && simulation.Phase != MatchPhase.Playing; i++)
-                simulation.Tick(1f / 60f, default(PlayerCommand), false);
+                simulation.Tick(SimulationStep, default(PlayerCommand), false);
             foreach (PlayerState player in simulation.Players)
             {
                 // Keepers wait in their own box, the others along the side lines 3 apart.

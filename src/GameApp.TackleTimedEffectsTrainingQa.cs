@@ -27,16 +27,16 @@ namespace RalbeLor
                     accumulator += dt;
                     // The step loop stops at 1.65 s even if accumulated time remains. A long frame
                     // can run several ticks at once and jump over a checkpoint window.
-                    while (accumulator >= 1f / 60f && tackleStepTime < 1.65f)
+                    while (accumulator >= SimulationStep && tackleStepTime < 1.65f)
                     {
                         // Captured before Tick, so the arena holds the state from before the step.
                         arena.CaptureSimulationStep(simulation);
-                        simulation.Tick(1f / 60f,
+                        simulation.Tick(SimulationStep,
                             new PlayerCommand { Held = true },
                             false);
                         simulationSteps++;
-                        tackleStepTime += 1f / 60f;
-                        accumulator -= 1f / 60f;
+                        tackleStepTime += SimulationStep;
+                        accumulator -= SimulationStep;
                         // Events are counted per tick. A cycle passes only if exactly one Tackle
                         // event occurs.
                         foreach (MatchEvent evt in simulation.Events)
@@ -55,11 +55,11 @@ namespace RalbeLor
             // Slot 0 shifts the camera and its target by -18.775 on z.
             arena.Render(simulation, dt, 1f);
             Camera camera = arena.GameCamera;
-            float xOffset = tackleSlot == 0 ? -18.775f : 0f;
+            float zOffset = tackleSlot == 0 ? -18.775f : 0f;
             camera.transform.position = new Vector3(4.5f, 5.8f,
-                xOffset - 6.5f);
+                zOffset - 6.5f);
             camera.transform.LookAt(new Vector3(0f, 0.5f,
-                xOffset - 0.6f));
+                zOffset - 0.6f));
             UpdateHUD(dt);
             // Feet are sampled only while the tackler is in Slide or Strike. A cycle where neither
             // action happens leaves activeFootSamples at 0 and fails.
@@ -173,21 +173,21 @@ namespace RalbeLor
 
         void SampleTackleFeet()
         {
-            ArenaView.FootSample foot = arena.SampleAthleteFoot(
+            ArenaView.FootSample leftFoot = arena.SampleAthleteFoot(
                 tackleSlot, true);
-            ArenaView.FootSample trailingFoot = arena.SampleAthleteFoot(
+            ArenaView.FootSample rightFoot = arena.SampleAthleteFoot(
                 tackleSlot, false);
             // Counted before the finiteness check, so a non-finite sample is active but never
             // grounded and also fails the equality test.
             tackleReport.activeFootSamples[tackleSlot]++;
-            if (!FiniteFoot(foot) || !FiniteFoot(trailingFoot))
+            if (!FiniteFoot(leftFoot) || !FiniteFoot(rightFoot))
             {
                 tackleReport.finiteFeet[tackleSlot] = false;
                 Debug.LogError("STEEL_TACKLE_FAIL non-finite foot slot=" + tackleSlot);
                 return;
             }
-            float lowest = Mathf.Min(foot.soleWorld.y, trailingFoot.soleWorld.y);
-            float highest = Mathf.Max(foot.soleWorld.y, trailingFoot.soleWorld.y);
+            float lowest = Mathf.Min(leftFoot.soleWorld.y, rightFoot.soleWorld.y);
+            float highest = Mathf.Max(leftFoot.soleWorld.y, rightFoot.soleWorld.y);
             // The first sample seeds the minimum so an earlier stored value cannot undercut it.
             tackleReport.minimumSoleHeight[tackleSlot] =
                 tackleReport.activeFootSamples[tackleSlot] == 1 ? lowest :
@@ -195,9 +195,9 @@ namespace RalbeLor
             tackleReport.maximumSoleHeight[tackleSlot] = Mathf.Max(
                 tackleReport.maximumSoleHeight[tackleSlot], highest);
             // Grounded means both soles are within 0.02 of height 0 and both report planted.
-            if (Mathf.Abs(foot.soleWorld.y) <= 0.02f &&
-                Mathf.Abs(trailingFoot.soleWorld.y) <= 0.02f &&
-                foot.planted && trailingFoot.planted)
+            if (Mathf.Abs(leftFoot.soleWorld.y) <= 0.02f &&
+                Mathf.Abs(rightFoot.soleWorld.y) <= 0.02f &&
+                leftFoot.planted && rightFoot.planted)
                 tackleReport.groundedFootSamples[tackleSlot]++;
         }
 

@@ -300,7 +300,7 @@ namespace RalbeLor
                 Move = feedbackCase == 7 ? UnityEngine.Vector2.right : UnityEngine.Vector2.up
             };
             arena.CaptureSimulationStep(simulation);
-            simulation.Tick(1f / 60f, command, false);
+            simulation.Tick(SimulationStep, command, false);
             simulationSteps++;
             feedbackStep++;
             foreach (var ev in simulation.Events)
@@ -311,8 +311,8 @@ namespace RalbeLor
                 if (ev.Kind == MatchEventKind.Bounce) { shot.bounces++; shot.bounceHeight = simulation.Ball.Height; }
                 arena.HandleEvent(ev);
             }
-            arena.Render(simulation, 1f / 60f, 1f);
-            UpdateHUD(1f / 60f);
+            arena.Render(simulation, SimulationStep, 1f);
+            UpdateHUD(SimulationStep);
             shot.samples.Add(new FeedbackShotSample
             {
                 step = feedbackStep,
@@ -344,7 +344,7 @@ namespace RalbeLor
             feedbackStep = 0;
             simulation.StartMatch(1);
             for (int settle = 0; settle < 240 && simulation.Phase != MatchPhase.Playing; settle++)
-                simulation.Tick(1f / 60f, default(PlayerCommand), false);
+                simulation.Tick(SimulationStep, default(PlayerCommand), false);
             foreach (var member in simulation.Players)
             {
                 // Everyone is moved to x = ±10, rows 4 units apart by role, and stunned for 20 so
@@ -358,11 +358,11 @@ namespace RalbeLor
             }
             // Cases 0–5 come in pairs at 3, 6 and 9: case 2 and case 3 use 6. Case 6 uses 23.4,
             // which puts the thrower at y = 0. Case 7 uses 3 with a sideways facing.
-            float distance = feedbackCase < 6 ? new[] { 3f, 6f, 9f }[feedbackCase / 2] : feedbackCase == 6 ? 23.4f : 3f;
+            float distance = feedbackCase < 6 ? new[] { 3f, 6f, 9f }[feedbackCase / 2] : feedbackCase == 6 ? ArenaRules.HalfLength : 3f;
             var player = simulation.Players[5];
             // Character 18 is forced for every shot and restored in FinishUserFeedbackQA.
             player.CharacterId = 18;
-            player.Position = new UnityEngine.Vector2(0f, 23.4f - distance);
+            player.Position = new UnityEngine.Vector2(0f, ArenaRules.HalfLength - distance);
             player.Facing = feedbackCase == 7 ? UnityEngine.Vector2.right : UnityEngine.Vector2.up;
             player.Action = PlayerAction.Idle;
             player.Recovery = 0f;
@@ -401,18 +401,18 @@ namespace RalbeLor
                     MeshyCheck(feedbackReport.shots[i].goals == 1 && feedbackReport.shots[i].bounces == 0 && !feedbackReport.shots[i].highRelease, "near-goal tap/held throw did not score cleanly " + i);
                 MeshyCheck(feedbackReport.shots[6].highRelease && feedbackReport.shots[7].highRelease, "midfield/sideways lob changed");
                 MeshyCheck(feedbackReport.athletes.Count == 18, "missing athlete appearance audit");
-                var initialFirstPortraits = new HashSet<int>();
+                var ravenSources = new HashSet<int>();
                 foreach (var athlete in feedbackReport.athletes)
                 {
                     // Team 0 sources go into a set. Nine entries mean no source repeats among the
                     // nine team-0 athletes.
-                    if (athlete.team == 0) initialFirstPortraits.Add(athlete.source);
+                    if (athlete.team == 0) ravenSources.Add(athlete.source);
                     MeshyCheck(athlete.baseColor == UnityEngine.Color.white &&
                         athlete.cueReady && athlete.cuePoints == 20 && UnityEngine.Mathf.Abs(athlete.cueRadius - 0.31f) < 0.001f && athlete.cueWidth == 0.04f, "metal/team cue binding regression");
                     // Team 0 cues must be bluer than red, the other team redder than blue.
                     MeshyCheck(athlete.team == 0 ? athlete.cueColor.b > athlete.cueColor.r : athlete.cueColor.r > athlete.cueColor.b, "wrong team floor cue color");
                 }
-                MeshyCheck(initialFirstPortraits.Count == 9, "initial Ravens do not use nine different sources");
+                MeshyCheck(ravenSources.Count == 9, "initial Ravens do not use nine different sources");
                 arena.SetShowcase(true);
                 arena.Render(simulation, 0f, 1f);
                 for (int i = 0; i < 18; i++)
@@ -502,10 +502,10 @@ namespace RalbeLor
             Label(actions, "WECHSEL & TRANSFER", new UnityEngine.Vector2(18f, -16f), new UnityEngine.Vector2(394f, 32f), 21, CareerAccent, UnityEngine.FontStyle.Bold);
             for (int reserve = 0; reserve < 3; reserve++)
             {
-                int ready = reserve;
+                int reserveSlot = reserve;
                 rosterSwapButtons[reserve] = CareerButton(actions, "", new UnityEngine.Vector2(18f, -64f - reserve * 48f), new UnityEngine.Vector2(394f, 40f), () =>
                 {
-                    if (career.TrySwap(rosterSlot, ready, out string swapMessage)) careerMessage.text = "Aufstellung gewechselt und gespeichert. Werte bleiben beim Athleten.";
+                    if (career.TrySwap(rosterSlot, reserveSlot, out string swapMessage)) careerMessage.text = "Aufstellung gewechselt und gespeichert. Werte bleiben beim Athleten.";
                     else careerMessage.text = swapMessage;
                     rosterOfferId = -1;
                     RefreshRosterManagement();
@@ -558,9 +558,9 @@ namespace RalbeLor
         /// </summary>
         private void AdvanceRosterOffer()
         {
-            for (int guard = 0; guard < 48; guard++)
+            for (int guard = 0; guard < CharacterRoster.Count; guard++)
             {
-                rosterOfferId = (rosterOfferId + 1) % 48;
+                rosterOfferId = (rosterOfferId + 1) % CharacterRoster.Count;
                 if (career.ExchangeCost(rosterSlot, rosterOfferId) >= 0) return;
             }
             rosterOfferId = -1;

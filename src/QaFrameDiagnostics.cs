@@ -92,9 +92,9 @@ namespace RalbeLor
 
         bool InitializeProfilers()
         {
-            var descriptions = new List<ProfilerRecorderHandle>();
-            ProfilerRecorderHandle.GetAvailable(descriptions);
-            if (descriptions.Count == 0)
+            var handles = new List<ProfilerRecorderHandle>();
+            ProfilerRecorderHandle.GetAvailable(handles);
+            if (handles.Count == 0)
             {
                 // The two extra slots hold the prefix groups "Input.*" and "Gfx.*".
                 unavailableProfilerMarkers = new string[RequestedMarkers.Length + 2];
@@ -106,9 +106,9 @@ namespace RalbeLor
             var selected = new List<Marker>(MaxProfilerMarkers);
             var unavailable = new List<string>();
             for (var request = 0; request < RequestedMarkers.Length; ++request)
-                if (!AddAvailable(descriptions, selected, RequestedMarkers[request], false)) unavailable.Add(RequestedMarkers[request]);
-            if (!AddAvailable(descriptions, selected, "Input.", true)) unavailable.Add("Input.*");
-            if (!AddAvailable(descriptions, selected, "Gfx.", true)) unavailable.Add("Gfx.*");
+                if (!AddAvailable(handles, selected, RequestedMarkers[request], false)) unavailable.Add(RequestedMarkers[request]);
+            if (!AddAvailable(handles, selected, "Input.", true)) unavailable.Add("Input.*");
+            if (!AddAvailable(handles, selected, "Gfx.", true)) unavailable.Add("Gfx.*");
             markers = selected.ToArray();
             unavailableProfilerMarkers = unavailable.ToArray();
             return true;

@@ -39,8 +39,8 @@ namespace RalbeLor
         static void Attach()
         {
             if (Array.IndexOf(Environment.GetCommandLineArgs(), "-qaHalftimeLocomotion") < 0) return;
-            var qa = UnityEngine.Object.FindFirstObjectByType<GameApp>();
-            if (qa != null) qa.gameObject.AddComponent<QaHalftimeLocomotion>();
+            var app = UnityEngine.Object.FindFirstObjectByType<GameApp>();
+            if (app != null) app.gameObject.AddComponent<QaHalftimeLocomotion>();
         }
 
         IEnumerator Start()

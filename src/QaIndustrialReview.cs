@@ -451,10 +451,10 @@ public sealed class QaIndustrialReview : MonoBehaviour {
             Text text = b.GetComponentInChildren<Text>(); if (text == null || string.IsNullOrEmpty(text.text)) continue;
             report.buttonLayoutSamples++;
             float renderedHeight = text.preferredHeight, renderedWidth = text.preferredWidth;
-            Rect buttonRect = text.rectTransform.rect;
+            Rect textRect = text.rectTransform.rect;
             report.maximumButtonTextHeight = Mathf.Max(report.maximumButtonTextHeight, renderedHeight);
-            report.minimumButtonTextClearance = Mathf.Min(report.minimumButtonTextClearance, buttonRect.height - renderedHeight);
-            Check(renderedHeight <= buttonRect.height + 1f && renderedWidth <= buttonRect.width + 1f,
+            report.minimumButtonTextClearance = Mathf.Min(report.minimumButtonTextClearance, textRect.height - renderedHeight);
+            Check(renderedHeight <= textRect.height + 1f && renderedWidth <= textRect.width + 1f,
                 "Button text fits " + page + " / " + b.name);
         }
         // The HUD checks below only apply while a match HUD is showing.
@@ -788,8 +788,8 @@ public sealed class QaIndustrialReview : MonoBehaviour {
             bool shouldCull = t.position.z < 0f;
             // A layer inside the camera culling mask is rendered, so this is true when the wall is
             // drawn. The near wall (z < 0) must be outside the mask and the far wall inside it.
-            bool isCulled = (arena.GameCamera.cullingMask & (1 << t.gameObject.layer)) != 0;
-            Check(isCulled != shouldCull, shouldCull ? "Near end wall is a camera cutaway" : "Far end wall remains visible");
+            bool isRendered = (arena.GameCamera.cullingMask & (1 << t.gameObject.layer)) != 0;
+            Check(isRendered != shouldCull, shouldCull ? "Near end wall is a camera cutaway" : "Far end wall remains visible");
             Check(t.GetComponentsInChildren<Collider>().Length == 0, "Decorative enclosure has no physics colliders");
         }
         foreach (string serviceName in new[] { "Goal service top strap", "Goal top bolt socket", "Goal top bolt cap", "Goal service clamp bolt socket" }) {
@@ -829,7 +829,7 @@ public sealed class QaIndustrialReview : MonoBehaviour {
                 armorToHousingGap = Mathf.Min(armorToHousingGap, Mathf.Abs(housingInnerX - armorOuterX));
             }
             Check(armorToHousingGap <= .04f, "Actual rendered goal armor and service housing join within four centimeters");
-            float frontSurfaceZ = float.MaxValue, armorSurfaceZ = 0f;
+            float frontSurfaceX = float.MaxValue, armorSurfaceX = 0f;
             // If ArenaView has no goalHousingMesh field, or it holds null, the housing is measured
             // with industrialPanelMesh instead.
             Mesh serviceMesh = (Mesh)typeof(ArenaView).GetField("goalHousingMesh", Private)?.GetValue(arena) ??
@@ -838,13 +838,13 @@ public sealed class QaIndustrialReview : MonoBehaviour {
             // gives the innermost surface, which is compared with the outermost armor surface
             // below.
             foreach (Vector3 v in serviceMesh.vertices) if (Mathf.Abs(v.z) >= .499f)
-                frontSurfaceZ = Mathf.Min(frontSurfaceZ, Mathf.Abs(housing.TransformPoint(v).x));
+                frontSurfaceX = Mathf.Min(frontSurfaceX, Mathf.Abs(housing.TransformPoint(v).x));
             foreach (MeshFilter armor in arena.GetComponentsInChildren<MeshFilter>()) if (armor.name == "Goal side armor" &&
                 Mathf.Sign(armor.transform.position.x) == Mathf.Sign(housing.position.x) && Mathf.Sign(armor.transform.position.z) == Mathf.Sign(housing.position.z)) {
                 foreach (Vector3 v in armor.sharedMesh.vertices) if (Mathf.Abs(v.z) >= .499f)
-                    armorSurfaceZ = Mathf.Max(armorSurfaceZ, Mathf.Abs(armor.transform.TransformPoint(v).x));
+                    armorSurfaceX = Mathf.Max(armorSurfaceX, Mathf.Abs(armor.transform.TransformPoint(v).x));
             }
-            float frontToArmorGap = frontSurfaceZ - armorSurfaceZ;
+            float frontToArmorGap = frontSurfaceX - armorSurfaceX;
             Check(frontToArmorGap <= .005f && frontToArmorGap >= -.12f, "Actual front/back surface joins goal armor without beveled opening: " + frontToArmorGap.ToString("F4"));
             Vector3[] vertices = serviceMesh.vertices; int[] triangles = serviceMesh.triangles;
             Vector2[] uv = serviceMesh.uv; Vector3[] normals = serviceMesh.normals;
@@ -1030,8 +1030,8 @@ public sealed class QaIndustrialReview : MonoBehaviour {
         report.normalSteps = Read<int>("simulationSteps") - before;
         Check(report.normalSteps > 600 && sim.RemainingSeconds < 90, "Actual normal match advances before display fixtures");
         yield return Screen("match-moving");
-        RawImage portraitMaterialOwner = Read<RawImage>("selectedAthletePortrait");
-        Check(portraitMaterialOwner.texture == atlas && portraitMaterialOwner.material == portraitMaterial, "Match portrait also uses separate cutout");
+        RawImage matchPortrait = Read<RawImage>("selectedAthletePortrait");
+        Check(matchPortrait.texture == atlas && matchPortrait.material == portraitMaterial, "Match portrait also uses separate cutout");
         Call("TogglePause");
         yield return MenuFocusStates(Read<GameObject>("pause"), "pause");
         Read<GameObject>("pause").SetActive(false);

@@ -83,10 +83,10 @@ namespace RalbeLor.MeshyTeam
             // or overwritten result can remain incomplete but can never pass.
             foreach (Character character in Characters)
             {
-                Animator record = character.Model.GetComponent<Animator>();
+                Animator modelAnimator = character.Model.GetComponent<Animator>();
                 poses[character.Name] = new PoseResult
                 {
-                    name = character.Name, human = record && record.isHuman
+                    name = character.Name, human = modelAnimator && modelAnimator.isHuman
                 };
             }
             var instances = 0;
@@ -211,15 +211,15 @@ namespace RalbeLor.MeshyTeam
             {
                 // Strips the " N" suffix to recover the Name key. Using the last space keeps names
                 // with spaces whole, so "Blue Keeper 7" becomes "Blue Keeper".
-                string name = animator.transform.name.Substring(0, animator.transform.name.LastIndexOf(' '));
-                PoseResult pose = poses[name];
+                string characterName = animator.transform.name.Substring(0, animator.transform.name.LastIndexOf(' '));
+                PoseResult pose = poses[characterName];
                 Transform knee = animator.GetBoneTransform(HumanBodyBones.LeftLowerLeg);
                 bool finite = true;
                 foreach (HumanBodyBones bone in SampledBones) {
-                    Transform transform = animator.GetBoneTransform(bone);
+                    Transform boneTransform = animator.GetBoneTransform(bone);
                     // A missing bone marks the pose non-finite. Because the knee is one of these
                     // bones, this also keeps a null knee from being read.
-                    if (transform == null || !Finite(transform.position) || !Finite(transform.rotation)) finite = false;
+                    if (boneTransform == null || !Finite(boneTransform.position) || !Finite(boneTransform.rotation)) finite = false;
                 }
                 pose.samples++;
                 // Once false, finite stays false for the rest of the run.
