@@ -102,7 +102,7 @@ namespace UnityEngine
         static bool Walk(Transform t, bool includeInactive, Func<Component, bool> visit)
         {
             // The starting object is always searched; below it, inactive objects are skipped (the game
-            // reads the Texts of a page right after hiding it, GameApp.CareerLeagueAndTraining.cs:195).
+            // reads the Texts of a page right after hiding it, GameApp.CareerLeagueAndTraining.cs:194).
             foreach (var c in t.go.components.ToArray()) if (!c.destroyed && visit(c)) return true;
             foreach (var ch in t.children.ToArray()) if (!ch.destroyed && (includeInactive || ch.go.activeSelf) && Walk(ch, includeInactive, visit)) return true;
             return false;
