@@ -172,8 +172,7 @@ namespace RalbeLor.MeshyTeam
             // without one gets no close-up.
             for (var index = 0; index < Characters.Length; index++) {
                 string characterName = Characters[index].Name;
-                Animator close = animators.Find(candidate =>
-                    candidate.transform.name.Substring(0, candidate.transform.name.LastIndexOf(' ')) == characterName);
+                Animator close = animators.Find(candidate => CharacterName(candidate) == characterName);
                 if (close == null) continue;
                 close.gameObject.SetActive(true);
                 Vector3 target = close.transform.position;
@@ -209,9 +208,7 @@ namespace RalbeLor.MeshyTeam
             nextSample += 0.1f;
             foreach (Animator animator in animators)
             {
-                // Strips the " N" suffix to recover the Name key. Using the last space keeps names
-                // with spaces whole, so "Blue Keeper 7" becomes "Blue Keeper".
-                string characterName = animator.transform.name.Substring(0, animator.transform.name.LastIndexOf(' '));
+                string characterName = CharacterName(animator);
                 PoseResult pose = poses[characterName];
                 Transform knee = animator.GetBoneTransform(HumanBodyBones.LeftLowerLeg);
                 bool finite = true;
@@ -257,6 +254,13 @@ namespace RalbeLor.MeshyTeam
             File.WriteAllText(Path.Combine(evidence, "report.json"), JsonUtility.ToJson(report, true));
             Debug.Log("TEAM_DONE " + JsonUtility.ToJson(report));
             Application.Quit();
+        }
+
+        static string CharacterName(Animator animator)
+        {
+            // Strips the " N" suffix to recover the Name key. Using the last space keeps names
+            // with spaces whole, so "Blue Keeper 7" becomes "Blue Keeper".
+            return animator.transform.name.Substring(0, animator.transform.name.LastIndexOf(' '));
         }
 
         static string ArgumentPath(string key, string fallback)
