@@ -129,7 +129,7 @@ public sealed partial class ArenaView : MonoBehaviour {
      // lean is (0..8 − 4) × .018, giving −.072..+.072. height is .76 + (0..8) × .022, giving
      // .76..0.936.
      float lean=(identity*17%9-4)*.018f,height=.76f+identity*11%9*.022f;
-     // skinBuilder is the skin builder, and faceBuilder is the hair and detail builder.
+     // faceBuilder is the hair and detail builder.
      CrowdMeshBuilder cloth=builders[identity%clothing.Length],leg=trouserBuilder,skinBuilder=builders[4+identity%skin.Length];
      Vector3 shoulder=new Vector3(x+side*lean,y+.38f,z),head=new Vector3(x+side*(lean+.025f),y+.82f*height,z);
      cloth.AddEllipsoid(shoulder,Quaternion.identity,new Vector3(.28f,.19f,.31f));cloth.AddBone(shoulder,head,.3f,.32f);

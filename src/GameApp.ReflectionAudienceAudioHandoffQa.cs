@@ -452,8 +452,7 @@ namespace RalbeLor
             var previousPosition = simulation.Ball.Position; float previousHeight = simulation.Ball.Height;
             int previousOwner = simulation.Ball.Owner;
             arena.CaptureSimulationStep(simulation);
-            // Pressing on step 0 starts the throw, and chain
-            // cases stop moving after step 7.
+            // Pressing on step 0 starts the throw, and chain cases stop moving after step 7.
             simulation.Tick(SimulationStep, new PlayerCommand { Pressed = handoffStep == 0 || jump, Held = handoffChain || record.scenario == 18,
                 Move = handoffChain && handoffStep >= 7 || record.scenario == 19 ? Vector2.zero : direction });
             simulationSteps++;

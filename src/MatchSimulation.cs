@@ -1043,9 +1043,8 @@ namespace RalbeLor
                 bool wasInside = previous.sqrMagnitude < 0.65f * 0.65f;
                 bool isInside = current.sqrMagnitude < 0.65f * 0.65f;
                 var passage = multiplierPassages[team];
-                // A passage starts when the ball moves from
-                // outside to inside while the device lock is clear, and it stores the direction
-                // from the centre to the outside point.
+                // A passage starts when the ball moves from outside to inside while the device lock
+                // is clear, and it stores the direction from the centre to the outside point.
                 if (!passage.Entered && !wasInside && isInside && Ball.DeviceLock <= 0)
                     passage = new MultiplierPassage { Entered = true, Team = Ball.LastTeam, EntryDirection = previous.normalized };
                 if (passage.Entered)
